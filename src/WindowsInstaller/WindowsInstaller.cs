@@ -1536,7 +1536,7 @@ namespace WindowsInstaller
         [System.Runtime.InteropServices.DispIdAttribute(2)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.I4)]
-        [System.Runtime.CompilerServices.PreserveSigAttribute()]
+        [System.Runtime.InteropServices.PreserveSigAttribute()]
         int get_IntegerData([System.Runtime.InteropServices.InAttribute()] int Field);
         
         /// <summary>
@@ -1546,7 +1546,7 @@ namespace WindowsInstaller
         /// <param name="p1">An integer value representing the data to be set for the given field.</param>
         [System.Runtime.InteropServices.DispIdAttribute(2)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
-        [System.Runtime.CompilerServices.PreserveSigAttribute()]
+        [System.Runtime.InteropServices.PreserveSigAttribute()]
         void set_IntegerData([System.Runtime.InteropServices.InAttribute()] int Field, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.I4)] int p1);
         
         /// <summary>
@@ -1556,7 +1556,7 @@ namespace WindowsInstaller
         /// <param name="FilePath">A string parameter indicating the file path of the file to set its contents as data.</param>
         [System.Runtime.InteropServices.DispIdAttribute(3)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
-        [System.Runtime.CompilerServices.PreserveSigAttribute()]
+        [System.Runtime.InteropServices.PreserveSigAttribute()]
         void SetStream([System.Runtime.InteropServices.InAttribute()] int Field, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)] string FilePath);
         
         /// <summary>
@@ -1569,7 +1569,7 @@ namespace WindowsInstaller
         [System.Runtime.InteropServices.DispIdAttribute(4)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
-        [System.Runtime.CompilerServices.PreserveSigAttribute()]
+        [System.Runtime.InteropServices.PreserveSigAttribute()]
         string ReadStream([System.Runtime.InteropServices.InAttribute()] int Field, [System.Runtime.InteropServices.InAttribute()] int Length, [System.Runtime.InteropServices.InAttribute()] WindowsInstaller.MsiReadStream Format);
         
         /// <summary>
@@ -1583,7 +1583,7 @@ namespace WindowsInstaller
             [System.Runtime.InteropServices.DispIdAttribute(0)]
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
             [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.I4)]
-            [System.Runtime.CompilerServices.PreserveSigAttribute()]
+            [System.Runtime.InteropServices.PreserveSigAttribute()]
             get;
         }
         
@@ -1593,7 +1593,7 @@ namespace WindowsInstaller
         /// <param name="Field">An integer typed value indicating the field number being checked.</param>
         [System.Runtime.InteropServices.DispIdAttribute(6)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
-        [System.Runtime.CompilerServices.PreserveSigAttribute()]
+        [System.Runtime.InteropServices.PreserveSigAttribute()]
         bool get_IsNull([System.Runtime.InteropServices.InAttribute()] int Field);
         
         /// <summary>
@@ -1603,7 +1603,7 @@ namespace WindowsInstaller
         [System.Runtime.InteropServices.DispIdAttribute(5)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.I4)]
-        [System.Runtime.CompilerServices.PreserveSigAttribute()]
+        [System.Runtime.InteropServices.PreserveSigAttribute()]
         int get_DataSize([System.Runtime.InteropServices.InAttribute()] int Field);
         
         /// <summary>
@@ -1611,7 +1611,7 @@ namespace WindowsInstaller
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(7)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
-        [System.Runtime.CompilerServices.PreserveSigAttribute()]
+        [System.Runtime.InteropServices.PreserveSigAttribute()]
         void ClearData();
         
         /// <summary>
@@ -1620,7 +1620,7 @@ namespace WindowsInstaller
         [System.Runtime.InteropServices.DispIdAttribute(8)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
-        [System.Runtime.CompilerServices.PreserveSigAttribute()]
+        [System.Runtime.InteropServices.PreserveSigAttribute()]
         string FormatText();
     }
 

@@ -13,5 +13,11 @@ namespace torneTec.SetupGen.Helpers
         /// Time (in ms)no request is allowed to exceed, otherwise a ServiceTimeoutException will be thrown
         /// </summary>
         public const int ServiceTimeout = 5000;
+
+        /// <summary>
+        /// Separator between the patch installer and the self extracting archive appended to it in a patch file.
+        /// Built at run time so that the separator bytes never stand in the installer's own image.
+        /// </summary>
+        public static readonly byte[] PatchArchiveSelfExtractingArchivePrefix = System.Text.Encoding.ASCII.GetBytes("\r\n!torneTecPatchArchive7zSfx!\r\n");
     }
 }

@@ -730,6 +730,17 @@ namespace torneTec.SetupGen.Helpers
         }
 
         /// <summary>
+        /// Releases an automation object now when it is a real COM object; others are left to the collector.
+        /// </summary>
+        private static void ReleaseComObject(object o)
+        {
+            if (Marshal.IsComObject(o))
+            {
+                Marshal.FinalReleaseComObject(o);
+            }
+        }
+
+        /// <summary>
         /// Reads a property from an Windows installer package.
         /// </summary>
         /// <param name="msiFile">The msi file from which the property should be read.</param>
@@ -742,8 +753,7 @@ namespace torneTec.SetupGen.Helpers
 
             // Uses the Windows Installer automation object by ProgID late binding, so no interop
             // assembly version is pinned.
-            Type type = Type.GetTypeFromProgID("WindowsInstaller.Installer");
-            Object installObj = Activator.CreateInstance(type);
+            Object installObj = Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer");
             WindowsInstaller.Installer installInterface = installObj as WindowsInstaller.Installer;
 
             WindowsInstaller.Database db = installInterface.OpenDatabase(msiFile,
@@ -766,7 +776,7 @@ namespace torneTec.SetupGen.Helpers
                 returnValue = record[1];
                 logstring = string.Format("Query returned {0}", returnValue);
                 Logger.Instance.LogTraceMessage(logstring);
-                Marshal.FinalReleaseComObject(record);
+                ReleaseComObject(record);
             }
             else
             {
@@ -778,9 +788,9 @@ namespace torneTec.SetupGen.Helpers
             // same file could fail.
             view.Close();
 
-            Marshal.FinalReleaseComObject(queryParams);
-            Marshal.FinalReleaseComObject(view);
-            Marshal.FinalReleaseComObject(db);
+            ReleaseComObject(queryParams);
+            ReleaseComObject(view);
+            ReleaseComObject(db);
 
             return returnValue;
         }
@@ -792,8 +802,7 @@ namespace torneTec.SetupGen.Helpers
         /// <returns>The product code property of the msi package. Is string.Empty in case of an error.</returns>
         public static string GetMsiProductCodeProperty(string msiFile)
         {
-            Type type = Type.GetTypeFromProgID("WindowsInstaller.Installer");
-            Object installObj = Activator.CreateInstance(type);
+            Object installObj = Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer");
             WindowsInstaller.Installer installInterface = installObj as WindowsInstaller.Installer;
 
             string returnValue = string.Empty;
@@ -818,7 +827,7 @@ namespace torneTec.SetupGen.Helpers
                 returnValue = record[2];
                 logstring = string.Format("Query returned {0}", returnValue);
                 Logger.Instance.LogTraceMessage(logstring);
-                Marshal.FinalReleaseComObject(record);
+                ReleaseComObject(record);
             }
             else
             {
@@ -827,8 +836,8 @@ namespace torneTec.SetupGen.Helpers
             }
             view.Close();
 
-            Marshal.FinalReleaseComObject(view);
-            Marshal.FinalReleaseComObject(db);
+            ReleaseComObject(view);
+            ReleaseComObject(db);
 
             return returnValue;
         }
@@ -840,8 +849,7 @@ namespace torneTec.SetupGen.Helpers
         /// <returns>The product version property of the msi package or string.Empty in case of an error.</returns>
         public static string GetMsiProductVersionProperty(string msiFile)
         {
-            Type type = Type.GetTypeFromProgID("WindowsInstaller.Installer");
-            Object installObj = Activator.CreateInstance(type);
+            Object installObj = Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer");
             WindowsInstaller.Installer installInterface = installObj as WindowsInstaller.Installer;
 
             string returnValue = string.Empty;
@@ -865,7 +873,7 @@ namespace torneTec.SetupGen.Helpers
                 returnValue = record[2];
                 logstring = string.Format("Query returned {0}", returnValue);
                 Logger.Instance.LogTraceMessage(logstring);
-                Marshal.FinalReleaseComObject(record);
+                ReleaseComObject(record);
             }
             else
             {
@@ -874,8 +882,8 @@ namespace torneTec.SetupGen.Helpers
             }
             view.Close();
 
-            Marshal.FinalReleaseComObject(view);
-            Marshal.FinalReleaseComObject(db);
+            ReleaseComObject(view);
+            ReleaseComObject(db);
 
             return returnValue;
         }

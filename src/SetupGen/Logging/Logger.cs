@@ -32,6 +32,18 @@ namespace torneTec.SetupGen.Logging
         private NLog.Logger logger;
 
         /// <summary>
+        /// The log targets; flags, so they can be combined.
+        /// </summary>
+        [Flags]
+        public enum Modes
+        {
+            Console = 1,
+            File = 2,
+            XmlFile = 4,
+            All = Console | File | XmlFile
+        }
+
+        /// <summary>
         /// The constructor only prepares an empty configuration and an Info minimum level. Nothing
         /// is logged until one of the Init methods runs, and log calls made before that throw
         /// because logger is null.

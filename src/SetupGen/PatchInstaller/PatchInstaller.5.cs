@@ -7,7 +7,6 @@ using System.Windows.Forms;
 
 using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Arp;
-using torneTec.SetupGen.Helpers.MessageWindow;
 
 using torneTec.SetupGen.Logging;
 using torneTec.SetupGen.PatchInstaller.CommandLine;

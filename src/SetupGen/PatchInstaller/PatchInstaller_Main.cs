@@ -9,10 +9,8 @@ using System.Windows.Forms;
 using torneTec.SetupGen.Logging;
 using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Arp;
-using torneTec.SetupGen.Helpers.CleanerHelper;
 using torneTec.SetupGen.PatchInstaller.CommandLine;
 using torneTec.SetupGen.PatchInstaller.UserInterface;
-using torneTec.SetupGen.PatchInstaller.UserInterface.Controls;
 using torneTec.SetupGen.PatchInstaller.UserInterface.Forms;
 using torneTec.SetupGen.PatchInstaller.UserInterface.Forms.Properties;
 

@@ -1,6 +1,5 @@
 using torneTec.SetupGen.Helpers.Arp.Exceptions;
 using torneTec.SetupGen.Logging;
-using torneTec.SetupGen.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;

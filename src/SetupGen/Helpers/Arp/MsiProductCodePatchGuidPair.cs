@@ -1,5 +1,4 @@
 using torneTec.SetupGen.Logging;
-using torneTec.SetupGen.Properties;
 using System;
 using System.Collections.Generic;
 using System.Text;

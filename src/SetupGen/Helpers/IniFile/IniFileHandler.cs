@@ -136,13 +136,13 @@ namespace torneTec.SetupGen.Helpers.IniFile
             {
                 // Null is checked before the empty check so that callers get ArgumentNullException
                 // for null and ArgumentException only for "".
-                Logger.Instance.LogFatalMessage(torneTec.SetupGen.Resources.Error_ParameterIniFileNameNotNull);
+                Logger.Instance.LogFatalMessage(Resources.Error_ParameterIniFileNameNotNull);
                 throw new ArgumentNullException("iniFileName", Resources.Error_ParameterIniFileNameNotNull);
             }
 
             if (string.IsNullOrEmpty(iniFileName))
             {
-                Logger.Instance.LogFatalMessage(torneTec.SetupGen.Resources.Error_ParameterIniFileNameNotEmpty);
+                Logger.Instance.LogFatalMessage(Resources.Error_ParameterIniFileNameNotEmpty);
                 throw new ArgumentException(Resources.Error_ParameterIniFileNameNotEmpty, "iniFileName");
             }
 

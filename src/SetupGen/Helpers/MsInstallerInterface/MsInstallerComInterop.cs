@@ -296,6 +296,10 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
         public static string INSTALLPROPERTY_DISPLAYNAME = "DisplayName";
         public static string INSTALLPROPERTY_MOREINFOURL = "MoreInfoURL";
 
+        // Return codes of the Msi* functions used here.
+        public const uint ERROR_SUCCESS = 0;
+        public const uint ERROR_UNKNOWN_PRODUCT = 1605;
+
         #endregion
 
         #region DLL Import

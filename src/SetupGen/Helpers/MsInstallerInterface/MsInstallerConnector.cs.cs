@@ -293,14 +293,14 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
                 // be released here.
                 if (null != record)
                 {
-                    Marshal.FinalReleaseComObject(record);
+                    if (Marshal.IsComObject(record)) Marshal.FinalReleaseComObject(record);
                     record = null;
                 }
 
                 if (null != listViewTable)
                 {
                     listViewTable.Close();
-                    Marshal.FinalReleaseComObject(listViewTable);
+                    if (Marshal.IsComObject(listViewTable)) Marshal.FinalReleaseComObject(listViewTable);
                     listViewTable = null;
                 }
             }
@@ -353,18 +353,18 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
             {
                 if (null != RecordNames)
                 {
-                    Marshal.FinalReleaseComObject(RecordNames);
+                    if (Marshal.IsComObject(RecordNames)) Marshal.FinalReleaseComObject(RecordNames);
                     RecordNames = null;
                 }
                 if (null != RecordTypes)
                 {
-                    Marshal.FinalReleaseComObject(RecordTypes);
+                    if (Marshal.IsComObject(RecordTypes)) Marshal.FinalReleaseComObject(RecordTypes);
                     RecordTypes = null;
                 }
                 if (null != table)
                 {
                     table.Close();
-                    Marshal.FinalReleaseComObject(table);
+                    if (Marshal.IsComObject(table)) Marshal.FinalReleaseComObject(table);
                     table = null;
                 }
             }
@@ -457,14 +457,14 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
             {
                 if (null != record)
                 {
-                    Marshal.FinalReleaseComObject(record);
+                    if (Marshal.IsComObject(record)) Marshal.FinalReleaseComObject(record);
                     record = null;
                 }
 
                 if (null != view)
                 {
                     view.Close();
-                    Marshal.FinalReleaseComObject(view);
+                    if (Marshal.IsComObject(view)) Marshal.FinalReleaseComObject(view);
                     view = null;
                 }
             }
@@ -565,14 +565,14 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
             {
                 if (null != record)
                 {
-                    Marshal.FinalReleaseComObject(record);
+                    if (Marshal.IsComObject(record)) Marshal.FinalReleaseComObject(record);
                     record = null;
                 }
 
                 if (null != view)
                 {
                     view.Close();
-                    Marshal.FinalReleaseComObject(view);
+                    if (Marshal.IsComObject(view)) Marshal.FinalReleaseComObject(view);
                     view = null;
                 }
             }
@@ -603,7 +603,7 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
 
                 // Releases every runtime reference to the database COM object, which closes the
                 // file handle now instead of at finalization.
-                int deleted = Marshal.FinalReleaseComObject(m_MsInstallerDatabase);
+                int deleted = Marshal.IsComObject(m_MsInstallerDatabase) ? Marshal.FinalReleaseComObject(m_MsInstallerDatabase) : 0;
             }
             finally
             {
@@ -723,7 +723,7 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
                     Logger.Instance.LogTraceMessage("Call FinalReleaseComObject");
                     // FinalReleaseComObject drops all runtime references at once. Any Database
                     // obtained from this installer should already be released.
-                    int refCountCOMObject = Marshal.FinalReleaseComObject(windowsInstaller);
+                    int refCountCOMObject = Marshal.IsComObject(windowsInstaller) ? Marshal.FinalReleaseComObject(windowsInstaller) : 0;
                     Logger.Instance.LogTraceMessage("FinalReleaseComObject returns {0}.", refCountCOMObject);
                 }
                 catch (Exception e)

@@ -61,7 +61,7 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
             MsInstallerConnector.ReadRow readDelegate = delegate(WindowsInstaller.Record binariesRecord)
             {
                 // Get a copy of the name from a pseudo object that understands the Msi-SQL-engine
-                msiName = binariesRecord.get_StringData(1);
+                msiName = binariesRecord[1];
 
                 // The WHERE clause should already filter by name; this guards against the query
                 // returning a different row.

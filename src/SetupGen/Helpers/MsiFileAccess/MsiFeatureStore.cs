@@ -92,9 +92,9 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
             MsInstallerConnector.ReadRow readDelegate = delegate(WindowsInstaller.Record featureRecord)
             {
                 // Get the raw data from the record object
-                string featureId = featureRecord.get_StringData(1);
+                string featureId = featureRecord[1];
                 // Title is read before the duplicate check so that the log message can name it.
-                string title = featureRecord.get_StringData(3);
+                string title = featureRecord[3];
 
                 // If a package is added twice (two different HWs with even the same title)
                 // we have to ignore the second appearance!
@@ -112,12 +112,12 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
                 // Store the row in our features array
                 MsiFeature newFeature = new MsiFeature();
                 newFeature.FeatureID = featureId;
-                newFeature.Feature_Parent = featureRecord.get_StringData(2);
+                newFeature.Feature_Parent = featureRecord[2];
                 newFeature.Title = title;
-                newFeature.Description = featureRecord.get_StringData(4);
+                newFeature.Description = featureRecord[4];
                 newFeature.Display = featureRecord.get_IntegerData(5);
                 newFeature.Level = featureRecord.get_IntegerData(6);
-                newFeature.Directory_ = featureRecord.get_StringData(7);
+                newFeature.Directory_ = featureRecord[7];
                 try
                 {
                     // Casting an int to a Flags enum does not validate the value, so unknown bits
@@ -333,8 +333,7 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
             else
             {
                 // Late-bound creation of the Windows Installer automation object by ProgID.
-                Type installerType = Type.GetTypeFromProgID("WindowsInstaller.Installer");
-                object installerObject = Activator.CreateInstance(installerType);
+                object installerObject = Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer");
                 WindowsInstaller.Installer installer = installerObject as WindowsInstaller.Installer;
                 // If the cast fails, nothing is done and the feature sizes keep their previous
                 // values.
@@ -356,7 +355,7 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
 
                             WindowsInstaller.View view = database.OpenView(strSelect);
                             WindowsInstaller.Record parameters = installer.CreateRecord(1);
-                            parameters.set_StringData(1, feature.FeatureID);
+                            parameters[1] = feature.FeatureID;
                             view.Execute(parameters);
                             WindowsInstaller.Record record = view.Fetch();
                             // Fetch returns null once there are no more rows, which ends the loop;
@@ -369,13 +368,13 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
                                 // non-numeric size throws and the whole feature falls back to 0.
                                 nfilesize = Convert.ToInt64(filesizestr);
                                 size = size + nfilesize;
-                                Marshal.FinalReleaseComObject(record);
+                                if (Marshal.IsComObject(record)) Marshal.FinalReleaseComObject(record);
                                 record = view.Fetch();
                             }
 
                             view.Close();
-                            Marshal.FinalReleaseComObject(parameters);
-                            Marshal.FinalReleaseComObject(view);
+                            if (Marshal.IsComObject(parameters)) Marshal.FinalReleaseComObject(parameters);
+                            if (Marshal.IsComObject(view)) Marshal.FinalReleaseComObject(view);
                         }
                         catch (Exception ex)
                         {
@@ -399,7 +398,7 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
 
                     // Views and records are not released if an exception happens mid-query; only
                     // the database is released here.
-                    Marshal.FinalReleaseComObject(database);
+                    if (Marshal.IsComObject(database)) Marshal.FinalReleaseComObject(database);
                 }
             }
         }
@@ -465,8 +464,7 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
             }
             else
             {
-                Type installerType = Type.GetTypeFromProgID("WindowsInstaller.Installer");
-                object installerObject = Activator.CreateInstance(installerType);
+                object installerObject = Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer");
                 WindowsInstaller.Installer installer = installerObject as WindowsInstaller.Installer;
                 // If the installer object cannot be cast, the result is returned empty, not filled
                 // with zeros.
@@ -493,7 +491,7 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
                             WindowsInstaller.Record parameters = installer.CreateRecord(1);
                             // The query uses the converted id, while logging and the result key
                             // use the original string.
-                            parameters.set_StringData(1, featureId);
+                            parameters[1] = featureId;
                             view.Execute(parameters);
                             WindowsInstaller.Record record = view.Fetch();
                             while (record != null)
@@ -504,13 +502,13 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
                                 nfilesize = Convert.ToInt64(filesizestr);
                                 size = size + nfilesize;
 
-                                Marshal.FinalReleaseComObject(record);
+                                if (Marshal.IsComObject(record)) Marshal.FinalReleaseComObject(record);
                                 record = view.Fetch();
                             }
 
                             view.Close();
-                            Marshal.FinalReleaseComObject(parameters);
-                            Marshal.FinalReleaseComObject(view);
+                            if (Marshal.IsComObject(parameters)) Marshal.FinalReleaseComObject(parameters);
+                            if (Marshal.IsComObject(view)) Marshal.FinalReleaseComObject(view);
                         }
                         catch (Exception ex)
                         {
@@ -532,7 +530,7 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
                         result.Add(feature, size);
                     }
 
-                    Marshal.FinalReleaseComObject(database);
+                    if (Marshal.IsComObject(database)) Marshal.FinalReleaseComObject(database);
                 }
             }
 

@@ -2,7 +2,7 @@ using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Arp;
 using torneTec.SetupGen.InstallationInformationAdapter;
 using torneTec.SetupGen.Logging;
-using SessionManager.Interfaces;
+using torneTec.SessionManager.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

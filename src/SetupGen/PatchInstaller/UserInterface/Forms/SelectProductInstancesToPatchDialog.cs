@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using torneTec.SetupGen.Logging;
 using System.Windows.Input;
 using torneTec.SetupGen.PatchInstaller.torneTecPatch;
-using torneTec.SetupGen.PatchInstaller.Configuration;
 
 namespace torneTec.SetupGen.PatchInstaller.UserInterface.Forms
 {

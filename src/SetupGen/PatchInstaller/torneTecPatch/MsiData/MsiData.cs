@@ -23,12 +23,9 @@ namespace torneTec.SetupGen.PatchInstaller.torneTecPatch.MsiData
                 throw new FileNotFoundException("File not exists: '" + file + @"'");
             }
 
-            // Uses the Windows Installer COM automation object found by ProgID; if it is not
-            // registered, everything below is skipped through the null checks and an empty
-            // dictionary is returned.
-            var objType = System.Type.GetTypeFromProgID("WindowsInstaller.Installer");
-
-            var nativeObj = objType != null ? Activator.CreateInstance(objType) as WindowsInstaller.Installer : null;
+            // Uses the Windows Installer automation object found by ProgID; CreateObject throws
+            // when none is registered.
+            var nativeObj = Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer") as WindowsInstaller.Installer;
             var propertiesTable = new Dictionary<string, string>();
 
             try

@@ -222,7 +222,7 @@ namespace torneTec.SetupGen.PatchInstaller.torneTecPatch.Wrapper
             var informationValue = string.Empty;
             // The return code is ignored; on failure the caller gets whatever the out value holds,
             // which starts out empty.
-            MsInstallerInterface.MsInstallerComInterop.MsiGetProductInfo(msiPc, "LocalPackage", out informationValue);
+            Helpers.MsInstallerInterface.MsInstallerComInterop.MsiGetProductInfo(msiPc, "LocalPackage", out informationValue);
             return informationValue;
         }
     }
