@@ -123,6 +123,21 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
         T11 t11);
 
     /// <summary>
+    /// Functors returning no value, from none up to four inputs, each contravariant in its inputs.
+    /// </summary>
+    [ComVisible(false)]
+    public delegate void VoidFunctor();
+    [ComVisible(false)]
+    public delegate void VoidFunctor<in T>(T t);
+    [ComVisible(false)]
+    public delegate void VoidFunctor<in T1, in T2>(T1 t1, T2 t2);
+    [ComVisible(false)]
+    public delegate void VoidFunctor<in T1, in T2, in T3>(T1 t1, T2 t2, T3 t3);
+    [ComVisible(false)]
+    public delegate void VoidFunctor<in T1, in T2, in T3, in T4>(T1 t1,
+        T2 t2, T3 t3, T4 t4);
+
+    /// <summary>
     /// Lets callers attach named values to an object without changing its type.
     /// </summary>
     [ComVisible(false)]

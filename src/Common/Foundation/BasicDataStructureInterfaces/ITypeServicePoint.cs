@@ -5,7 +5,6 @@ using System.Linq;
 using torneTec.Common.Foundation.FundamentalTypes;
 using System.Collections.Concurrent;  // for thread-safe static class
 using System.ComponentModel;
-using torneTec.Common.Foundation.BasicDataStructureInterfaces.Forwarders;
 
 namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
 {
@@ -598,7 +597,7 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
 
         public static Functor<T, Functor<T, IType>, IType> GenerateRoleBasedDispatcher<T>(string name, IFunction<string, object> args)
         {
-            return s_RoleBasedDispatcherGenerator.GenerateRoleBasedDispatcher(name, args);
+            return s_RoleBasedDispatcherGenerator.GenerateRoleBasedDispatcher<T>(name, args);
         }
 
         #endregion

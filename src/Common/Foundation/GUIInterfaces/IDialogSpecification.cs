@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using torneTec.Common.Foundation.FundamentalTypes;
-using torneTec.Common.Foundation.UtilityInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures;
 using System.Runtime.InteropServices;
-using torneTec.Common.Foundation.ExceptionInterfaces;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 
 namespace torneTec.Common.Foundation.GUIInterfaces

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using torneTec.Common.Foundation.StringInterfaces;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
-using torneTec.Common.Foundation.UtilityInterfaces;
 using System.Runtime.InteropServices;
 
 namespace torneTec.Common.Foundation.GUIInterfaces

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using torneTec.Common.Foundation.UtilityInterfaces;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 
 namespace torneTec.Common.Foundation.GUIInterfaces

@@ -94,6 +94,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             return this.m_Map.Remove(t);
         }
         /// <summary>
+        /// Removes the entries whose key satisfies predicate, e.g. values cached for keys that are
+        /// no longer valid.
+        /// </summary>
+        public void RemoveCacheValuesIf(Functor<T, bool> predicate)
+        {
+            foreach (T t in new List<T>(this.m_Map.Keys))
+            {
+                if (predicate(t))
+                    this.m_Map.Remove(t);
+            }
+        }
+        /// <summary>
         /// Null keys always yield default(R) without calling the default function, and any
         /// exception from the map lookup also yields default(R).
         /// </summary>

@@ -518,11 +518,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
                 // Both sources can supply the same category property, so the children are made
                 // distinct.
-                result = ForestCreator.CreateDistinctChildrenForest(f);
+                result = ForestCreator.CreateDistinctChildrenForest(f, null);
             }
             else
             {
-                result = ForestCreator.CreateDistinctChildrenForest(forestForType);
+                result = ForestCreator.CreateDistinctChildrenForest(forestForType, null);
             }
             DisposableBase.DecrementRefCountNoFree1(result);
             return result;

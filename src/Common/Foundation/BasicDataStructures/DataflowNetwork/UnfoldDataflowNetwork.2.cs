@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using torneTec.Common.Foundation.BasicDataStructures;
-using torneTec.Common.Foundation.Profiling;
-using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.FundamentalTypes;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.DataflowNetwork
 {
+    // Inside the namespace, so LinkedList means the Containers one rather than System's.
+    using torneTec.Common.Foundation.BasicDataStructures.Containers;
+
     /// <summary>
     /// Unfolded blocks are parent chains built from LinkedList nodes, with the newest block as
     /// payload and the enclosing chain as tail; unfolded ports pair such a chain with a port.

@@ -149,8 +149,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.DirectedGraph
 		{
 			add
 			{
-				// ChangedWrapper is never assigned here; a subclass must set it before add, remove
-				// or RaiseEvent is used.
+				// ChangedWrapper is never assigned here; the struct sets itself up on the first
+				// subscription.
 				this.ChangedWrapper.Event += value;
 			}
 			remove

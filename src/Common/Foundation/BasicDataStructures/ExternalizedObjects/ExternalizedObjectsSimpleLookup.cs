@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
-using torneTec.Common.Foundation.BasicDataStructures.Collections;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using torneTec.Common.Foundation.FundamentalTypes;
 using torneTec.Common.Foundation.BasicDataStructures.Enumerable;

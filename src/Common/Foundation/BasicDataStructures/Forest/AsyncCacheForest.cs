@@ -68,7 +68,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
       if (scheduleFunctor != null)
         scheduleFunctor(f);
       else
-        Task.Run(f.ToAction()).ContinueWith(f.EndInvoke);
+        System.Threading.Tasks.Task.Run(f.ToAction()).ContinueWith(f.EndInvoke);
     }
 
     public VoidFunctor<T, IEnumerable<T>> NotifyParentChildrenRemovedFunctor
@@ -153,10 +153,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
 
                 // PreSet is copied into an array once, so the forwarded arguments keep the same
                 // values even if the source arguments change later.
-                var preSet = (childrenChanged.PreSet ?? Enumerable.Empty<T>()).ToArray();
+                var preSet = (childrenChanged.PreSet ?? System.Linq.Enumerable.Empty<T>()).ToArray();
 
                 simpleArgs.SetChildrenChanged(
-                  new SimpleFunction<T, bool>(changedSet.Contains) { PreSetFunctor = () => preSet, GetRelatedBackwardFunctor = removed => removed ? changedSet : Enumerable.Empty<T>() }
+                  new SimpleFunction<T, bool>(changedSet.Contains) { PreSetFunctor = () => preSet, GetRelatedBackwardFunctor = removed => removed ? changedSet : System.Linq.Enumerable.Empty<T>() }
                   );
                 simpleArgs.SetTopNodesChanged(eventArgs.TopNodesChanged);
                 simpleArgs.SetMetaDataChanged(eventArgs.MetaDataChanged);

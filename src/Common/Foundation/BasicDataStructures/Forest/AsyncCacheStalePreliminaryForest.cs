@@ -172,7 +172,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 }
                 else
                 {
-                    ILookup<TSource, TSource> topNodes = Enumerable.Empty<TSource>().ToLookup((TSource a) => a);
+                    ILookup<TSource, TSource> topNodes = System.Linq.Enumerable.Empty<TSource>().ToLookup((TSource a) => a);
                     if (args.TopNodesChanged)
                     {
                         self.topNodes.IsDirty = true;
@@ -236,7 +236,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                         SimpleForestChangedEventArgs<TSource> changedArgs = new SimpleForestChangedEventArgs<TSource>();
                         // PreSet is copied into an array here, so the forwarded notice does not
                         // depend on the source args after this point.
-                        TSource[] preSet = (childrenChanged.PreSet ?? Enumerable.Empty<TSource>()).ToArray<TSource>();
+                        TSource[] preSet = (childrenChanged.PreSet ?? System.Linq.Enumerable.Empty<TSource>()).ToArray<TSource>();
                         changedArgs.SetChildrenChanged(new SimpleFunction<TSource, bool>(changedSet.Contains)
                         {
                             PreSetFunctor = () => preSet,
@@ -244,7 +244,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                             {
                                 if (!removed)
                                 {
-                                    return Enumerable.Empty<TSource>();
+                                    return System.Linq.Enumerable.Empty<TSource>();
                                 }
                                 IEnumerable<TSource> changedSet2 = changedSet;
                                 return changedSet2;
@@ -317,8 +317,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 this.timerCallbackChangedSetMax = Math.Max(this.timerCallbackChangedSetMax, count);
                 simpleForestChangedEventArgs.SetChildrenChanged(this.changedSet);
                 simpleForestChangedEventArgs.SetTopNodesChanged(this.topNodesChanged);
-                ILookup<TSource, TSource> currentTopNodes = Enumerable.Empty<TSource>().ToLookup((TSource a) => a);
-                ILookup<TSource, TSource> currentParents = Enumerable.Empty<TSource>().ToLookup((TSource a) => a);
+                ILookup<TSource, TSource> currentTopNodes = System.Linq.Enumerable.Empty<TSource>().ToLookup((TSource a) => a);
+                ILookup<TSource, TSource> currentParents = System.Linq.Enumerable.Empty<TSource>().ToLookup((TSource a) => a);
                 // The new stale test keeps a node stale only if it was stale before and was not
                 // refreshed in this burst. A parent refetched now, or the top list if it was
                 // refetched, stops being reported as stale.
@@ -391,7 +391,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
             /// </summary>
             internal CachedNodes()
             {
-                this.Value = Enumerable.Empty<TSource>();
+                this.Value = System.Linq.Enumerable.Empty<TSource>();
                 this.IsDirty = true;
             }
 

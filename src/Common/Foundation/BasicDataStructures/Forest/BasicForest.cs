@@ -12,8 +12,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
     public abstract class BasicForest<T> : DisposableBase, IForest<T>
     {
         /// <summary>
-        /// Public event wrapper through which RaiseEvent publishes changes. Dispose disposes it, so
-        /// it must be set before either of them is used.
+        /// Public event wrapper through which RaiseEvent publishes changes. Dispose disposes it; as
+        /// a struct it needs no assignment before use.
         /// </summary>
         public EventWrapper<IForest<T>, ForestChangedEventArgs<T>> ChangedWrapper;
 
@@ -60,6 +60,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 yield return this.IsLeaf(eN2);
             }
             yield break;
+        }
+
+        public virtual event VoidFunctor<IForest<T>, ForestChangedEventArgs<T>> Changed
+        {
+            add
+            {
+                this.ChangedWrapper.Event += value;
+            }
+            remove
+            {
+                this.ChangedWrapper.Event -= value;
+            }
         }
 
         public virtual void RaiseEvent(ForestChangedEventArgs<T> eA)

@@ -63,7 +63,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
             /// </summary>
             public CachedChildren(bool isLeaf)
             {
-                Children = isLeaf ? Enumerable.Empty<T>() : null;
+                Children = isLeaf ? System.Linq.Enumerable.Empty<T>() : null;
                 IsLeaf = isLeaf;
             }
         }
@@ -205,13 +205,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                     // here.
                     if (children == null)
                     {
-                        children = Enumerable.Empty<T>();
+                        children = System.Linq.Enumerable.Empty<T>();
                         return false;
                     }
                     return true;
                 }
             }
-            children = Enumerable.Empty<T>();
+            children = System.Linq.Enumerable.Empty<T>();
             return false;
         }
 
@@ -430,7 +430,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
         public IEnumerable<IEnumerable<T>> Children(IEnumerable<T> eN, out bool cacheHits)
         {
             cacheHits = false;
-            var result = Enumerable.Empty<IEnumerable<T>>();
+            var result = System.Linq.Enumerable.Empty<IEnumerable<T>>();
             foreach (var item in eN)
             {
                 bool cacheHit;

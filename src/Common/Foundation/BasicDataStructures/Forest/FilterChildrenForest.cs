@@ -56,6 +56,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
 			RaiseEvent(null);
 		}
 
+		void ForestEventHandler(IForest<T> f, ForestChangedEventArgs<T> eA)
+		{
+			RaiseEvent(eA);
+		}
+
 		VoidFunctor GetConnectToPropertyFunctor<X, Y>(IProperty<X, Y> prop)
 		{
 			return () =>

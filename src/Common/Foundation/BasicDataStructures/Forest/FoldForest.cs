@@ -54,10 +54,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
 			}
 			m_UnfoldFunctor = unfoldFunctor;
 
-			// The lambda in the disconnect step is a different delegate instance than the one
-			// added, so removing it does not detach the handler that was added.
-			ChangedWrapper.ConnectFunctor = obj => baseForest.Changed += (f, eA) => { RaiseEvent(eA); };
-			ChangedWrapper.UnConnectFunctor = obj => baseForest.Changed -= (f, eA) => { RaiseEvent(eA); };
+			// One handler is added and removed again. The folded nodes are not the base nodes, so a
+			// base change is reported as a change of the whole forest.
+			VoidFunctor<IForest<T>, ForestChangedEventArgs<T>> handler = (f, eA) => { RaiseEvent(null); };
+			ChangedWrapper.ConnectFunctor = obj => baseForest.Changed += handler;
+			ChangedWrapper.UnConnectFunctor = obj => baseForest.Changed -= handler;
 		}
 
 		IEnumerable<R> Fold(IEnumerable<T> eN)

@@ -5,7 +5,6 @@ using System.Text;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Enumerable;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
-using torneTec.Common.Foundation.BasicDataStructures.Cache;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.Forest {
 

@@ -4,7 +4,6 @@ using System.Linq;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Enumerable;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
-using torneTec.Common.Foundation.BasicDataStructures.Cache;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.Forest {
 	/// <summary>

@@ -56,7 +56,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Functor
                     continue;
                 }
             }
-            return new JoinEnumerables<R>(lres);
+            return new Enumerable.JoinEnumerables<R>(lres);
         }
 
         public override void Dispose()

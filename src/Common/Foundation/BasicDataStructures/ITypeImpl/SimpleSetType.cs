@@ -77,7 +77,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 				}
 				// Additions are grouped in one transaction on the set returned by the converter,
 				// which may be v itself, so v may be changed in place.
-				set.BeginTransaction();
+				set.BeginTransaction(false);
 				foreach (object item in elems)
 				{
 					set.Add(item);
@@ -91,7 +91,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 				{
 					return v;
 				}
-				set.BeginTransaction();
+				set.BeginTransaction(false);
 				foreach (object item in elems)
 				{
 					set.Remove(item);
@@ -135,7 +135,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 			// Add yields a new List with duplicates dropped by Distinct using default equality,
 			// not the element type's comparer. Remove casts without a null check, unlike the other
 			// three functors.
-			SimpleSetType simpleSetType = new SimpleSetType(elementType, (object set, object elem) => ((IEnumerable<T>)set ?? Enumerable.Empty<T>()).Contains((T)elem), (object set, IList elems) => new List<T>(((IEnumerable<T>)set ?? new List<T>()).Concat(elems.OfType<T>()).Distinct()), (object set, IList elems) => new List<T>(((IEnumerable<T>)set).Except(elems.OfType<T>())), (object set) => (set != null) ? ((IEnumerable<T>)set).Cast<object>() : Enumerable.Empty<object>())
+			SimpleSetType simpleSetType = new SimpleSetType(elementType, (object set, object elem) => ((IEnumerable<T>)set ?? System.Linq.Enumerable.Empty<T>()).Contains((T)elem), (object set, IList elems) => new List<T>(((IEnumerable<T>)set ?? new List<T>()).Concat(elems.OfType<T>()).Distinct()), (object set, IList elems) => new List<T>(((IEnumerable<T>)set).Except(elems.OfType<T>())), (object set) => (set != null) ? ((IEnumerable<T>)set).Cast<object>() : System.Linq.Enumerable.Empty<object>())
 			{
 				IsValueFunctor = (object o) => o == null || o is IEnumerable<T>
 			};

@@ -1,6 +1,4 @@
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
-using torneTec.Common.Foundation.BasicDataStructureInterfaces.Serialization;
-using torneTec.Common.Foundation.BasicDataStructureInterfaces.TypeWrappers;
 using System.Collections.Generic;
 using System;
 using System.Linq;
@@ -27,7 +25,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
         /// <param name="localizeName">Group name for localization via localization service / menubar / default.</param>
         public static IType CreateLocalizationBased(IType elemType, string localizeName)
         {
-            return CreateLocalizationBased(elemType, localizeName, Enumerable.Empty<object>());
+            return CreateLocalizationBased(elemType, localizeName, System.Linq.Enumerable.Empty<object>());
         }
 
         /// <summary>
@@ -56,10 +54,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                                 // The null check keeps a null input from matching values that have
                                 // no localized text.
                                 if (s != null && s == str) {
-                                    return Enumerable.Repeat( o, 1 );
+                                    return System.Linq.Enumerable.Repeat( o, 1 );
                                 }
                             }
-                            return Enumerable.Empty<object>();
+                            return System.Linq.Enumerable.Empty<object>();
                         }
                 );
 
@@ -121,10 +119,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                                 string key = resKeyPrefix + suffixPart;
 
                                 if (resMan.GetString( key ) == str) {
-                                    return Enumerable.Repeat( o, 1 );
+                                    return System.Linq.Enumerable.Repeat( o, 1 );
                                 }
                             }
-                            return Enumerable.Empty<object>();
+                            return System.Linq.Enumerable.Empty<object>();
                         }
 
                 );

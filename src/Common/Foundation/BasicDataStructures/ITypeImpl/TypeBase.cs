@@ -514,8 +514,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
     {
       add
       {
-        // ChangedWrapper is a public field that must be assigned before anyone subscribes or
-        // RaiseEvent is called.
+        // ChangedWrapper is a public struct field; it sets itself up on the first subscription.
         ChangedWrapper.Event += value;
       }
       remove

@@ -86,6 +86,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.LevelledForest
 
         EventWrapper<ILevelledForest<T>, LevelledForestChangedEventArgs<T>> m_Changed;
 
+        public event VoidFunctor<ILevelledForest<T>, LevelledForestChangedEventArgs<T>> Changed
+        {
+            add
+            {
+                m_Changed.Event += value;
+            }
+            remove
+            {
+                m_Changed.Event -= value;
+            }
+        }
+
         public void RaiseEvent(LevelledForestChangedEventArgs<T> eA)
         {
             m_Changed.RaiseEvent(this, eA);

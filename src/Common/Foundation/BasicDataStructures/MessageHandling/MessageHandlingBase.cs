@@ -47,7 +47,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.MessageHandling
             IMessageContextStack mCS = GetCurrentMessageContextStack(label);
             // The stack has to be installed inside the task before f runs, or messages from f
             // would use the worker thread's stack.
-            return Task.Run(() => { SetMessageContextStack(label, mCS); f(); });
+            return System.Threading.Tasks.Task.Run(() => { SetMessageContextStack(label, mCS); f(); });
         }
 
         public void InitializeThread(string label, params Pair<string, object>[] namedArgs) { InitializeThread1(label, namedArgs); }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using torneTec.Common.Foundation.FundamentalTypes.BasicMathTypes;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.Misc

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using torneTec.Common.Foundation.FundamentalTypes.BasicMathTypes;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
-using torneTec.Common.Foundation.FundamentalTypes.BasicMathTypes;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
-using torneTec.Common.Foundation.FundamentalTypes.BasicContainers;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.FundamentalTypes;
 using System.Runtime.InteropServices; 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using torneTec.Common.Foundation.FundamentalTypes.BasicMathTypes;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using System.Runtime.InteropServices;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;

@@ -253,7 +253,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
 		/// <param name="value">The value to check.</param>
 		/// <typeparam name="T">The type to check the value for.</typeparam>
 		/// <returns>True, if value is of type T or of type T? with v==null</returns>
-		public static bool IsValue<T>(object value)
+		public static bool IsValue<T>(this object value)
 		{
 			if (value is T)
 				return true;

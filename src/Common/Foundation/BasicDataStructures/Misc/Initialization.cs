@@ -1,31 +1,11 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Xml;
-using torneTec.MergedPatchInstaller;
-using SessionManager.Interfaces;
-using torneTec.ConfigurationDataHandling;
-using torneTec.InstallationManagement;
-using torneTec.VersionComparer;
 using System.Globalization;
-using System.Windows.Forms;
-using System.ServiceProcess;
 using System.Reflection;
 using System.Diagnostics.CodeAnalysis;
-using torneTec.ErrorHandling;
-using torneTec.IFP.Context;
-using torneTec.IFP;
-using torneTec.ProductManagement.Core;
-using torneTec.UserNotification.Interfaces;
-using torneTec.UserNotification;
-using torneTec.BaseConfigurationSettings;
-using System.Management;
 using System.Linq;
 using System.Runtime.InteropServices;
-using torneTec.CommonTasks;
-using torneTec.IFP.Configuration;
-using torneTec.IFP.Utilities;
-using torneTec.IFP.Core;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 
 [assembly: SuppressMessage("Minor Code Smell", "S1104:Fields should not have public accessibility")]

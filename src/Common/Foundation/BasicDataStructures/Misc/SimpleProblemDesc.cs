@@ -3,7 +3,6 @@
 using System.Runtime.InteropServices;
 
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
-using torneTec.Common.Foundation.BasicDataStructures.Tag;
 
 #endregion
 

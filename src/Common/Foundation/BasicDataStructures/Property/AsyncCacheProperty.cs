@@ -101,7 +101,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
             }
             else
             {
-                Task.Run(f.ToAction());
+                System.Threading.Tasks.Task.Run(f.ToAction());
             }
         }
         /// <summary>

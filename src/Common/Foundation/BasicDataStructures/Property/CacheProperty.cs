@@ -183,7 +183,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
         }
 
         public CacheProperty()
-            : this(null)
+            : this((IEqualityComparer<T>)null)
         {
         }
 
@@ -271,7 +271,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
                             attenuatedEvent.SetMetaDataChanged(eA.MetaDataChanged);
                             attenuatedEvent.SetAdditionalInformationChanged(eA.AdditionalInformationChanged);
 
-                            T[] preSet = (changed.PreSet ?? Enumerable.Empty<T>()).ToArray();
+                            T[] preSet = (changed.PreSet ?? System.Linq.Enumerable.Empty<T>()).ToArray();
 
                             attenuatedEvent.SetChanged(
                                 new SimpleFunction<T, bool>(changedSet.Contains)
@@ -319,7 +319,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
                                     attenuatedEvent.SetAdditionalInformationChanged(eA.AdditionalInformationChanged);
                                 }
 
-                                T[] preSet = (metaDataChanged.PreSet ?? Enumerable.Empty<T>()).ToArray();
+                                T[] preSet = (metaDataChanged.PreSet ?? System.Linq.Enumerable.Empty<T>()).ToArray();
 
                                 attenuatedEvent.SetMetaDataChanged(
                                     new SimpleFunction<T, bool>(changedSet.Contains)
@@ -812,7 +812,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
         {
             StringBuilder result = new StringBuilder();
             result.Append("CacheProperty(");
-            DebugHelper.AppendDebugInfo(this, result, descend: true);
+            DebugHelper.AppendDebugInfo(this, result, true);
             result.Append(")");
 
             return result.ToString();

@@ -2,8 +2,6 @@ using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Property;
 using torneTec.Common.Foundation.BasicDataStructures.Function;
 using torneTec.Common.Foundation.BasicDataStructures.Transaction;
-using torneTec.Definitions.Object;
-using torneTec.Definitions.Variables;
 using System.Runtime.InteropServices;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.Property
@@ -28,6 +26,16 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
 
         public static IProperty<T, R> Create(Functor<M, R> func, IProperty<T, M> prop)
         { return new ConcatPropertyFunction<T, M, R>(new SimpleFunction<M,R>(func), prop); }
+
+        public ConcatPropertyFunction(IFunction<M, R> func, IProperty<T, M> prop)
+        {
+            ReplaceAndReferenceCount(ref m_Function, func);
+            ReplaceAndReferenceCount(ref m_Property, prop);
+
+            // Subscribed to the wrapped property only while this property has listeners.
+            ChangedWrapper.ConnectFunctor = delegate(object sender) { if (m_Property != null) m_Property.Changed += RaiseEvent; };
+            ChangedWrapper.UnConnectFunctor = delegate(object sender) { if (m_Property != null) m_Property.Changed -= RaiseEvent; };
+        }
 
         #region PropertyBase
         /// <summary>

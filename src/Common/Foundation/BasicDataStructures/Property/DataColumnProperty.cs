@@ -6,12 +6,9 @@ using System.Data;
 using System.Data.Common;
 
 using torneTec.Common.Foundation.FundamentalTypes;
-using torneTec.Common.Foundation.BasicDataStructures.Pointer;
 using torneTec.Common.Foundation.BasicDataStructures.Function;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
-using torneTec.Common.Foundation.BasicDataStructureInterfaces.Property;
 using torneTec.Common.Foundation.BasicDataStructures.Transaction;
-using torneTec.Common.Foundation.BasicDataStructures.Filter;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using System.Runtime.InteropServices;
 

@@ -2,17 +2,10 @@ using System;
 using System.Linq;
 
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
-using torneTec.Common.Foundation.BasicDataStructureInterfaces.Property;
 using torneTec.Common.Foundation.BasicDataStructures.Transaction;
 using torneTec.Common.Foundation.BasicDataStructures.Property;
 using torneTec.Common.Foundation.BasicDataStructures.Function;
 using torneTec.Common.Foundation.FundamentalTypes;
-using torneTec.Common.Foundation.BasicDataStructures.Pointer;
-using torneTec.Common.Foundation.Tools.ExceptionHandling.Throw;
-using torneTec.Common.Foundation.Tools.ConvertAssert;
-using torneTec.Definitions.Variables.DataTypeDefinitions;
-using torneTec.Definitions.Variables;
-using torneTec.Common.Foundation.BasicDataStructures.Warnings;
 
 using System.Runtime.InteropServices;
 
@@ -39,6 +32,15 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
         {
             get { return m_Decorated; }
             // removed from Interface, use constructor set the only way to set Decorated
+            private set
+            {
+                // Changes of the decorated property are forwarded as changes of this one.
+                if (m_Decorated != null)
+                    m_Decorated.Changed -= RaiseEvent;
+                ReplaceAndReferenceCount(ref m_Decorated, value);
+                if (m_Decorated != null)
+                    m_Decorated.Changed += RaiseEvent;
+            }
         }
 
         private IProperty<T, R> m_Decorated;

@@ -1,17 +1,10 @@
 using System;
 
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
-using torneTec.Common.Foundation.BasicDataStructureInterfaces.Property;
 using torneTec.Common.Foundation.BasicDataStructures.Transaction;
 using torneTec.Common.Foundation.BasicDataStructures.Property;
 using torneTec.Common.Foundation.BasicDataStructures.Function;
 using torneTec.Common.Foundation.FundamentalTypes;
-using torneTec.Common.Foundation.BasicDataStructures.Pointer;
-using torneTec.Common.Foundation.Tools.ExceptionHandling.Throw;
-using torneTec.Common.Foundation.Tools.ConvertAssert;
-using torneTec.Definitions.Variables.DataTypeDefinitions;
-using torneTec.Definitions.Variables;
-using torneTec.Common.Foundation.BasicDataStructures.Warnings;
 using System.Runtime.InteropServices;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.Property

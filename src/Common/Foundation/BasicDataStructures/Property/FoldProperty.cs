@@ -4,10 +4,8 @@ using System.Collections;
 
 
 
-using torneTec.Common.Foundation.BasicDataStructures.Collections;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using torneTec.Common.Foundation.BasicDataStructures.Property;
-using torneTec.Common.Foundation.BasicDataStructures.String;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.FundamentalTypes;
 

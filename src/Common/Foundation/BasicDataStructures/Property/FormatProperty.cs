@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using torneTec.Common.Foundation.BasicDataStructures.Collections;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using torneTec.Common.Foundation.BasicDataStructures.Property;
-using torneTec.Common.Foundation.BasicDataStructures.String;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.FundamentalTypes;
 
@@ -38,6 +36,15 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
       m_FormatString=formatString;
       m_Properties = new List<IProperty<T, M>>();
       SetGetterFunction(new Functor<T, R>(this.Apply));
+    }
+
+    /// <summary>
+    /// Appends p as the next format argument; its changes are reported as changes of this property.
+    /// </summary>
+    public void AddProperty(IProperty<T, M> p)
+    {
+      m_Properties.Add(p);
+      p.Changed += PropertyEventHandler;
     }
 
     private void PropertyEventHandler(object prop, PropertyChangedEventArgs<T, M> e)

@@ -40,8 +40,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
          // Subscription to the component property is deferred to ChangedWrapper. The handler is
          // attached only when ConnectFunctor runs and detached by UnConnectFunctor. Both assume
          // m_Property is non-null at that time.
-         ChangedWrapper.ConnectFunctor = (VoidFunctor<object>)delegate(object sender) { this.m_Property.Changed += new EventHandler<PropertyChangedEventArgs<M, R>>(RaiseEvent); };
-         ChangedWrapper.UnConnectFunctor = (VoidFunctor<object>)delegate(object sender) { this.m_Property.Changed -= new EventHandler<PropertyChangedEventArgs<M, R>>(RaiseEvent); };
+         ChangedWrapper.ConnectFunctor = (VoidFunctor<object>)delegate(object sender) { this.m_Property.Changed += new VoidFunctor<object, PropertyChangedEventArgs<M, R>>(RaiseEvent); };
+         ChangedWrapper.UnConnectFunctor = (VoidFunctor<object>)delegate(object sender) { this.m_Property.Changed -= new VoidFunctor<object, PropertyChangedEventArgs<M, R>>(RaiseEvent); };
 
          IndividualAdditionalInformationFunction = new SimpleFunction<Pair<T, string>, object>(this.GetStandardIndividualAdditionalInformation);
          IndividualAdditionalInformationSetterFunction = new SimpleFunction<Pair<Pair<T, string>, object>, bool>(this.SetStandardIndividualAdditionalInformation);
@@ -465,8 +465,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
             // step having run first.
             var innerFunctor = (VoidFunctor<object, PropertyChangedEventArgs<T, M>>)GetInnerEventHandler();
             var outerFunctor = (VoidFunctor<object, PropertyChangedEventArgs<M, R>>)GetOuterEventHandler();
-            if (m_InnerProperty != null) m_InnerProperty.Changed += innerEventHandler.Apply;
-            if (m_OuterProperty != null) m_OuterProperty.Changed += outerEventHandler.Apply;
+            if (m_InnerProperty != null) m_InnerProperty.Changed += innerEventHandler;
+            if (m_OuterProperty != null) m_OuterProperty.Changed += outerEventHandler;
          };
          ChangedWrapper.UnConnectFunctor = (VoidFunctor<object>)delegate(object o)
          {
@@ -474,8 +474,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
             // handler would not match, and the -= would remove nothing.
             var innerFunctor = (VoidFunctor<object, PropertyChangedEventArgs<T, M>>)GetInnerEventHandler();
             var outerFunctor = (VoidFunctor<object, PropertyChangedEventArgs<M, R>>)GetOuterEventHandler();
-            if (m_InnerProperty != null) m_InnerProperty.Changed -= innerFunctor.Apply;
-            if (m_OuterProperty != null) m_OuterProperty.Changed -= outerFunctor.Apply;
+            if (m_InnerProperty != null) m_InnerProperty.Changed -= innerFunctor;
+            if (m_OuterProperty != null) m_OuterProperty.Changed -= outerFunctor;
          };
       }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
+using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.FundamentalTypes;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.Property
@@ -61,6 +62,25 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
     public IProperty<T, M> BaseProperty
     {
       get { return m_BaseProperty; }
+      private set
+      {
+        // Same pattern as InheritSeqProperty.BaseProperty: unhook from the old property first.
+        if (m_BaseProperty != null)
+        {
+          m_BaseProperty.Changed -= propertyEventHandler;
+          propertyEventHandler = null;
+        }
+        DisposableBase.ReplaceAndReferenceCount(ref m_BaseProperty, value);
+        if (m_BaseProperty != null)
+        {
+          m_BasePropertyFunction = m_BaseProperty.GetterFunction;
+          propertyEventHandler =
+            EventHandlerHelper.Create<Object, PropertyChangedEventArgs<T, M>, InheritProperty<T, M, R>>(PropertyEventHandler, this);
+          m_BaseProperty.Changed += propertyEventHandler;
+        }
+        else
+          m_BasePropertyFunction = null;
+      }
     }
 
     public Functor<T, M, bool> IsValidFunctor
@@ -85,6 +105,21 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
     public IForest<T> Forest
     {
       get { return m_Forest; }
+      private set
+      {
+        if (m_Forest != null)
+        {
+          m_Forest.Changed -= forestEventHandler;
+          forestEventHandler = null;
+        }
+        DisposableBase.ReplaceAndReferenceCount(ref m_Forest, value);
+        if (m_Forest != null)
+        {
+          forestEventHandler =
+            EventHandlerHelper.Create<IForest<T>, ForestChangedEventArgs<T>, InheritProperty<T, M, R>>(ForestEventHandler, this);
+          m_Forest.Changed += forestEventHandler;
+        }
+      }
     }
 
     public Functor<T, M, R> NewValueFunctor

@@ -61,7 +61,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
                 return;
             // The key is copied into its own linked list, so a lazy or reused enumerable from the
             // caller cannot change the key after it is stored.
-            LinkedList<T> lTList = LinkedList<T>.Create(t);
+            Containers.LinkedList<T> lTList = Containers.LinkedList<T>.Create(t);
 
             lock (m_FinalCache)
             {
@@ -132,6 +132,24 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
         public ISeqForest<T> Forest
         {
             get { return m_Forest; }
+            private set
+            {
+                // Same pattern as BaseProperty: unhook from the old forest before replacing it.
+                if (m_Forest != null)
+                {
+                    m_Forest.Changed -= forestEventHandler;
+                    forestEventHandler = null;
+                }
+
+                DisposableBase.ReplaceAndReferenceCount(ref m_Forest, value);
+
+                if (m_Forest != null)
+                {
+                    forestEventHandler =
+                        EventHandlerHelper.Create<ISeqForest<T>, SeqForestChangedEventArgs<T>, InheritSeqProperty<T, M, R>>(ForestEventHandler, this);
+                    m_Forest.Changed += forestEventHandler;
+                }
+            }
         }
 
         /// <summary>
@@ -339,7 +357,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
 
             // The sequence for a child is built by putting the child in front of t. For example, t
             // = [b, a] with child c gives [c, b, a].
-            var l = LinkedList<T>.Create(t);
+            var l = Containers.LinkedList<T>.Create(t);
 
             foreach (T tChild in Forest.Children(t))
             {

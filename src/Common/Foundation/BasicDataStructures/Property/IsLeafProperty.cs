@@ -23,6 +23,17 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
         public IForest<T> Forest
         {
             get { return m_Forest; }
+            private set
+            {
+                lock (lockObject)
+                {
+                    if (m_Forest != null)
+                        m_Forest.Changed -= ForestEventHandler;
+                    ReplaceAndReferenceCount(ref m_Forest, value);
+                    if (m_Forest != null)
+                        m_Forest.Changed += ForestEventHandler;
+                }
+            }
         }
 
         /// <summary>

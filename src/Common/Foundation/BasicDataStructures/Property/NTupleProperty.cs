@@ -35,6 +35,24 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
         }
 
         /// <summary>
+        /// Appends the given properties (null entries are skipped); while connected they are
+        /// subscribed at once.
+        /// </summary>
+        public void AddProperties(IEnumerable<IProperty<T, M>> eN)
+        {
+            if (eN == null)
+                return;
+            foreach (var p in eN)
+            {
+                if (p == null)
+                    continue;
+                m_Properties.Add(p);
+                if (ChangedWrapper.HasEventHandlers)
+                    p.Changed += PropertyEventHandler;
+            }
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="NTupleProperty&lt;T,M,R&gt;"/> class.
         /// </summary>
         public NTupleProperty()

@@ -6,15 +6,12 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Reflection;
 
-using torneTec.Common.Foundation.Extensions.SystemExtensions;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.FundamentalTypes;
-using torneTec.Common.Foundation.BasicDataStructures.Sequence;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using torneTec.Common.Foundation.BasicDataStructures.Function;
 using torneTec.Common.Foundation.BasicDataStructures.Property;
-using torneTec.Common.Foundation.BasicDataStructures.TernaryTypes;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.Property
 {

@@ -25,7 +25,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
             RaiseEvent(null);
         }
 
-        public IReadSet<T> Set {get{return m_Set;}}
+        public IReadSet<T> Set
+        {
+            get{return m_Set;}
+            private set
+            {
+                if(m_Set != null)
+                    m_Set.Changed -= SetChangedEventHandler;
+                ReplaceAndReferenceCount(ref m_Set, value);
+                if(m_Set != null)
+                    m_Set.Changed += SetChangedEventHandler;
+            }
+        }
         public R InSetValue
         {
             get{return m_InSetValue;}
@@ -47,8 +58,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
 
         public SetBasedProperty(IReadSet<T> set, R inSetValue, R notInSetValue)
         {
-            // Set has only a getter here, so this assignment is not available through the declared
-            // API.
+            // Set has only a private setter, so the set is given here once.
             Set = set;
             InSetValue = inSetValue;
             NotInSetValue = notInSetValue;

@@ -114,6 +114,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
             ChangedWrapper.UnConnectFunctor = delegate(object a) { prop.Changed -= ChangedImplementation; };
         }
 
+        /// <summary>
+        /// Forwards a change of the property the functions were taken from as a change of this one.
+        /// </summary>
+        private void ChangedImplementation(object sender, PropertyChangedEventArgs<T, R> eA)
+        {
+            RaiseEvent(eA);
+        }
+
         public void SetAdditionalInformationFunctors(IAdditionalInformation addInfos)
         {
             SetAdditionalInformationFunctor = new Functor<string, object, bool>(addInfos.SetAdditionalInformation);

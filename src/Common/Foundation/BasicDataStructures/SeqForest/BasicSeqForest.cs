@@ -78,8 +78,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SeqForest
 		}
 		
 		/// <summary>
-		/// ChangedWrapper is never assigned here, so subscribing fails with a null reference unless
-		/// a derived type or caller sets it first.
+		/// ChangedWrapper is never assigned here; the struct sets itself up on the first
+		/// subscription.
 		/// </summary>
 		public virtual event VoidFunctor<ISeqForest<T>, SeqForestChangedEventArgs<T>> Changed
 		{

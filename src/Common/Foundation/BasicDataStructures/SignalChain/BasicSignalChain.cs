@@ -82,6 +82,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
         #endregion Information inquiry
 
         #region Event tools
+        public virtual event VoidFunctor<ISignalChain<T>, SignalChainChangedEventArgs<T>> Changed
+        {
+            add
+            {
+                this.ChangedWrapper.Event += value;
+            }
+            remove
+            {
+                this.ChangedWrapper.Event -= value;
+            }
+        }
+
         public virtual void RaiseEvent(SignalChainChangedEventArgs<T> e)
         { this.ChangedWrapper.RaiseEvent(this, e); }
 

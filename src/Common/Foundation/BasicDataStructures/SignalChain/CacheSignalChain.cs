@@ -276,6 +276,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
 			RaiseEvent(eA);
 		}
 
+		public virtual event VoidFunctor<ISignalChain<T>, SignalChainChangedEventArgs<T>> Changed
+		{
+			add
+			{
+				ChangedWrapper.Event += value;
+			}
+			remove
+			{
+				ChangedWrapper.Event -= value;
+			}
+		}
+
 		public virtual void RaiseEvent(SignalChainChangedEventArgs<T> eA)
 		{
 			// Listeners always see this cache as the sender, never the wrapped chain.

@@ -151,6 +151,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
 
 		public EventWrapper<ISignalChain<T>, SignalChainChangedEventArgs<T>> ChangedWrapper;
 		
+		public virtual event VoidFunctor<ISignalChain<T>, SignalChainChangedEventArgs<T>> Changed
+		{
+			add
+			{
+				ChangedWrapper.Event += value;
+			}
+			remove
+			{
+				ChangedWrapper.Event -= value;
+			}
+		}
+
 		public virtual void RaiseEvent(SignalChainChangedEventArgs<T> eA)
 		{
 			ChangedWrapper.RaiseEvent(this, eA);

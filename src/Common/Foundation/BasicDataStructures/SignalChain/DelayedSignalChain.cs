@@ -198,8 +198,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
       m_SignalChain = sC;
       // The wrapper subscribes to the inner chain only while someone listens to it, so an unused
       // wrapper holds no handler on the inner chain.
-      m_Changed.ConnectFunctor = (object o) => { if (m_SignalChain != null) m_SignalChain.ChangedWrapper.ConnectEventHandler(this.RaiseEvent); };
-      m_Changed.UnConnectFunctor = (object o) => { if (m_SignalChain != null) m_SignalChain.ChangedWrapper.UnConnectEventHandler(this.RaiseEvent); };
+      m_Changed.ConnectFunctor = (object o) => { if (m_SignalChain != null) m_SignalChain.Changed += this.RaiseEvent; };
+      m_Changed.UnConnectFunctor = (object o) => { if (m_SignalChain != null) m_SignalChain.Changed -= this.RaiseEvent; };
     }
 
     /// <summary>
@@ -329,6 +329,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
       {
         WaitCallDelay();
         return (PrepareFunction(m_SignalChain.PinDirectionFunction)); 
+      }
+    }
+
+    public virtual event VoidFunctor<ISignalChain<T>, SignalChainChangedEventArgs<T>> Changed
+    {
+      add
+      {
+        m_Changed.Event += value;
+      }
+      remove
+      {
+        m_Changed.Event -= value;
       }
     }
 

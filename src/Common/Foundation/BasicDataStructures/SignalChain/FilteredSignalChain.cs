@@ -55,11 +55,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
       // null arguments, so listeners must re-read the whole chain.
       VoidFunctor<object, PropertyChangedEventArgs<T, bool>> pEH = (object sender, PropertyChangedEventArgs<T, bool> eA) => { sC.RaiseEvent(null); };
       
-      // set the event handlers, when events ChangedWrapper.Connect()
-      // and ChangedWrapper.UnConnect() ar called:
+      // set the event handlers, when ChangedWrapper connects
+      // and unconnects:
       sC.ChangedWrapper.SetConnectFunctors(
-        (object e) => { baseSignalChain.ChangedWrapper.ConnectEventHandler(sCEH); pinsFilter.SubjectChangedWrapper.TryConnectEventHandler(pEH); },
-        (object e) => { baseSignalChain.ChangedWrapper.UnConnectEventHandler(sCEH); pinsFilter.SubjectChangedWrapper.TryUnConnectEventHandler(pEH); }
+        (object e) => { baseSignalChain.Changed += sCEH; pinsFilter.Changed += pEH; },
+        (object e) => { baseSignalChain.Changed -= sCEH; pinsFilter.Changed -= pEH; }
       );
       // Handlers are attached only when the first listener connects, so the base chain and the
       // property do not keep this chain alive while nobody listens.

@@ -5,10 +5,7 @@ using System.Runtime.InteropServices;
 
 using torneTec.Common.Foundation.BasicDataStructures.Enumerable;
 using torneTec.Common.Foundation.BasicDataStructures.Forest;
-using torneTec.Common.Foundation.BasicDataStructures.Graph;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
-using torneTec.Common.Foundation.BasicDataStructures.PaternHelpers;
-using torneTec.Common.Foundation.BasicDataStructures.Path;
 using torneTec.Common.Foundation.BasicDataStructures.Property;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
@@ -52,6 +49,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
         public virtual IForest<T> LeftPinForest
         {
             get { return m_LeftPinForest; }
+            set { SetForest(ref m_LeftPinForest, value, LeftPinForestEventHandler); }
         }
 
         /// <summary>
@@ -68,16 +66,19 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
         public virtual IForest<T> RightPinForest
         {
             get { return m_RightPinForest; }
+            set { SetForest(ref m_RightPinForest, value, RightPinForestEventHandler); }
         }
 
         public IForest<T> ConnectionsOfPinForest
         {
             get { return m_ConnectionsOfPinForest; }
+            set { SetForest(ref m_ConnectionsOfPinForest, value, ConnectionsOfPinForestEventHandler); }
         }
 
         public IForest<T> PinsOfConnectionForest
         {
             get { return m_PinsOfConnectionForest; }
+            set { SetForest(ref m_PinsOfConnectionForest, value, PinsOfConnectionForestEventHandler); }
         }
 
         public IProperty<T, IPinDirection> PinDirectionProperty
@@ -293,6 +294,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
             foreach (T currentT in eN)
             {
                 yield return PinsOfConnection(currentT);
+            }
+        }
+
+        public virtual event VoidFunctor<ISignalChain<T>, SignalChainChangedEventArgs<T>> Changed
+        {
+            add
+            {
+                m_Changed.Event += value;
+            }
+            remove
+            {
+                m_Changed.Event -= value;
             }
         }
 

@@ -386,12 +386,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
       this.m_SupportedArguments.Add( arg );
     }
 
-    public void AddAttribute<T>( string name, string? shortDescription, string? longDescription )
+    public void AddAttribute<T>( string name, string? shortDescription, string? longDescription = null )
     {
       AddAttribute1( typeof( T ), name, shortDescription, longDescription );
     }
 
-    public void AddAttribute1( Type type, String name, String? shortDescription, String? longDescription )
+    public void AddAttribute1( Type type, String name, String? shortDescription, String? longDescription = null )
     {
       Argument arg = Argument.Create( type, name, shortDescription, longDescription );
       // An attribute only: still IsAttribute from the constructor default, so it is written as
@@ -400,12 +400,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
       this.m_SupportedArguments.Add( arg );
     }
 
-    public void AddRole<T>( String name, String? shortDescription, String? longDescription )
+    public void AddRole<T>( String name, String? shortDescription, String? longDescription = null )
     {
       AddRole1( typeof( T ), name, shortDescription, longDescription );
     }
 
-    public void AddRole1( Type type, String name, String? shortDescription, String? longDescription )
+    public void AddRole1( Type type, String name, String? shortDescription, String? longDescription = null )
     {
       Argument arg = Argument.Create( type, name, shortDescription, longDescription );
       // A role only: IsRole stays true from the default, so it is written as "Role".
@@ -414,12 +414,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
     }
 
 
-    public void AddMultiRole<T>( String name, String? shortDescription, String? longDescription )
+    public void AddMultiRole<T>( String name, String? shortDescription, String? longDescription = null )
     {
       AddMultiRole1( typeof( T ), name, shortDescription, longDescription );
     }
 
-    public void AddMultiRole1( Type type, String name, String? shortDescription, String? longDescription )
+    public void AddMultiRole1( Type type, String name, String? shortDescription, String? longDescription = null )
     {
       Argument arg = Argument.Create( type, name, shortDescription, longDescription );
       arg.IsAttribute = false;
@@ -427,34 +427,34 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
       this.m_SupportedArguments.Add( arg );
     }
 
-    public void AddArgument<T>( String name, String? shortDescription, String? longDescription )
+    public void AddArgument<T>( String name, String? shortDescription, String? longDescription = null )
     {
       AddArgument1( typeof( T ), name, shortDescription, longDescription );
     }
 
-    public void AddArgument1( Type type, String name, String? shortDescription, String? longDescription )
+    public void AddArgument1( Type type, String name, String? shortDescription, String? longDescription = null )
     {
       this.m_SupportedArguments.Add( Argument.Create( type, name, shortDescription, longDescription ) );
     }
 
-    public void AddMultiArgument<T>( String name, String? shortDescription, String? longDescription )
+    public void AddMultiArgument<T>( String name, String? shortDescription, String? longDescription = null )
     {
       AddMultiArgument1( typeof( T ), name, shortDescription, longDescription );
     }
 
-    public void AddMultiArgument1( Type type, String name, String? shortDescription, String? longDescription )
+    public void AddMultiArgument1( Type type, String name, String? shortDescription, String? longDescription = null )
     {
       Argument arg = Argument.Create( type, name, shortDescription, longDescription );
       arg.IsMulti = true;
       this.m_SupportedArguments.Add( arg );
     }
 
-    public void AddPositionalArgument<T>( String? shortDescription, String? longDescription )
+    public void AddPositionalArgument<T>( String? shortDescription, String? longDescription = null )
     {
       AddPositionalArgument1( typeof( T ), shortDescription, longDescription );
     }
 
-    public void AddPositionalArgument1( Type type, String? shortDescription, String? longDescription )
+    public void AddPositionalArgument1( Type type, String? shortDescription, String? longDescription = null )
     {
       // Positional arguments have no name, so the writer omits the Name attribute for them.
       Argument arg = Argument.Create( type, null, shortDescription, longDescription );
@@ -462,12 +462,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
       this.m_SupportedArguments.Add( arg );
     }
 
-    public void SetReturn<T>( String? shortDescription, String? longDescription )
+    public void SetReturn<T>( String? shortDescription, String? longDescription = null )
     {
       SetReturn1( typeof( T ), shortDescription, longDescription );
     }
 
-    public void SetReturn1( Type type, String? shortDescription, String? longDescription )
+    public void SetReturn1( Type type, String? shortDescription, String? longDescription = null )
     {
       Argument ret = new Argument( "Return" );
       ret.Type = type;

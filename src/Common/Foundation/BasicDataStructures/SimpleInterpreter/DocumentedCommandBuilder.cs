@@ -270,7 +270,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
             }
 
             // If the name never occurred, the result is an empty sequence rather than null.
-            return context => ContextGetValue<IEnumerable<T>>(context, name, Enumerable.Empty<T>());
+            return context => ContextGetValue<IEnumerable<T>>(context, name, System.Linq.Enumerable.Empty<T>());
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using InterfaceBases = torneTec.Common.Foundation.BasicDataStructures.Bases.InterfaceBases;
 using Interfaces = torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using Collections = torneTec.Common.Foundation.BasicDataStructures.Containers;
 using System.Xml;

@@ -14,7 +14,6 @@ using torneTec.Common.Foundation.BasicDataStructures.Function;
 using torneTec.Common.Foundation.BasicDataStructures.Steerer;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.FundamentalTypes;
-using torneTec.Common.Foundation.BasicDataStructures.Steerer.WriterInterpreter;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
 {
@@ -2570,7 +2569,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
             m_ScopeStack = null;
         }
 
-        public bool GetBoolAttribute(System.Xml.XmlNode node, string attrName, bool defaultValue)
+        public bool GetBoolAttribute(System.Xml.XmlNode node, string attrName, bool defaultValue = false)
         {
             if (node == null || node.Attributes == null)
             {
@@ -2728,7 +2727,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                     new System.Globalization.CultureInfo("en-US").NumberFormat, out v);
         }
 
-        public string GetStringAttribute(System.Xml.XmlNode node, string attrName, string defaultValue)
+        public string GetStringAttribute(System.Xml.XmlNode node, string attrName, string defaultValue = null)
         {
             string s;
             if (HasAttribute(node, attrName, out s))

@@ -8,7 +8,6 @@ using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter;
 
 using System.Text;
-using torneTec.Common.Foundation.BasicDataStructureInterfaces.Steerer;
 using torneTec.Common.Foundation.FundamentalTypes;
 using System.Collections;
 using Command=torneTec.Common.Foundation.FundamentalTypes.NTuple<object>;

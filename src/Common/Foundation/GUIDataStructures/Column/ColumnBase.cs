@@ -428,6 +428,12 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column
 
         public EventWrapper<Object, ColumnChangedEventArgs<T>> ChangedWrapper;
 
+        public event VoidFunctor<Object, ColumnChangedEventArgs<T>> Changed
+        {
+            add { ChangedWrapper.Event += value; }
+            remove { ChangedWrapper.Event -= value; }
+        }
+
         public void RaiseEvent(ColumnChangedEventArgs<T> eA)
         {
             ChangedWrapper.RaiseEvent(this, eA);

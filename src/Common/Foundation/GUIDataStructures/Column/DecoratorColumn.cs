@@ -17,6 +17,14 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column {
     ITransaction {
     IColumn<T> decorated;
     public EventWrapper<object, ColumnChangedEventArgs<T>> ChangedWrapper = new EventWrapper<object, ColumnChangedEventArgs<T>>();
+    public event VoidFunctor<object, ColumnChangedEventArgs<T>> Changed {
+      add {
+        ChangedWrapper.Event += value;
+      }
+      remove {
+        ChangedWrapper.Event -= value;
+      }
+    }
     /// <summary>
     /// Adapter with the event-handler signature; it discards the inner sender so listeners see this
     /// decorator as the source instead of the inner column.

@@ -6,7 +6,6 @@ using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.FundamentalTypes;
 using torneTec.Common.Foundation.GUIInterfaces;
-using torneTec.Common.Foundation.GUIDataStructures.Appearance;
 using torneTec.Common.Foundation.BasicDataStructures.Transaction;
 
 using System.Windows.Forms;
@@ -44,7 +43,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column
     /// <summary>
     /// A wrapper for handling changed events.
     /// </summary>
-    public EventWrapper<object, ColumnChangedEventArgs<T>> ChangedWrapper = null;
+    public EventWrapper<object, ColumnChangedEventArgs<T>> ChangedWrapper;
 
     #endregion
 
@@ -550,6 +549,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column
       {
         return AdditionalInformation("Caption") as string;
       }
+      set
+      {
+        SetAdditionalInformation("Caption", value);
+      }
     }
 
     /// <summary>
@@ -562,6 +565,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column
       {
         // A missing or unusable Width entry gives DefaultWidth, e.g. 200.
         return FromAdditionalInformation("Width", DefaultWidth);
+      }
+      set
+      {
+        SetAdditionalInformation("Width", value);
       }
     }
 

@@ -22,8 +22,8 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
             // absent, so they fall back to 150 x 12.
             return ControlSelectorHelper.GetDefaultControlSelectorFunctorArgs(new ExtendedDictionary<string, object>
                 {
-                    { "ChangedFunctor", changedFunctor},
-                    { "PreferredSizeForStringType", new System.Drawing.SizeF(50,15) }
+                    ["ChangedFunctor"] = changedFunctor,
+                    ["PreferredSizeForStringType"] = new System.Drawing.SizeF(50,15)
                 });
         }
 

@@ -110,7 +110,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
             foreach (var item in values)
             {
                 var obj1 = item;
-                var item1 = new Menus.GeneralMenuItem(item.ToString(), _dynamicEnv);
+                var item1 = new Menus.GeneralMenuItem(item.ToString(), null, _dynamicEnv);
                 item1.Click += new System.EventHandler((a, b) =>
                     {
                         visualizationModifierSettings.SetterFunction.Apply(new Pair<string, object>(visualizationModifierName, obj1));

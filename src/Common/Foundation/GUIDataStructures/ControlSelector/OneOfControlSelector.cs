@@ -272,7 +272,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
                     var obj1 = curr;
                     // The menu shows ToString of the raw value, not the localized text used in the
                     // drop-down.
-                    var item1 = new Menus.GeneralMenuItem(curr.ToString(), m_DynamicEnv);
+                    var item1 = new Menus.GeneralMenuItem(curr.ToString(), null, m_DynamicEnv);
 
                     // Each entry captures its own value in obj1, so a click sets exactly that
                     // value.

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.GUIInterfaces;
 using torneTec.Common.Foundation.FundamentalTypes;
-using torneTec.Common.Foundation.Utilities;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 
 namespace torneTec.Common.Foundation.GUIDataStructures.DialogSpecification

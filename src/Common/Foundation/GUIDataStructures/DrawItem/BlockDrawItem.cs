@@ -15,7 +15,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
   /// </summary>
   /// <typeparam name="T"></typeparam>
   [ComVisible(false)]
-  public class BlockDrawItem<T>
+  public abstract class BlockDrawItem<T>
     : DrawItemBase <T>
   {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.FundamentalTypes;
-using torneTec.Common.Foundation.BasicDataStructures.Comparers;
 using torneTec.Common.Foundation.GUIInterfaces;
 
 namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem {

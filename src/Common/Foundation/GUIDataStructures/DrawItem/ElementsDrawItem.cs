@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
-using torneTec.Common.Foundation.BasicDataStructures.Comparers;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.GUIInterfaces;
 

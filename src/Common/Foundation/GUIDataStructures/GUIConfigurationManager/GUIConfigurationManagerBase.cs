@@ -1,7 +1,6 @@
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
-using torneTec.Common.Foundation.BasicDataStructures.Database;
 using torneTec.Common.Foundation.BasicDataStructures.Enumerable;
 using torneTec.Common.Foundation.BasicDataStructures.ITypeImpl;
 using torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter;

@@ -9,11 +9,14 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUIForest {
   public class ControlForest<T> : IForest<T> {
     private IEnumerable<T> m_TopNodes;
     public EventWrapper<IForest<T>,ForestChangedEventArgs<T>> ChangedWrapper;
+    public ControlForest() : this((IEnumerable<T>) null) {
+    }
     public ControlForest(IEnumerable<T> topNodes) {
-      this.TopNodes = topNodes;
       this.ChangedWrapper/*automatically initialized*/ = new EventWrapper<IForest<T>,ForestChangedEventArgs<T>>();
+      this.TopNodes = topNodes;
     }
     public ControlForest(T ctrl) {
+      this.ChangedWrapper = new EventWrapper<IForest<T>,ForestChangedEventArgs<T>>();
       List<T> topNodes = new List<T> ();
       topNodes.Add(ctrl);
       this.TopNodes = topNodes;
@@ -62,6 +65,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUIForest {
         yield return this.IsLeaf(n);
       }
 
+    }
+    public event VoidFunctor<IForest<T>,ForestChangedEventArgs<T>> Changed {
+      add { this.ChangedWrapper.Event += value; }
+      remove { this.ChangedWrapper.Event -= value; }
     }
     public void RaiseEvent(ForestChangedEventArgs<T> eA) {
       this.ChangedWrapper.RaiseEvent(this, eA);

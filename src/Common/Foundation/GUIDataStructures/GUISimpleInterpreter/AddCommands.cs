@@ -9,14 +9,10 @@ using System.Xml;
 using System.Drawing;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures;
-using torneTec.Common.Foundation.BasicDataStructures.AccessOperations;
-using torneTec.Common.Foundation.BasicDataStructures.Conditions;
 using torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter;
 using torneTec.Common.Foundation.BasicDataStructures.Visitor;
 using torneTec.Common.Foundation.GUIDataStructures.Controls;
-using torneTec.Common.Foundation.GUIDataStructures.DataStructures.HierarchyPropertyColumn;
 using torneTec.Common.Foundation.GUIDataStructures.Misc;
-using torneTec.Common.Foundation.GUIDataStructures.Styles;
 using torneTec.Common.Foundation.GUIInterfaces;
 
 namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter

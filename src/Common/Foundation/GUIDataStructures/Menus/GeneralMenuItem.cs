@@ -9,6 +9,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Menus
     using System.Text;
     using System.Windows.Forms;
 
+    using JetBrains.Annotations;
     using torneTec.Common.Foundation.BasicDataStructureInterfaces;
     using torneTec.Common.Foundation.BasicDataStructures.Containers;
     using torneTec.Common.Foundation.BasicDataStructures.Enumerable;
@@ -624,7 +625,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Menus
                         {
                             // Threaded execution is chosen per click from localization, so the
                             // same item can switch modes without being rebuilt.
-                            ProcessHelper.RunWithRespondingApplication(() => { value.Invoke(sender, e); });
+                            Misc.ProcessHelper.RunWithRespondingApplication(() => { value.Invoke(sender, e); });
                         }
                         else
                         {

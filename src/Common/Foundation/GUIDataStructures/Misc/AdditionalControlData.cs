@@ -932,6 +932,11 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Misc
     /// <summary>
     /// "this" always resolves to the control itself, ahead of any stored value with that name.
     /// </summary>
+    static public IFunction<string, Object> GetAdditionalDataAsFunction (Control ctrl)
+    {
+      return GetAdditionalDataAsFunction (ctrl, null);
+    }
+
     static public IFunction<string, Object> GetAdditionalDataAsFunction (Control ctrl, IReadSet<string> preSet)
     {
       return GetAdditionalDataAsFunction (ctrl, preSet, false);
@@ -962,6 +967,11 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Misc
             return preSet;
           };
       return ret;
+    }
+
+    static public IProperty<String, Object> GetAdditionalDataAsProperty (Control ctrl)
+    {
+      return GetAdditionalDataAsProperty (ctrl, null);
     }
 
     static public IProperty<String, Object> GetAdditionalDataAsProperty (Control ctrl, IReadSet<String> preSet)

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
-using torneTec.Common.Foundation.BasicDataStructures.Collections;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.GUIInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;

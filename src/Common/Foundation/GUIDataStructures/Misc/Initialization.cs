@@ -1,6 +1,5 @@
 namespace torneTec.Common.Foundation.GUIDataStructures.Misc {
   using System.Runtime.InteropServices;
-  using torneTec.Common.Foundation.GUIDataStructures.Observation;
   using CopyPasteHelper = torneTec.Common.Foundation.GUIDataStructures.CopyPasteHelper.CopyPasteHelper;
 
   [ComVisible(false)]

@@ -4,7 +4,6 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
     using System.Drawing;
     using System.Linq;
 
-    using torneTec.Common.Diagnostics;
     using torneTec.Common.Foundation.BasicDataStructureInterfaces;
     using torneTec.Common.Foundation.BasicDataStructures;
     using torneTec.Common.Foundation.BasicDataStructures.Misc;

@@ -241,7 +241,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
                 }
 
-                return (sender, eA) =>
+                return (VoidFunctor<object, ViewControllerEventArgs>)((sender, eA) =>
                 {
                     DragEventArgs dEA = eA.OriginalEventArgs as DragEventArgs;
 
@@ -257,7 +257,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     {
                         effectFunctor(sender, eA);
                     }
-                };
+                });
             });
 
             return dC;
@@ -308,7 +308,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     {
                         T value;
                         value = default(T);
-                        dOD.HasDropOn(out value);
+                        dOD.HasDropOn(ref value);
                         fObj(value, rS);
                     };
                 }
@@ -421,7 +421,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
                 }
 
-                return (sender, eA) =>
+                return (VoidFunctor<object, ViewControllerEventArgs>)((sender, eA) =>
                 {
                     DragEventArgs dEA = eA.OriginalEventArgs as DragEventArgs;
 
@@ -441,7 +441,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
 
                     ApplyDropOnDescriptionFunctors<T>(dOD, sender, dEA.Data, new List<Functor<IDropOnDescription<T>, IReadSet<T>, bool>>(), dOoLs);
-                };
+                });
             });
             return dC;
         }
@@ -637,12 +637,12 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
             tObj = default(T);
             Bool3 dOileft = Bool3.Unknown;
             Bool3 dOileaf = Bool3.Unknown;
-            if (dOD.HasDropOn(out tObj, out dOileft, out dOileaf))
+            if (dOD.HasDropOn(ref tObj, ref dOileft, ref dOileaf))
             {
                 T grandparent;
                 grandparent = default(T);
                 IEnumerable<T> grandparentsLs = null;
-                if (dOD.HasAdditionalValue<IEnumerable<T>>("ParentsOfValue", out grandparentsLs))
+                if (dOD.HasAdditionalValue<IEnumerable<T>>("ParentsOfValue", ref grandparentsLs))
                 {
                     // Index 1 of "ParentsOfValue" is used as the grandparent. Index 0 is
                     // presumably the element's own parent chain start. A list with fewer than two
@@ -669,7 +669,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     // "FollowerValue". If that value is absent, whatever HasAdditionalValue leaves
                     // in the out parameter is used.
                     parent = grandparent;
-                    dOD.HasAdditionalValue<T>("FollowerValue", out follower);
+                    dOD.HasAdditionalValue<T>("FollowerValue", ref follower);
                 }
 
                 return true;
@@ -728,7 +728,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     {
                         T value;
                         value = default(T);
-                        dOD.HasDropOn(out value);
+                        dOD.HasDropOn(ref value);
                         return fObj(value, rS);
                     };
                 }
@@ -742,7 +742,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     {
                         T value;
                         value = default(T);
-                        dOD.HasDropOn(out value);
+                        dOD.HasDropOn(ref value);
                         return fObj(rS);
                     };
                 }
@@ -756,7 +756,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     {
                         T value;
                         value = default(T);
-                        dOD.HasDropOn(out value);
+                        dOD.HasDropOn(ref value);
                         return fObj(rS);
                     };
                 }
@@ -986,7 +986,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
                 }
 
-                return (sender, eA) =>
+                return (VoidFunctor<object, ViewControllerEventArgs>)((sender, eA) =>
                 {
                     DragEventArgs dEA = eA.OriginalEventArgs as DragEventArgs;
 
@@ -1034,7 +1034,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     {
                         dEA.Effect = ddE;
                     }
-                };
+                });
             });
             return dC;
         }
@@ -1213,7 +1213,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
 
                 // Finally, check for draw actions.
                 Action<IDropOnDescription<T>> transactionAction = null;
-                if (dOD.HasAdditionalValue("DrawDropOnDescriptionAction", out transactionAction) == true)
+                if (dOD.HasAdditionalValue("DrawDropOnDescriptionAction", ref transactionAction) == true)
                 {
                     transactionAction(dOD);
                 }
@@ -1317,7 +1317,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
             // the description. This lets an operation that turned a move into a copy report the
             // effect it actually applied.
             DragDropEffects updatedEffect = wantedEffect;
-            if (dropOnDescription.HasAdditionalValue("RelevantDragDropEffect", out updatedEffect))
+            if (dropOnDescription.HasAdditionalValue("RelevantDragDropEffect", ref updatedEffect))
             {
                 wantedEffect = updatedEffect;
             }
@@ -1385,7 +1385,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
             {
                 return (t) =>
                 {
-                    return new JoinEnumerables<T>(new T[] { t }, forest.Children(t));
+                    return new JoinEnumerables<T>(new IEnumerable<T>[] { new T[] { t }, forest.Children(t) });
                 };
             }
 
@@ -1538,7 +1538,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     setDrawOnDescriptionFunctor = _ => setDrawOnDescription;
                 }
 
-                return (sender, eA) =>
+                return (Functor<object, ViewControllerEventArgs, IDropOnDescription<T>>)((sender, eA) =>
                 {
                     // Create returns a copy, so the tags set below do not reach the view's own
                     // instance. If the query yields no description, rVal is null and no tags are
@@ -1605,7 +1605,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
 
                     return rVal;
-                };
+                });
             });
             return dC;
         }
@@ -1622,7 +1622,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
             dC.AddIndex("DragDrop", "IDrawDropOnDescriptionTarget");
             dC.SetFullCommandFunctor((sI, node) =>
             {
-                return (sender, eA) =>
+                return (VoidFunctor<object, ViewControllerEventArgs>)((sender, eA) =>
                 {
                     IDrawDropOnDescriptionTarget<T> drawDropOnDescriptionTarget = sender as IDrawDropOnDescriptionTarget<T>;
                     if (drawDropOnDescriptionTarget == null)
@@ -1631,7 +1631,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
 
                     drawDropOnDescriptionTarget.DrawDropOnDescription = null;
-                };
+                });
             });
             return dC;
         }
@@ -1665,7 +1665,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                         setterFunctor = ((dOD) =>
                         {
                             object dOO = null;
-                            dOD.HasAdditionalValue(name, out dOO);
+                            dOD.HasAdditionalValue(name, ref dOO);
                             var prop = sI.ConvertToIPropertyToBool<T>(node, dOO);
 
                             if (prop == null)
@@ -1719,7 +1719,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
                 }
 
-                return (dropOnDesc, rS) =>
+                return (VoidFunctor<IDropOnDescription<T>, IReadSet<T>>)((dropOnDesc, rS) =>
                 {
                     // A null element set, for foreign or unconvertible drag data, makes the drop a
                     // no-op.
@@ -1737,7 +1737,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
 
                     settable(setConverter(rS));
-                };
+                });
             });
             return dC;
         }
@@ -1753,12 +1753,12 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
             dC.SetFullCommandFunctor((sI, node) =>
             {
                 string name = null;
-                return (dOD) =>
+                return (Functor<IDropOnDescription<T>, object>)((dOD) =>
                 {
                     object obj = null;
-                    dOD.HasAdditionalValue(name, out obj);
+                    dOD.HasAdditionalValue(name, ref obj);
                     return obj;
-                };
+                });
             });
 
             return dC;
@@ -1833,7 +1833,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                         canSetFunctor = ((dOD) =>
                         {
                             object dOO = null;
-                            dOD.HasAdditionalValue(name, out dOO);
+                            dOD.HasAdditionalValue(name, ref dOO);
                             var prop = sI.ConvertToIPropertyToBool<T>(node, dOO);
 
                             if (prop == null)
@@ -1878,7 +1878,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
                 }
 
-                return (dropOnDesc, rS) =>
+                return (Functor<IDropOnDescription<T>, IReadSet<T>, bool>)((dropOnDesc, rS) =>
                 {
                     // A null element set refuses the drop, matching the no-op in the add-to-set
                     // action.
@@ -1894,7 +1894,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                     }
 
                     return canSettable(rS);
-                };
+                });
             });
             return dC;
         }

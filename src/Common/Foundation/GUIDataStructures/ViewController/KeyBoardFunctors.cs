@@ -10,7 +10,6 @@ using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures;
 using torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
-using torneTec.Common.Foundation.BasicDataStructures.FileSystem;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.FundamentalTypes;
 
@@ -120,7 +119,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ViewController
                         string[] description = LManager.Description(group).ToArray();
                         if (description.Count() == 4)
                         {
-                            IPairListMessaging hM = MessageHandlingFactory.GetMessageHandlingInstance(description[1]);
+                            IMessageHandling hM = MessageHandlingFactory.GetMessageHandlingInstance(description[1]);
                             if (hM != null)
                                 hM.Info(description[2], new Pair<string, object>(description[3], description[0]));
                         }

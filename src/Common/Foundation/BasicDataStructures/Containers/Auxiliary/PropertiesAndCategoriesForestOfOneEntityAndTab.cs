@@ -51,7 +51,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers.Auxiliary
                 ),
                 new Functor<IProperty<T, object>, Bool3, Boolean>(
                     (prop, b) => b.IsTrue
-                ));
+                ),
+                null);
 
             filterProperty = combined;
 

@@ -7,7 +7,7 @@ using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces.GenericIType;
 using torneTec.Common.Foundation.BasicDataStructures.Enumerable;
 using torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Internal.AdapterToNonGeneric;
-using static torneTec.Common.Foundation.BasicDataStructures.Misc.ArgValidator;
+using JetBrains.Annotations;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic
 {

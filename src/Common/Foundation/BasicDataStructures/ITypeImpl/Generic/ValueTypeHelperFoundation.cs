@@ -11,7 +11,7 @@ using torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Internal.
 using torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Internal.RestrictDecorator;
 using torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Internal.TransformatorDecorator;
 using torneTec.Common.Foundation.FundamentalTypes;
-using static torneTec.Common.Foundation.BasicDataStructures.Misc.ArgValidator;
+using JetBrains.Annotations;
 
 
 namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic

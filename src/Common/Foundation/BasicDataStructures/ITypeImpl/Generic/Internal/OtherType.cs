@@ -6,7 +6,6 @@ using torneTec.Common.Foundation.BasicDataStructureInterfaces.GenericIType;
 using torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Internal.Helper;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.FundamentalTypes;
-using static torneTec.Common.Foundation.BasicDataStructures.Misc.ArgValidator;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Internal
 {

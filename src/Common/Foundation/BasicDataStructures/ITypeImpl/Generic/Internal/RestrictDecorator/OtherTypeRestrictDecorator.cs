@@ -35,16 +35,16 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
     }
 
     /// <summary>
-    /// The cast assumes the decorated type also implements IGenericEventSource&lt;T&gt;; otherwise
+    /// The cast assumes the decorated type also implements IGenericEventSource&lt;object, TypeChangedEventArgs&lt;T&gt;&gt;; otherwise
     /// connecting throws InvalidCastException.
     /// </summary>
     private void Connect(object o)
     {
-      ((IGenericEventSource<T>)(decorated)).Changed += RaiseEvent;
+      ((IGenericEventSource<object, TypeChangedEventArgs<T>>)(decorated)).Changed += RaiseEvent;
     }
     private void Unconnect(object o)
     {
-      ((IGenericEventSource<T>)(decorated)).Changed -= RaiseEvent;
+      ((IGenericEventSource<object, TypeChangedEventArgs<T>>)(decorated)).Changed -= RaiseEvent;
     }
 
     public override IEnumerable<IType> SuperTypes(T obj)

@@ -1,0 +1,21 @@
+namespace torneTec.Common.Foundation.BasicDataStructures.Property
+{
+    public partial class AsyncCacheProperty<T, R>
+    {
+        /// <summary>
+        /// Connect functor: listens to the cached property while this one has listeners.
+        /// </summary>
+        private void avb(object o)
+        {
+            cachedProperty.Changed += PropertyEventHandler;
+        }
+
+        /// <summary>
+        /// Unconnect functor: stops listening to the cached property.
+        /// </summary>
+        private void avc(object o)
+        {
+            cachedProperty.Changed -= PropertyEventHandler;
+        }
+    }
+}
