@@ -21,5 +21,15 @@ namespace torneTec.SetupGen.Helpers
 
             return full;
         }
+
+        /// <summary>
+        /// Gives the MSI feature id of a package guid, "_" + 32 hex digits + 4-digit number, e.g.
+        /// "{bed944fe-b062-4370-8028-1029e9d5788c}" gives "_BED944FEB062437080281029E9D5788C1000".
+        /// The inverse of MsiFeature.FeatureIdToGuid for the first feature of a guid (number 1000).
+        /// </summary>
+        public static string ConvertGuidToFeatureId(string guid)
+        {
+            return "_" + new Guid(guid).ToString("N").ToUpperInvariant() + "1000";
+        }
     }
 }

@@ -196,7 +196,7 @@ namespace torneTec.SetupGen.Helpers.Arp
                 // A prefix match: for main key "ABC", the key "ABC1.2.0" gives patch version
                 // "1.2.0". The main key itself is excluded. Any other product whose key merely
                 // starts with the same text is also tried, and the catch below logs and skips it.
-                if (productKeyName.StartsWith(mainProductArpEntry.RegistryKeyName) && productKeyName != mainProductArpEntry.RegistryKeyName)
+                if (productKeyName.StartsWith(mainProductArpEntry.RegistryKeyName, StringComparison.OrdinalIgnoreCase) && !productKeyName.Equals(mainProductArpEntry.RegistryKeyName, StringComparison.OrdinalIgnoreCase))
                 {
                   string patchVersion = productKeyName.Substring(mainProductArpEntry.RegistryKeyName.Length);
                   ArpPatchEntry patch = new ArpPatchEntry(mainProductArpEntry.RegistryKeyName, patchVersion);

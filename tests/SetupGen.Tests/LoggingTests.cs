@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Linq;
+using LogManager = NLog.LogManager;
+using torneTec.SetupGen.Logging;
+using Xunit;
+
+namespace SetupGen.Tests
+{
+    public class LoggingTests
+    {
+        [Fact]
+        public void LoggerNonSingleton_WritesToConsoleTextFileAndXmlFile()
+        {
+            string dir = TestEnv.NewDir();
+            string file = Path.Combine(dir, "setup.log"), xml = Path.Combine(dir, "setup.xml");
+            TextWriter stdout = Console.Out;
+            var console = new StringWriter();
+            Console.SetOut(console);
+            try
+            {
+                var logger = new LoggerNonSingleton();
+                logger.Init(LoggerNonSingleton.Modes.All, file, "Setup", xml);
+                logger.LogInfoMessage(7, "copying files");
+                logger.LogDebugMessage("hidden below Info");
+                LogManager.Flush();
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+                TestEnv.ResetLogger();
+            }
+
+            Assert.Contains("Setup 7 copying files", console.ToString());
+            string line = File.ReadAllLines(file).Single();
+            Assert.Equal(new[] { "7", "Info", "copying files", "" }, line.Split('\t').Skip(1));
+            Assert.Contains("copying files", File.ReadAllText(xml));
+            Assert.DoesNotContain("hidden", File.ReadAllText(file) + File.ReadAllText(xml) + console);
+        }
+
+        [Fact]
+        public void LoggerNonSingleton_FileModeNeedsAFileName()
+        {
+            var logger = new LoggerNonSingleton();
+            Assert.Throws<ArgumentNullException>(() => logger.Init(LoggerNonSingleton.Modes.File, null, "Setup", null));
+            Assert.Throws<ArgumentException>(() => logger.Init(LoggerNonSingleton.Modes.XmlFile, null, "Setup", ""));
+        }
+
+        [Fact]
+        public void ArchiveLogger_WritesTabSeparatedEntriesAndArchivesLastWeeksFile()
+        {
+            string dir = TestEnv.NewDir();
+            string file = Path.Combine(dir, "history.log");
+            File.WriteAllText(file, "old entry" + Environment.NewLine);
+            DateTime lastWeek = DateTime.Now.AddDays(-8);
+            File.SetCreationTime(file, lastWeek);
+            File.SetLastWriteTime(file, lastWeek);
+
+            var logger = new ArchiveLogger(file, Path.Combine(dir, "history.{#}.log"), "History");
+            logger.LogInfoMessageWithCategory("patch installed", "Patch");
+            logger.LogInfoMessage("");
+            LogManager.Flush();
+            logger.Dispose();
+
+            string[] fields = File.ReadAllLines(file).Single().Split('\t');
+            Assert.Equal(new[] { "Patch", "INFO", "patch installed", "" }, fields.Skip(1));
+            string archive = Directory.GetFiles(dir, "history.*.log").Single();
+            Assert.Equal("old entry", File.ReadAllText(archive).Trim());
+            TestEnv.ResetLogger();
+        }
+
+        [Fact]
+        public void LogApplication_LogsTheAddInVersionsOfAPackageDb()
+        {
+            string dir = TestEnv.NewDir();
+            string packageDb = Path.Combine(dir, "PackageDB.xml"), log = Path.Combine(dir, "app.log");
+            File.WriteAllText(packageDb, "<PackageTree AddinAssemblyVersion=\"2.1.0.0\" AddinFileVersion=\"2.1.7.3\" />");
+            Logger.Instance.Init(Logger.Modes.File, log, "App");
+            try
+            {
+                LogApplication.LogPackageDbCreationVersions(packageDb, Logger.Instance);
+                LogManager.Flush();
+                Assert.Contains("PackageDB has been created with Add-in 2.1.0.0\tFile version: 2.1.7.3.", File.ReadAllText(log));
+                Assert.Throws<LoggingException>(() => LogApplication.LogPackageDbCreationVersions(Path.Combine(dir, "missing.xml"), Logger.Instance));
+            }
+            finally
+            {
+                TestEnv.ResetLogger();
+            }
+        }
+    }
+}
