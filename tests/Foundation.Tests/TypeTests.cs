@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Linq;
+using torneTec.Common.Foundation.BasicDataStructureInterfaces;
+using torneTec.Common.Foundation.BasicDataStructureInterfaces.GenericIType;
+using torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic;
+using torneTec.Common.Foundation.BasicDataStructures.Misc;
+using Xunit;
+
+namespace Foundation.Tests
+{
+    public class TypeTests
+    {
+        public TypeTests()
+        {
+            Initialization.BasicInitialization();
+        }
+
+        [Fact]
+        public void SimpleTypeParsesChecksFormatsConverts()
+        {
+            IType intType = ITypeServicePoint.intType;
+            Assert.Same(intType, ITypeServicePoint.TypeForType(typeof(int)));
+            Assert.Equal(42, intType.StringToValue("42"));
+            Assert.True(intType.IsValue(42));
+            Assert.False(intType.IsValue("42"));
+            object v;
+            Assert.False(intType.TryStringToValue("x", out v));
+            Assert.Equal("7", intType.ValueToString(7));
+            object arbitrary = "13";
+            Assert.True(intType.FromArbitraryValue(ref arbitrary));
+            Assert.Equal(13, arbitrary);
+        }
+
+        [Fact]
+        public void RangeBoundsInclusiveAndExclusive()
+        {
+            IType range = ITypeServicePoint.RestrictRangeType(ITypeServicePoint.intType, 0, true, 10, false);
+            Assert.True(range.IsValue(0));
+            Assert.True(range.IsValue(9));
+            Assert.False(range.IsValue(10));
+            Assert.False(range.IsValue(-1));
+            IRangeType<object, int> generic = ValueTypeHelperFoundation.Range.Create<object, int>(o => 0, false, o => 10, true, "m");
+            Assert.Equal(0.0, generic.RateIsValue(null, 0));
+            Assert.True(generic.RateIsValue(null, 10) > 0);
+            Assert.True(generic.RateIsValue(null, 5) > 0);
+            Assert.Equal(0.0, generic.RateIsValue(null, 11));
+            IType adapted = ((IAdaptableType<object>)generic).Adapt();
+            Assert.True(adapted.IsRangeType);
+            Assert.False(adapted.IsValue(0));
+            Assert.True(adapted.IsValue(10));
+        }
+
+        [Fact]
+        public void SetTypeOfChoices()
+        {
+            ISetType<string, string> set = ValueTypeHelperFoundation.Set.Create<string>(o => new[] { "a", "b", "c" }, s => s, null, 0, false);
+            IEnumerable<string> v;
+            Assert.True(set.TryStringToValue("x", set.ValueToString("x", new[] { "a", "c" }, null, null), out v, null, null));
+            Assert.Equal(new[] { "a", "c" }, v.OrderBy(s => s).ToArray());
+            v = set.AddElements("x", v, new[] { "b" });
+            v = set.RemoveElements("x", v, new[] { "a" });
+            Assert.Equal(new[] { "b", "c" }, v.OrderBy(s => s).ToArray());
+        }
+
+        [Fact]
+        public void VectorTypeOfInts()
+        {
+            IType<object, int> element = ITypeServicePoint.intType.ToGeneric<object, int>();
+            IVectorType<object, int> vector = ValueTypeHelperFoundation.Vector.Create<object, int>(element, o => 2);
+            int min, max;
+            vector.CountRange(null, out min, out max);
+            Assert.Equal(2, max);
+            string text = vector.ValueToString(null, new[] { 3, 4 }, null, null);
+            IEnumerable<int> v;
+            Assert.True(vector.TryStringToValue(null, text, out v, null, null));
+            Assert.Equal(new[] { 3, 4 }, v.ToArray());
+            Assert.True(vector.RateIsValue(null, new[] { 3, 4 }) > 0);
+            Assert.Equal(0.0, vector.RateIsValue(null, new[] { 3 }));
+        }
+    }
+}
