@@ -168,7 +168,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
         /// </summary>
         /// <param name="rect">The rectangle to be inflated.</param>
         /// <param name="pen">The pen.</param>
-        public static void Inflate(RectangleF rect, Pen pen)
+        public static void Inflate(this ref RectangleF rect, Pen pen)
         {
             // A null pen needs no room and is skipped.
             if (pen == null)

@@ -90,7 +90,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
 
       Pen pen = PenFunctor(this, graphics, t) ;
       // Widened by the pen so thick lines are not clipped by the box.
-      RectangleHelper.Inflate(rect, pen) ;
+      rect.Inflate(pen) ;
 
       return ConvertToDeviceCoordinates(graphics, rect) ;
     }

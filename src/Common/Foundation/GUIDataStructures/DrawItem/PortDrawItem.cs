@@ -203,7 +203,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
           Pen pen = penFunctor(this, graphics, t);
 
           // Widened by the pen so the box also covers the outline stroke.
-          RectangleHelper.Inflate(deviceRectangle, pen);
+          RectangleHelper.Inflate(ref deviceRectangle, pen);
         }
 
         return deviceRectangle;

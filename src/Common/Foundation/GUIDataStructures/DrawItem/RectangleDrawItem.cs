@@ -82,7 +82,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
         Pen pen = penFunctor(this, graphics, t);
 
         // Widens the box by the pen so it includes the outline stroke.
-        RectangleHelper.Inflate(rect, pen);
+        RectangleHelper.Inflate(ref rect, pen);
       }
 
       return rect;
@@ -127,7 +127,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
         if (pen != null)
         {
           // Transform the border
-          RectangleHelper.Inflate(myRect, pen);
+          RectangleHelper.Inflate(ref myRect, pen);
           if (myRect.Contains(rect) == false)
           {
             return visitor.Visit(t);               
