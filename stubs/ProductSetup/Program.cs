@@ -8,7 +8,8 @@
 //    --product-code), ProductVersion, ProductName and CreationTimestamp, installed into the msi.dll stand-in's store
 //    with MsiInstallProductW (so VersionString and LocalPackage answer from there);
 //  - the main ARP entry HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\<product code> through the project's
-//    ArpMainEntry (torneTecCreated listing the MSI product code, DisplayName, DisplayVersion, InstallLocation=DIR,
+//    ArpMainEntry (torneTecCreated listing the MSI product code, DisplayName, DisplayVersion, InstallLocation=DIR (in
+//    Windows form when DIR is given so, e.g. "\tmp\m\product": the program's --install takes no value starting with '/'),
 //    UninstallString naming DIR/Setup/BootStrapper.exe, InstallProperties with DSTOOLSDIR, InactiveInstance
 //    with --inactive, PreRelease, CreationTimestamp);
 //  - DIR/Setup/BootStrapper.exe (an empty placeholder) and DIR/Setup/SetupInfo.xml with PreRelease "1"/"0" (as the
@@ -70,7 +71,7 @@ namespace ProductSetupStandIn
                 string productCode = new Guid(Need("--product-code")).ToString("B").ToUpperInvariant();
                 string msiProductCode = single.TryGetValue("--msi-product-code", out string m) ? new Guid(m).ToString("B").ToUpperInvariant() : productCode;
                 string version = Need("--version");
-                string dir = Path.GetFullPath(Need("--install-dir"));
+                string dir = Path.GetFullPath(Need("--install-dir").Replace('\\', '/'));
                 string name = single.TryGetValue("--display-name", out string n) ? n : "torneTec Product " + version;
                 string timestamp = single.TryGetValue("--creation-timestamp", out string ts) ? ts : "";
                 bool preRelease = flags.Contains("--prerelease");
@@ -110,15 +111,18 @@ namespace ProductSetupStandIn
                 setupInfo.Save(Path.Combine(setupDir, "SetupInfo.xml"));
 
                 // the main ARP entry, written by the project's own ArpMainEntry
+                // a folder given in Windows form ("\tmp\m\product", which MONO_IOMAP=all maps) is registered in that form,
+                // so it can be named on the program's command line, where a leading '/' reads as an option
+                string winDir = Need("--install-dir").Contains("\\") ? dir.Replace('/', '\\') : dir;
                 Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall").Close();
                 var values = new Dictionary<string, string>
                 {
                     ["DisplayName"] = name,
                     ["DisplayVersion"] = version,
-                    ["InstallLocation"] = dir,
+                    ["InstallLocation"] = winDir,
                     ["Publisher"] = "torneTec",
                     ["MAINPRODUCTCODE"] = productCode,
-                    ["InstallProperties"] = "MAINPRODUCTCODE=\"" + productCode + "\" DSTARGETDIR=\"" + dir + "\" DSTOOLSDIR=\"" + Path.Combine(dir, "Tools") + "\"",
+                    ["InstallProperties"] = "MAINPRODUCTCODE=\"" + productCode + "\" DSTARGETDIR=\"" + winDir + "\" DSTOOLSDIR=\"" + winDir + "\\Tools\"",
                     ["PreRelease"] = preRelease ? "1" : "0",
                     ["CreationTimestamp"] = timestamp,
                 };

@@ -1,9 +1,11 @@
 // Stand-in for the Session Manager (another program of the product family, not part of this tree),
 // with only the members that InstallationInformationAdapter reads. It reports what is installed on
 // this machine: every installation set is a main ARP entry (HKLM\SOFTWARE\Microsoft\Windows\
-// CurrentVersion\Uninstall\{GUID} carrying torneTecCreated); GUID, RootDirectory, Version and
-// DisplayName come from that entry, IsActive is the absence of its InactiveInstance value, and the
-// products with their extensions come from <InstallLocation>/Setup/SetupInfo.xml (see README).
+// CurrentVersion\Uninstall\{GUID} carrying torneTecCreated); GUID (the key name without braces),
+// RootDirectory (InstallLocation), Version (DisplayVersion, its fourth part also the setup build
+// number), Release (ReleaseVersion) and DisplayName come from that entry, IsActive is the absence of
+// its InactiveInstance value, and the products with their extensions come from
+// <InstallLocation>/Setup/SetupInfo.xml as the product's setup writes it (see README).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -60,7 +60,8 @@ namespace WindowsInstaller.StandIn
                 : cols.Split(',').Select(c => Column(names, c)).ToArray();
             int where = m.Groups["wcol"].Success ? Column(names, m.Groups["wcol"].Value) : -1;
             string literal = m.Groups["wval"].Success && m.Groups["wval"].Value != "?" ? m.Groups["wval"].Value.Trim('\'') : null;
-            return new ViewStandIn(names, selected, rows, where, literal);
+            string[] types = lines[1].Split('\t');
+            return new ViewStandIn(names, selected, rows, where, literal) { Types = types, Path = path };
         }
 
         public void Commit()
@@ -109,6 +110,11 @@ namespace WindowsInstaller.StandIn
         private readonly string whereLiteral;
         private IEnumerator<string[]> cursor;
 
+        // column types of the export ("s72", "v0" = binary stream) and the package, for streams
+        internal string[] Types { get; set; }
+
+        internal string Path { get; set; }
+
         internal ViewStandIn(string[] names, int[] selected, List<string[]> rows, int whereColumn, string whereLiteral)
         {
             this.names = names;
@@ -134,6 +140,11 @@ namespace WindowsInstaller.StandIn
             for (int i = 0; i < selected.Length; i++)
             {
                 record[i + 1] = selected[i] < cursor.Current.Length ? cursor.Current[selected[i]] : "";
+                if (Types != null && Types[selected[i]].StartsWith("v", StringComparison.OrdinalIgnoreCase) && record[i + 1] != "")
+                {
+                    // the export names the stream ("Table.Key"); its bytes are read on demand
+                    record.Streams[i + 1] = (Path, record[i + 1]);
+                }
             }
             return record;
         }
@@ -155,7 +166,7 @@ namespace WindowsInstaller.StandIn
                 var record = new RecordStandIn(selected.Length);
                 for (int i = 0; i < selected.Length; i++)
                 {
-                    record[i + 1] = names[selected[i]];
+                    record[i + 1] = Info == MsiColumnInfo.msiColumnInfoTypes && Types != null ? Types[selected[i]] : names[selected[i]];
                 }
                 return record;
             }
@@ -185,13 +196,32 @@ namespace WindowsInstaller.StandIn
 
         public void SetStream(int Field, string FilePath) => throw new NotSupportedException("Streams are not supported by the Windows Installer stand-in.");
 
-        public string ReadStream(int Field, int Length, MsiReadStream Format) => throw new NotSupportedException("Streams are not supported by the Windows Installer stand-in.");
+        internal readonly Dictionary<int, (string Package, string Stream)> Streams = new Dictionary<int, (string, string)>();
+
+        private byte[] StreamBytes(int field)
+        {
+            if (!Streams.TryGetValue(field, out var stream))
+            {
+                return new byte[0];
+            }
+            var psi = new ProcessStartInfo("msiinfo", "extract \"" + stream.Package + "\" \"" + stream.Stream + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var p = Process.Start(psi))
+            using (var bytes = new MemoryStream())
+            {
+                p.StandardOutput.BaseStream.CopyTo(bytes);
+                p.WaitForExit();
+                return bytes.ToArray();
+            }
+        }
+
+        // msiReadStreamBytes: one character per byte
+        public string ReadStream(int Field, int Length, MsiReadStream Format) => new string(StreamBytes(Field).Take(Length).Select(b => (char)b).ToArray());
 
         public int FieldCount => fields.Length - 1;
 
         public bool get_IsNull(int Field) => string.IsNullOrEmpty(fields[Field]);
 
-        public int get_DataSize(int Field) => (fields[Field] ?? "").Length;
+        public int get_DataSize(int Field) => Streams.ContainsKey(Field) ? StreamBytes(Field).Length : (fields[Field] ?? "").Length;
 
         public void ClearData() => Array.Clear(fields, 0, fields.Length);
 

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Windows Installer API library msi.dll (no Windows Installer on Linux).
- * Built as libmsi-standin.so and mapped with <dllmap dll="msi.dll" target="libmsi-standin.so"/>
- * in the .config files beside the assemblies that declare the DllImports (see stubs/msi/Makefile).
+ * Built with gcc as libmsi-standin.so by msi.targets (imported by stubs/msiexec and stubs/ProductSetup) and mapped
+ * with <dllmap dll="msi.dll" target="libmsi-standin.so"/> (msi.dll.config) in the .config file beside each assembly
+ * that declares the DllImports (stubs/tools/build-patch.sh puts it beside torneTec.SetupGen.Helpers.dll).
  * Only the functions the patch installer's jobs reach (and the msiexec/seed stand-ins use).
  * Strings of the W functions are UTF-16 (uint16_t); backslashes in paths are read as '/'.
  *

@@ -13,8 +13,8 @@
 # being "" under Mono), so the patch is started from OUT_DIR.
 #
 # usage: build-patch.sh PAYLOAD_DIR OUT_DIR [NAME]      (NAME defaults to Patch; writes OUT_DIR/NAME.exe)
-# BIN (default <repo>/build/bin) is the build output root holding PatchInstaller/, SelfExtractor/, msiexec/,
-# WindowsInstallerAutomation/ and msi/ (make -C stubs/msi OUT=$BIN/msi).
+# BIN (default <repo>/build/bin) is the build output root holding PatchInstaller/, SelfExtractor/, msiexec/ (its build
+# also makes libmsi-standin.so there) and WindowsInstallerAutomation/.
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 repo="$(cd "$here/../.." && pwd)"
@@ -24,7 +24,7 @@ mkdir -p "$2"
 out="$(cd "$2" && pwd)"
 name="${3:-Patch}"
 prog="$BIN/PatchInstaller"
-for f in "$prog/PatchInstaller.exe" "$BIN/SelfExtractor/SelfExtractor.exe" "$BIN/msi/libmsi-standin.so" \
+for f in "$prog/PatchInstaller.exe" "$BIN/SelfExtractor/SelfExtractor.exe" "$BIN/msiexec/libmsi-standin.so" \
          "$BIN/WindowsInstallerAutomation/WindowsInstallerAutomation.dll" "$BIN/msiexec/msiexec.exe" "$payload/PatchDescription.xml"; do
   [ -f "$f" ] || { echo "build-patch.sh: missing $f" >&2; exit 1; }
 done
@@ -33,7 +33,7 @@ done
 runtime() {
   local dest="$1"
   find "$prog" -maxdepth 1 -type f \( -name '*.dll' -o -name '*.dll.config' \) -exec cp {} "$dest/" \;
-  cp "$BIN/msi/libmsi-standin.so" "$BIN/WindowsInstallerAutomation/WindowsInstallerAutomation.dll" "$dest/"
+  cp "$BIN/msiexec/libmsi-standin.so" "$BIN/WindowsInstallerAutomation/WindowsInstallerAutomation.dll" "$dest/"
   [ -f "$dest/torneTec.SetupGen.Helpers.dll.config" ] || cp "$repo/stubs/msi/msi.dll.config" "$dest/torneTec.SetupGen.Helpers.dll.config"
 }
 

@@ -287,12 +287,8 @@ public static partial class PatchInstaller
 
                 Task lastMinuteInfoDlg = Task.Run(() =>
                 {
-                    // UninstallPatchFromProduct runs only when a GUI is present. With --nogui,
-                    // removePatchConfirmed stays false and the failure branch below runs.
-                    if (!MsCmdLineStates.NoGui)
-                    {
-                        removePatchConfirmed = UninstallPatchFromProduct(patchToDelete, mainProduct);
-                    }
+                    // Runs with and without --nogui, as the command line offers both.
+                    removePatchConfirmed = UninstallPatchFromProduct(patchToDelete, mainProduct);
                 });
 
                 // The dialog work runs on a pool thread. Pumping messages here keeps the
