@@ -118,7 +118,7 @@ namespace torneTec.SetupGen.PatchInstaller
                 : ExitSuccess;
             Logger.Instance.LogInfoMessage("torneTec Setup ends with exit code " + exitCode + ".");
 
-            if (exitCode != ExitUserCancelled && !MainResultError && !MsCmdLineStates.NoGui)
+            if (DoInstall && exitCode != ExitUserCancelled && !MainResultError && !MsCmdLineStates.NoGui)
             {
                 MessageBoxes.UniversalMessageBox(Res.FinishedPatch_Note_Text, Res.Finished_Note_Caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }

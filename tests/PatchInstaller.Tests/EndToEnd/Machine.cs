@@ -11,8 +11,9 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
     /// <summary>
     /// A machine of the test's own (registry, MSI store, temp folder) on which products are seeded with the
     /// ProductSetup stand-in, a patch file is built with stubs/tools/build-patch.sh and the program runs as a child
-    /// process from the patch's folder. The uninstaller folder lies under "\torneTec\Setup\{patch}" (Common Files is ""
-    /// under Mono), so every machine uses a patch code of its own and removes that folder again.
+    /// process from the patch's folder (Locks and AllowPatchInactiveSetup go into its description). The uninstaller
+    /// folder lies under "\torneTec\Setup\{patch}" (Common Files is "" under Mono), so every machine uses a patch code
+    /// of its own and removes that folder again.
     /// </summary>
     internal sealed class Machine : IDisposable
     {
@@ -27,6 +28,8 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
         public readonly string Root = Path.Combine(Path.GetTempPath(), "e2e-" + Guid.NewGuid().ToString("N"));
         public readonly string PatchGuid = Guid.NewGuid().ToString("B").ToUpperInvariant();
         public readonly List<string> Dialogs = new List<string>();
+        public string Locks = "";
+        public bool AllowPatchInactiveSetup = true;
 
         public Machine()
         {
@@ -50,8 +53,11 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
         public string Dir(int i) => (Root + "/product" + i).Replace('/', '\\');
 
         /// <summary>Seeds instance i of the product (ARP key Main(i), MSI product Msi(i)) in version v.</summary>
-        public void Seed(int i, string version, params string[] options) =>
-            Check(Run("mono", $"\"{Bin}/ProductSetup/ProductSetup.exe\" --product-code {Main(i)} --msi-product-code {Msi(i)} --version {version} --install-dir \"{Dir(i)}\" --session-manager-version 23.1.0.0 " + string.Join(" ", options), Root), "seed");
+        public void Seed(int i, string version, params string[] options) => Seed(Main(i), Msi(i), Dir(i), version, options);
+
+        /// <summary>Seeds a product (of any family) into dir; the Session Manager in 23.1.0.0 unless options name another version.</summary>
+        public void Seed(string main, string msi, string dir, string version, params string[] options) =>
+            Check(Run("mono", $"\"{Bin}/ProductSetup/ProductSetup.exe\" --product-code {main} --msi-product-code {msi} --version {version} --install-dir \"{dir}\" --session-manager-version 23.1.0.0 " + string.Join(" ", options), Root), "seed");
 
         /// <summary>A sub-patch for instances of versions [min, max) applying the .msp with code mspGuid to them.</summary>
         public string SubPatch(string min, string max, string mspGuid, params int[] instances)
@@ -67,10 +73,10 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
         public void Build(bool preRelease, params string[] subPatches)
         {
             File.WriteAllText(Path.Combine(Payload, "PatchDescription.xml"), $@"<PatchDescription>
-  <PatchVersion MainPatchGuid=""{PatchGuid}"" MainPatchVersion=""23.1.1.0"" InstallationInfoName=""Update 1"" Kind=""Patch"" AllowPatchInactiveSetup=""true""/>
+  <PatchVersion MainPatchGuid=""{PatchGuid}"" MainPatchVersion=""23.1.1.0"" InstallationInfoName=""Update 1"" Kind=""Patch"" AllowPatchInactiveSetup=""{AllowPatchInactiveSetup.ToString().ToLowerInvariant()}""/>
   <Arp Visible=""true"" DisplayName=""Product 23.1"" DisplayPostfix=""Update 1"" DisplayVersion=""23.1.1.0"" Publisher=""torneTec""/>
   <SetupInfo PreRelease=""{preRelease.ToString().ToLowerInvariant()}"" CreationTimeStamp=""""/>
-  <Locks/>{string.Concat(subPatches)}
+  <Locks>{Locks}</Locks>{string.Concat(subPatches)}
 </PatchDescription>");
             Check(Run("bash", $"\"{Tools()}/build-patch.sh\" \"{Payload}\" \"{Root}/out\"", Root), "build-patch");
         }
