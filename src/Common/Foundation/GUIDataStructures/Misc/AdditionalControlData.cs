@@ -929,14 +929,14 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Misc
       }
     }
 
-    /// <summary>
-    /// "this" always resolves to the control itself, ahead of any stored value with that name.
-    /// </summary>
     static public IFunction<string, Object> GetAdditionalDataAsFunction (Control ctrl)
     {
       return GetAdditionalDataAsFunction (ctrl, null);
     }
 
+    /// <summary>
+    /// "this" always resolves to the control itself, ahead of any stored value with that name.
+    /// </summary>
     static public IFunction<string, Object> GetAdditionalDataAsFunction (Control ctrl, IReadSet<string> preSet)
     {
       return GetAdditionalDataAsFunction (ctrl, preSet, false);

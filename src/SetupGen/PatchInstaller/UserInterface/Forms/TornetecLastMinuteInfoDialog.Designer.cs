@@ -64,7 +64,6 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface.Forms
             // picTornetecLogo
             // 
             this.picTornetecLogo.AccessibleRole = System.Windows.Forms.AccessibleRole.Graphic;
-            this.picTornetecLogo.Image = global::torneTec.SetupGen.PatchInstaller.UserInterface.Forms.Properties.Resources.imgdSPACELogo;
             this.picTornetecLogo.Location = new System.Drawing.Point(542, 6);
             this.picTornetecLogo.Name = "picTornetecLogo";
             this.picTornetecLogo.Size = new System.Drawing.Size(48, 48);
