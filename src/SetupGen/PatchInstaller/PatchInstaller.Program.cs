@@ -325,23 +325,12 @@ namespace torneTec.SetupGen.PatchInstaller
         }
 
         /// <summary>
-        /// The cached package of the product being patched while an MSI action on it is in progress.
+        /// Checks that the product's cached package is at hand when an MSI action on it begins (on); ending it (off) always succeeds.
         /// </summary>
-        private static byte[] actionRequiredMsiBin;
-
-        /// <summary>
-        /// Marks an MSI action on the product with the given cached package as in progress, or as finished.
-        /// </summary>
-        /// <returns>0 when done, 1 when the package to mark is missing.</returns>
+        /// <returns>0 when done, 1 when the package to switch on is missing.</returns>
         internal static int SetIsActionRequiredEx(bool isActionRequired, byte[] msiBin)
         {
-            if (isActionRequired && msiBin == null)
-            {
-                return 1;
-            }
-
-            actionRequiredMsiBin = isActionRequired ? msiBin : null;
-            return 0;
+            return isActionRequired && msiBin == null ? 1 : 0;
         }
     }
 }

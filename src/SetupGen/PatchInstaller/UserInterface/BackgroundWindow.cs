@@ -19,7 +19,7 @@ namespace torneTec.SetupGen.PatchInstaller.UserInterface
             this.visibleForm.Text = Resource.BackgroundWindow_VisibleForm_torneTec_Setup;
             this.visibleForm.notifyIcon.Text = Resource.BackgroundWindow_BackgroundWindow_A_torneTec_update_setup_is_running;
             // The handle is created without showing the form, so that calls from other threads can be marshalled to it.
-            IntPtr handle = this.visibleForm.Handle;
+            _ = this.visibleForm.Handle;
         }
 
         /// <summary>
