@@ -722,9 +722,9 @@ namespace torneTec.SetupGen.PatchInstaller
 
             try
             {
-                // Patches are removed in list order. Each removal needs the recorded product code
+                // Patches are removed in reverse order. Each removal needs the recorded product code
                 // as well as the patch GUID.
-                foreach (var msiPatchCode in msiPatchCodes)
+                foreach (var msiPatchCode in System.Linq.Enumerable.Reverse(msiPatchCodes))
                 {
                     String sCachedMsiFilePath = string.Empty;
                     sCachedMsiFilePath = SetupGenMsiHelper.GetLocalPackagePath(msiPatchCode.ProductCode);

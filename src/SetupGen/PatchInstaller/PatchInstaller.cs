@@ -622,9 +622,9 @@ namespace torneTec.SetupGen.PatchInstaller
                                 var loggingDir = GetLoggingDir(patchDescription.PatchVersion.MainPatchGuid);
                                 glog.CreateGlobalLogEntry(installationInfoName, kind, "Install", loggingDir);
 
-                                // This per-target reset has no lasting effect, because the final
-                                // result is taken from setupSucceeded below.
-                                MainResultError = false;
+                                // An error that Install reported (a failed ARP patch entry) fails the run,
+                                // because the final result is taken from setupSucceeded below.
+                                setupSucceeded &= !MainResultErrorReported;
                             }
                             else
                             {

@@ -178,5 +178,15 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
                 throw new InvalidOperationException(step + " failed: " + exitCode);
             }
         }
+
+        /// <summary>Sets, or with null removes, a string value of HKLM\...\Uninstall\key in the registry's files.</summary>
+        public void SetArpValue(string key, string name, string value)
+        {
+            string file = Path.Combine(Root, "reg", "LocalMachine", "software", "microsoft", "windows", "currentversion", "uninstall", key.ToLowerInvariant(), "values.xml");
+            var values = System.Xml.Linq.XDocument.Load(file);
+            values.Root.Elements("value").FirstOrDefault(v => (string)v.Attribute("name") == name)?.Remove();
+            values.Root.Add(value == null ? null : new System.Xml.Linq.XElement("value", new System.Xml.Linq.XAttribute("name", name), new System.Xml.Linq.XAttribute("type", "string"), value));
+            values.Save(file);
+        }
     }
 }

@@ -98,19 +98,26 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.SessionManager
             }
         }
 
-        [Fact]
-        public void UninstallPassesItsActiveSetCheck()
+        /// <summary>The uninstall of a patch without AllowPatchInactiveSetup from a set that is active, and from one made inactive since.</summary>
+        [Theory]
+        [InlineData(false, 0)]
+        [InlineData(true, Machine.Failure)]
+        public void UninstallChecksTheActiveSet(bool inactive, int exitCode)
         {
             using (var m = new Machine())
             {
                 m.Seed(0, "23.1.0.0");
                 Build(m, "", 0);
                 Assert.Equal(0, Install(m));
+                if (inactive)
+                {
+                    m.SetArpValue(Machine.Main(0), "InactiveInstance", "1");
+                }
 
-                Assert.Equal(0, m.Uninstall("--uninstall --nogui"));
-                Assert.Contains("Installation set is active or inactive installation set can be modified.", m.Log);
-                Assert.DoesNotContain("is not active", m.Log);
-                Assert.Empty(m.Patches(Machine.Msi(0)));
+                Assert.Equal(exitCode, m.Uninstall("--uninstall --nogui"));
+                Assert.Equal(!inactive, m.Log.Contains("Installation set is active or inactive installation set can be modified."));
+                Assert.Equal(inactive, m.Log.Contains("is not active"));
+                Assert.Equal(inactive, m.Patches(Machine.Msi(0)).Any());
             }
         }
 
