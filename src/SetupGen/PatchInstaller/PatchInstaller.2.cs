@@ -194,13 +194,14 @@ public static partial class PatchInstaller
                 // permissions to modify the installation set must be granted
                 string errorDirs = string.Empty;
                 Logger.Instance.LogTraceMessage("Check if installation set is active.");
-                // An inactive installation set refuses the uninstall with an error, as does a failure
-                // to read the active state, which is reported via errorDirs.
+                // An inactive installation set refuses the uninstall (1602, as the install's refusal of
+                // inactive sets), as does a failure to read the active state, which is reported via errorDirs.
                 if (!patchDescription.PatchVersion.AllowPatchInactiveSetup)
                 {
                     if (!ArpMainEntryHelper.IsActiveSet(mainProduct.InstallLocation, out errorDirs))
                     {
                         MainResultError = true;
+                        UserCancelledSetup = true;
                         if (!string.IsNullOrEmpty(errorDirs))
                         {
                             Logger.Instance.LogErrorMessage("Could not get IsActive information from installation at: " + mainProduct.InstallLocation);

@@ -101,7 +101,7 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.SessionManager
         /// <summary>The uninstall of a patch without AllowPatchInactiveSetup from a set that is active, and from one made inactive since.</summary>
         [Theory]
         [InlineData(false, 0)]
-        [InlineData(true, Machine.Failure)]
+        [InlineData(true, Machine.Refused)]
         public void UninstallChecksTheActiveSet(bool inactive, int exitCode)
         {
             using (var m = new Machine())
