@@ -7,6 +7,7 @@ using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter;
 using torneTec.Common.Foundation.BasicDataStructures.Steerer;
+using torneTec.Common.Foundation.FundamentalTypes;
 using Xunit;
 using GraphCommands = torneTec.Common.Foundation.GraphAlgorithms.SimpleInterpreter.BasicCommands<object>;
 
@@ -116,6 +117,38 @@ namespace FoundationInterpreter.Tests
             string reference = System.Text.Encoding.UTF8.GetString(ms.ToArray());
             Assert.Contains("CombinePath", reference);
             Assert.Contains("Sequence", reference);
+        }
+
+        [Fact]
+        public void CommandsGiveTheDocumentedResults()
+        {
+            var errors = new List<string>();
+            var sI = Create(errors);
+            Functor<string, string> n = name => name;
+            new MiscCommands("Misc", sI).RegisterCommands(n);
+            FunctorCommands.AddCommands(sI, n);
+
+            var toBool3 = (Functor<bool, Bool3>)sI.InterpretXMLString("<CreateBoolToBool3Converter/>");
+            Assert.Equal(new[] { new Bool3(true), new Bool3(false) }, new[] { toBool3(true), toBool3(false) });
+            Assert.Equal("<Hold><Int>1</Int></Hold>", ((System.Xml.XmlNode)sI.InterpretXMLString("<Eval><Hold><Hold><Int>1</Int></Hold></Hold></Eval>")).OuterXml);
+
+            var debugOutput = new StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(debugOutput);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try
+            {
+                sI.InterpretXMLString("<Debug><String>hello</String></Debug>");
+            }
+            finally
+            {
+                System.Diagnostics.Trace.Listeners.Remove(listener);
+            }
+            Assert.Contains("hello", debugOutput.ToString());
+
+            string libraryDir = Path.GetDirectoryName(new Uri(typeof(SimpleInterpreter).Assembly.CodeBase).LocalPath);
+            Assert.Equal(libraryDir, ((string)sI.InterpretXMLString("<ExecutingAssemblyDirectory/>")).TrimEnd('/'));
+            Assert.Equal(Environment.GetEnvironmentVariable("HOME"), sI.InterpretXMLString("<EnvironmentVariable><String Role='Name'>HOME</String></EnvironmentVariable>"));
+            Assert.Empty(errors);
         }
 
         [Fact]

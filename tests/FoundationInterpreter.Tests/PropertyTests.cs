@@ -172,5 +172,35 @@ namespace FoundationInterpreter.Tests
             Assert.Equal(new[] { "Name" }, changed);
             Assert.Same(builder.Properties, obj.Properties);
         }
+
+        [Fact]
+        public void SetForestAndLicenceBasedPropertiesAndActionsFollowTheirInputs()
+        {
+            var set = new Set<int>();
+            var inSet = new ExtendedSetBasedProperty<int, int, string>(t => t, set, "in", "out");
+            int raised = 0;
+            inSet.Changed += (s, e) => raised++;
+            set.BeginTransaction(false);
+            set.Add(1);
+            set.EndTransaction();
+            Assert.True(raised > 0);
+
+            var action = new torneTec.Common.Foundation.BasicDataStructures.Action.SimpleAction("Run", "Tests") { DoOpFunctor = env => null };
+            torneTec.Common.Foundation.BasicDataStructures.Action.SimpleAction.LicenseCurrentlyAvailableFunctor = (a, env) => false;
+            try
+            {
+                Assert.False(action.CanDoOp(null));
+            }
+            finally
+            {
+                torneTec.Common.Foundation.BasicDataStructures.Action.SimpleAction.LicenseCurrentlyAvailableFunctor = null;
+            }
+
+            var sI = InterpreterTests.Create(new List<string>());
+            torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter.PropertyCommands.AddCommands<object, object>(sI, n => n);
+            sI.CreateVariable("forest", new FunctorBasedForest<object>(() => new object[] { "a" }) { ChildNodesFunctor = t => (string)t == "a" ? new object[] { "b", "c" } : new object[0] });
+            var first = (IProperty<object, object>)sI.InterpretXMLString("<CreateForestProperty FromEnumerableFunctor='First'><Variable Role='Forest' VariableName='forest'/></CreateForestProperty>");
+            Assert.Equal("b", first.GetterFunction.Apply("a"));
+        }
     }
 }

@@ -280,7 +280,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Action
 
         public bool CanDoOp(string dynEnv)
         {
-            if (!IsLicenseInPrincipleAvailable(this, dynEnv))
+            if (!IsLicenseCurrentlyAvailable(this, dynEnv))
             {
                 return false;
             }

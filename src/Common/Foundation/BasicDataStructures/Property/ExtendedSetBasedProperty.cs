@@ -64,7 +64,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
                 }
                 set
                 {
+                    if (m_Set != null)
+                        m_Set.Changed -= SetChangedEventHandler;
                     m_Set = value;
+                    if (m_Set != null)
+                        m_Set.Changed += SetChangedEventHandler;
                     RaiseEvent(null);
                 }
             }

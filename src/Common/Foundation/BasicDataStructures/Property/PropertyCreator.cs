@@ -283,7 +283,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
       SimpleProperty<T, R> prop = SimpleProperty<T, R>.CreateWithDictionary();
       prop.SetGetterFunction(delegate(T t)
       {
-        return (R)(object)forest.Children(t);
+        return fromEnumerableFunctor(forest.Children(t));
       });
       if (setterFunctor != null) {
         prop.SetSetterFunction(delegate(Pair<T, R> p)

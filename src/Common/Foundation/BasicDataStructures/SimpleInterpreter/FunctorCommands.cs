@@ -84,9 +84,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
               sI.Steerer.Error("CreateBoolToBool3ConverterDocumentedCommand: Unexpected child role", sI.GetRoleAttribute(child), child);
             }
           }
-          // With invert true, true maps to Bool3.True and false to Bool3.False; with the default
-          // false the mapping is reversed. Neither functor ever yields a third Bool3 value.
-          if (invert) {
+          // With the default invert false, true maps to Bool3.True and false to Bool3.False; with
+          // invert true the mapping is reversed. Neither functor ever yields a third Bool3 value.
+          if (!invert) {
             return new Functor<bool, Bool3>(delegate(bool b) { return b ? Bool3.True : Bool3.False; });
           }
           else {

@@ -208,9 +208,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                 (sI, node) =>
                 {
                     // CodeBase is a file URI. UriBuilder and UnescapeDataString turn it back into
-                    // a local path, decoding escapes such as %20. Despite the command name, this
-                    // is the entry assembly's directory.
-                    UriBuilder uri = new UriBuilder(Path.GetDirectoryName(Assembly.GetEntryAssembly().CodeBase));
+                    // a local path, decoding escapes such as %20.
+                    UriBuilder uri = new UriBuilder(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase));
                     return Uri.UnescapeDataString(uri.Path);
                 });
             return result;
@@ -254,7 +253,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                 (sI, node) =>
                 {
                     var envVarName = sI.GetStringAttribute(node, "Name", null);
-                    // A missing Name attribute passes null, which makes
+                    foreach (XmlNode argNode in node.ChildNodes)
+                    {
+                        if (sI.GetRoleAttribute(argNode) == "Name")
+                        {
+                            envVarName = sI.ConvertToString(sI.Interpret(argNode));
+                        }
+                    }
+                    // A missing Name passes null, which makes
                     // Environment.GetEnvironmentVariable throw.
                     return Environment.GetEnvironmentVariable(envVarName);
                 });

@@ -1554,7 +1554,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                 return null;
             }
             object res = childIt.Current;
-            int numEvals = sI.GetIntAttribute(node, "NumEvals", 2);
+            int numEvals = sI.GetIntAttribute(node, "NumEvals", 1);
             for (int i = 0; i < numEvals; i++)
             {
                 XmlNode nextNode = res as XmlNode;
@@ -1979,7 +1979,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
         {
             foreach (XmlNode child in node.ChildNodes)
             {
-                sI.Interpret(child);
+                System.Diagnostics.Debug.Print("{0}", sI.Interpret(child));
             }
             return null;
         }
