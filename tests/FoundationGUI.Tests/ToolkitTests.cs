@@ -302,6 +302,52 @@ namespace FoundationGUI.Tests
             Assert.Equal(FileAccess.ReadWrite, store["Access"]);
         }
 
+        [Fact]
+        public void SelectorsDrawItemsAndControlDataFollowTheirInputs()
+        {
+            var store = new Dictionary<string, object> { { "Visible", false } };
+            var settings = new SimpleProperty<string, object>();
+            settings.SetGetterFunction(n => store[n]);
+            settings.SetSetterFunction(p => { store[p.First] = p.Second; return true; });
+            var menu = new List<object>();
+            new BoolControlSelector("Visible", null).AddMenuItem(menu, false, "Visible", settings);
+            ((GeneralMenuItem)menu.Single()).RaiseClickEvent(null, EventArgs.Empty);
+            Assert.Equal(true, store["Visible"]);
+
+            var drawn = new List<float>();
+            var tile = new SimpleDrawItem<object>
+            {
+                DrawFunctor = (d, g, t) => { drawn.Add(g.Graphics.Transform.OffsetX); return true; },
+                FindFunctor = (d, g, v, r, t) => v.Visit(g.Graphics.Transform.OffsetX)
+            };
+            var corners = new[] { new PointF(0, 0), new PointF(40, 0), new PointF(40, 40) };
+            var handles = new ConnectionHandlesDrawItem<object>(t => corners) { CreateHandleFunctor = (t, p, index, isCorner) => index };
+            using (var bmp = new Bitmap(30, 30))
+            using (var g = Graphics.FromImage(bmp))
+            {
+                g.SetClip(new Rectangle(0, 0, 30, 30));
+                var graphics = new torneTec.Common.Foundation.GUIDataStructures.IGraphicsImpl.SimpleGraphics(g, Pens.Black, Brushes.Black, SystemFonts.DefaultFont);
+                var tiles = new RepetitionDrawItem<object>(5, 5, 20, 20, tile);
+                tiles.Draw(graphics, null);
+                var found = new torneTec.Common.Foundation.BasicDataStructures.Visitor.CollectAllVisitor<object>();
+                tiles.Find(graphics, found, new RectangleF(0, 0, 30, 30), null);
+                Assert.Equal(new[] { -15f, 5, 25, 45 }, drawn.Distinct());
+                Assert.Equal(new object[] { -15f, 5f, 25f, 45f }, found.Elements.Distinct());
+
+                var picked = new torneTec.Common.Foundation.BasicDataStructures.Visitor.CollectAllVisitor<object>();
+                foreach (var corner in corners) handles.Find(graphics, picked, new RectangleF(corner.X - 1, corner.Y - 1, 2, 2), null);
+                Assert.Equal(new object[] { 0, 1, 2 }, picked.Elements);
+            }
+
+            using (var box = new TextBox())
+            {
+                AdditionalControlData.SetAdditionalData(box, "outside", 1);
+                var preSet = new Set<string>();
+                preSet.BeginTransaction(false); preSet.Add("inside"); preSet.EndTransaction();
+                Assert.Null(AdditionalControlData.GetAdditionalDataAsFunction(box, preSet).Apply("outside"));
+            }
+        }
+
         const string FormXml = @"<Sequence>
   <Create VariableName='form'><Construct Type='System.Windows.Forms.Form, System.Windows.Forms, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089'/></Create>
   <Property PropertyName='Text'><Variable VariableName='form'/><String>Built from XML</String></Property>
@@ -357,6 +403,45 @@ namespace FoundationGUI.Tests
                 Assert.Contains(found, forest.Children(form));
                 Shot(form, "h3-interpreter-form.png", true)?.Dispose();
             }
+        }
+
+        sealed class Selection : ISelectionProvider<string>
+        {
+            readonly Set<string> set = new Set<string>();
+            public Selection(params string[] items) { set.BeginTransaction(false); foreach (var i in items) set.Add(i); set.EndTransaction(); }
+            public IReadSet<string> SelectionReadSet => set;
+            public IChangeSet<string> SelectionChangeSet => set;
+        }
+
+        [Fact]
+        public void Interpreter_FindsUnderTheBaseControlAndMenuEntriesWriteTheSelection()
+        {
+            var sI = new SimpleInterpreter();
+            AddCommands.AddBasicCommands(sI);
+            var clicked = new List<string>();
+            using (var formA = new Form { Name = "FormA" })
+            using (var formB = new Form { Name = "FormB" })
+            {
+                foreach (var form in new[] { formA, formB })
+                {
+                    var button = new Button { Name = "okButton" };
+                    button.Click += (s, e) => clicked.Add(form.Name);
+                    form.Controls.Add(button);
+                    form.Show();
+                }
+                sI.InterpretXMLString("<ButtonClick BaseControl='|FormB' Name='okButton'/>");
+            }
+            Assert.Equal(new[] { "FormB" }, clicked);
+
+            var store = new Dictionary<string, int> { { "x", 0 }, { "y", 0 } };
+            var prop = new SimpleProperty<string, int>();
+            prop.SetGetterFunction(n => store[n]);
+            prop.SetSetterFunction(p => { store[p.First] = p.Second; return true; });
+            new SimpleInterpreterGUISelectionCommands<string>(null, sI).AddAddMenuCommand(sI, "SetToSeven", "set to 7", sP => prop, 7);
+            sI.CreateVariable("sender", new Selection("x", "y"));
+            var menu = (List<object>)sI.InterpretXMLString("<SetToSeven/>");
+            ((GeneralMenuItem)menu.Single()).RaiseClickEvent(null, EventArgs.Empty);
+            Assert.Equal(new[] { 7, 7 }, new[] { store["x"], store["y"] });
         }
 
         [Fact]

@@ -118,10 +118,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
 
         public override void AddMenuItem(object menu, bool isShared, string visualizationModifierName, IProperty<string, object> visualizationModifierSettings)
         {
-            // The menu entry gets its check state but no click handler, so choosing it does not
-            // change the setting.
+            // Choosing the menu entry turns the setting on unless it is on already.
             var menuItem = new GeneralMenuItem(this.name, "torneTec.Common.Foundation.GUIDataStructures.ControlSelector.BoolControlSelector.AddMenuItem", dynEnv);
             menuItem.CheckState = GetCheckState(visualizationModifierName, visualizationModifierSettings);
+            menuItem.Click += (a, b) => visualizationModifierSettings.SetterFunction.Apply(new Pair<string, object>(visualizationModifierName, GetCheckState(visualizationModifierName, visualizationModifierSettings) != CheckState.Checked));
             MenuHelper.AddMenuItem(menu, menuItem);
         }
     }

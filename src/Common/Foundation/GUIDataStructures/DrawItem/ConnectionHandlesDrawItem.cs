@@ -78,9 +78,9 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
     /// </summary>
     private IEnumerable<Triple<PointF, int, bool>> GetPositions(IEnumerable<PointF> eN)
     {
-      // The index is read before it is incremented. Corner A therefore gets -1, while mid(A,B) and
-      // corner B both get 0, and mid(B,C) and corner C both get 1.
-      int index = -1;
+      // The index is read before it is incremented. Corner A therefore gets 0, while mid(A,B) and
+      // corner B both get 1, and mid(B,C) and corner C both get 2.
+      int index = 0;
 
       // Null until the first point is seen, so no midpoint is produced before the first corner.
       PointF? lastPF = null;

@@ -61,9 +61,8 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
           GraphicsState gState=g.Save();
           try
           {
-            // Offsets by index times step only. The origin just shifts which indices are chosen
-            // and is not added here.
-            g.TranslateTransform((float)(x*m_XStep), (float)(y*m_YStep));
+            // Offsets by the origin plus index times step.
+            g.TranslateTransform((float)(m_XOrigin+x*m_XStep), (float)(m_YOrigin+y*m_YStep));
             // A false result from the wrapped item stops all further tiles; finally still restores
             // the state.
             if(!m_DrawItem.Draw(graphics, t)) return false;
@@ -101,7 +100,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
           GraphicsState gState=g.Save();
           try
           {
-            g.TranslateTransform((float)(x*m_XStep), (float)(y*m_YStep));
+            g.TranslateTransform((float)(m_XOrigin+x*m_XStep), (float)(m_YOrigin+y*m_YStep));
             if(!m_DrawItem.Find(graphics, visitor, rect, t)) return false;
           }
           finally

@@ -504,8 +504,8 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
                          )
                     )
                     ;
-                //call the actual setter function
-                setterF.Apply(setterParams);
+                //call the actual setter function; its result is lazy, so the empty loop runs every assignment
+                foreach (bool b in setterF.Apply(setterParams)) { }
             };
             // No enabled functor is passed here, so the shown-or-hidden decision alone decides
             // whether the entry appears.

@@ -948,10 +948,9 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Misc
           {
             if (name == "this")
               return ctrl;
-            // The IsIn result is discarded, so the preSet does not restrict which names can be
-            // read through this function.
-            if (preSet != null)
-              preSet.IsIn (name);
+            // With a preSet, names outside it are not read.
+            if (preSet != null && ! preSet.IsIn (name))
+              return null;
             return GetAdditionalData (ctrl, name, checkParents);
           });
       // Without a preSet, the name list is computed on each request, so it reflects later
