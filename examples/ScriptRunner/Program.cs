@@ -17,6 +17,8 @@ namespace ScriptRunner
     {
         private static int Main(string[] args)
         {
+            // The library is initialised first, as its other callers do (value parsing, types).
+            torneTec.Common.Foundation.BasicDataStructures.Misc.Initialization.BasicInitialization();
             if (args.Length != 1)
             {
                 Console.Error.WriteLine("Usage: ScriptRunner.exe <script.xml>");
