@@ -118,7 +118,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
 
         public override void AddMenuItem(object menu, bool isShared, string visualizationModifierName, IProperty<string, object> visualizationModifierSettings)
         {
-            // Choosing the menu entry turns the setting on unless it is on already.
+            // Choosing the menu entry toggles the setting; an unset (null) setting is turned on.
             var menuItem = new GeneralMenuItem(this.name, "torneTec.Common.Foundation.GUIDataStructures.ControlSelector.BoolControlSelector.AddMenuItem", dynEnv);
             menuItem.CheckState = GetCheckState(visualizationModifierName, visualizationModifierSettings);
             menuItem.Click += (a, b) => visualizationModifierSettings.SetterFunction.Apply(new Pair<string, object>(visualizationModifierName, GetCheckState(visualizationModifierName, visualizationModifierSettings) != CheckState.Checked));

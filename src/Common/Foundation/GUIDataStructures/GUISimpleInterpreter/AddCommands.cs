@@ -194,8 +194,8 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
         public static Control ConvertToControl(this SimpleInterpreter sI,
             XmlNode node, object obj)
         {
-            // A Control is returned as is; a string is looked up as a hierarchical name among the
-            // open forms; anything else yields null.
+            // A Control is returned as is; a string is looked up as a hierarchical name (a leading
+            // '|' searches the open forms); anything else yields null.
             if (obj is Control c) return c;
             String s = sI.ConvertToString(obj);
             if (!(s is null)) // convert from string:
