@@ -6,6 +6,9 @@ using torneTec.Common.Foundation.BasicDataStructures.BackForthManipulator;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using torneTec.Common.Foundation.BasicDataStructures.DirectedGraph;
 using torneTec.Common.Foundation.BasicDataStructures.Forest;
+using torneTec.Common.Foundation.BasicDataStructures.Function;
+using torneTec.Common.Foundation.BasicDataStructures.Property;
+using torneTec.Common.Foundation.BasicDataStructures.Relation;
 using torneTec.Common.Foundation.BasicDataStructures.Steerer;
 using torneTec.Common.Foundation.FundamentalTypes;
 using torneTec.Common.Foundation.GraphAlgorithms;
@@ -57,22 +60,70 @@ namespace Foundation.Tests
             Assert.Equal(new[] { "a" }, g.NoPredecessorSet.ToArray());
         }
 
-        [Fact]
-        public void ShortestPath()
+        // Edge length is the number at the end of the edge name.
+        static FindShortestPath<string, string, int> Finder()
         {
-            var finder = new FindShortestPath<string, string, int>
+            return new FindShortestPath<string, string, int>
             {
                 ZeroLength = 0,
                 EdgeLengthFunctor = e => int.Parse(e.Substring(2)),
                 CombineLengthsFunctor = (l1, l2) => l1 + l2,
                 IsGreaterFunctor = (l1, l2) => l1 > l2
             };
+        }
+
+        [Fact]
+        public void ShortestPath()
+        {
             var end = new Set<string>(); end.Add("d");
-            var path = finder.Apply(Graph(), new[] { "a" }, end, 100);
+            var path = Finder().Apply(Graph(), new[] { "a" }, end, 100);
             Assert.Equal("a", path.Item1);
             Assert.Equal("d", path.Item2);
             Assert.Equal(new[] { "ab1", "bc1", "cd1" }, path.Item3.OrderBy(e => e).ToArray());
             Assert.Equal(3, path.Item4);
+        }
+
+        [Fact]
+        public void GraphUndoAllShortestPathsAndIndexRelation()
+        {
+            var g = new SimpleDirectedGraph<string>();
+            g.AddNode("a"); g.AddNode("b");
+            g.BeginTransaction(true);
+            g.AddArc("a", "b");
+            g.EndTransaction().Undo();
+            Assert.Equal(new[] { "a", "b" }, g.NoSuccessorSet.OrderBy(s => s).ToArray());
+            g.AddArc("a", "b");
+            g.RemoveArc("a", "b");
+            Assert.Equal(new[] { "a", "b" }, g.NoPredecessorSet.OrderBy(s => s).ToArray());
+            Assert.Equal(new[] { "a", "b" }, g.NoSuccessorSet.OrderBy(s => s).ToArray());
+            g.AddArc("a", "b");
+            g.BeginTransaction(true);
+            g.RemoveArc("a", "b");
+            g.EndTransaction().Undo();
+            Assert.Equal(new[] { "b" }, g.GetSuccessors("a").ToArray());
+            g.AddArc("b", "c");
+            g.RemoveNode("b");
+            Assert.Empty(g.GetSuccessors("a"));
+            Assert.Empty(g.GetPredecessors("c"));
+
+            var reported = new Dictionary<string, string>();
+            Finder().Apply1((n, start, edges, length) => { reported[n] = string.Join(",", edges.OrderBy(e => e)); return true; }, Graph(), new[] { "a" }, n => false, true);
+            Assert.Equal("ab1", reported["b"]);
+            Assert.Equal("ab1,bc1,cd1", reported["d"]);
+
+            // The index relates a value to the items mapping to it; "p" moves from null to "x".
+            var values = new Dictionary<string, string> { { "p", null } };
+            var prop = new SimpleProperty<string, string> { GetterFunction = new SimpleFunction<string, string>(k => values[k]) { PreSetFunctor = () => values.Keys } };
+            IRelation<string, string> index = IndexRelation<string, string>.Create(prop, null, null);
+            Assert.Equal(new[] { "p" }, index.GetRelatedForward(null).ToArray());
+            values["p"] = "x";
+            var changed = new ExtendedDictionaryBiDir<string, bool>();
+            changed["p"] = true;
+            var args = new SimplePropertyChangedEventArgs<string, string>();
+            args.SetChanged(changed);
+            prop.RaiseEvent(args);
+            Assert.Equal(new[] { "p" }, index.GetRelatedForward("x").ToArray());
+            Assert.Empty(index.GetRelatedForward(null));
         }
 
         [Fact]

@@ -164,7 +164,7 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
           // of Apply. Start nodes are not marked visited, so they can be reported when reached
           // again from another start node.
           temporaryPaths.Add(Tuple.Create<N, N, L, LinkedList<E>>(
-            destNode, startNode, this.EdgeLengthFunctor(edge), null));
+            destNode, startNode, this.EdgeLengthFunctor(edge), new LinkedList<E>(edge)));
         }
       }
 

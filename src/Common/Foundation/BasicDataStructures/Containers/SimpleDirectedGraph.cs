@@ -109,13 +109,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
         public bool Undo(SimpleDirectedGraph<T> graph)
         {
-          graph.AddArc(m_Successor, m_Predecessor);
+          graph.AddArc(m_Predecessor, m_Successor);
           return true;
         }
 
         public bool Redo(SimpleDirectedGraph<T> graph)
         {
-          graph.RemoveArc(m_Successor, m_Predecessor);
+          graph.RemoveArc(m_Predecessor, m_Successor);
           return true;
         }
       }
@@ -301,9 +301,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
       {
         return false;
       }
-      foreach (T succ in m_Successors[node])
+      foreach (T succ in new List<T>(m_Successors[node]))
       {
-        RemoveArc(succ, node);
+        RemoveArc(node, succ);
+      }
+      foreach (T pred in new List<T>(m_Predecessors[node]))
+      {
+        RemoveArc(pred, node);
       }
 
       m_Predecessors.Remove(node);
@@ -349,7 +353,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
       m_Successors[pred].Add(succ);
       if (m_NoSuccessorSet.RemoveHelper(pred))
       {
-        if (m_RecordChanges != null && m_NoSuccessorSet.IsIn(pred))
+        if (m_RecordChanges != null)
         {
           m_RecordChanges.Add(new RecordChangesImpl.ChangeSetMembers(m_NoSuccessorSet, pred, false));
         }
@@ -371,13 +375,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
       if (!m_Predecessors[succ].IsIn(pred))
         return false;
 
-      // Once the last predecessor is removed, succ has none left; undo of that step removes it
-      // from the no-predecessor set.
+      // Once the last predecessor is removed, succ has none left and joins the no-predecessor
+      // set; undo of that step removes it again.
       Set<T> set = m_Predecessors[succ];
       set.Remove(pred);
-      if (m_RecordChanges != null)
+      if (set.Count == 0 && m_NoPredecessorSet.AddHelper(succ))
       {
-        if (set.Count == 0)
+        if (m_RecordChanges != null)
         {
           m_RecordChanges.Add(new RecordChangesImpl.ChangeSetMembers(m_NoPredecessorSet, succ, true));
         }
@@ -385,9 +389,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
       set = m_Successors[pred];
       set.Remove(succ);
-      if (m_RecordChanges != null)
+      if (set.Count == 0 && m_NoSuccessorSet.AddHelper(pred))
       {
-        if (set.Count == 0)
+        if (m_RecordChanges != null)
         {
           m_RecordChanges.Add(new RecordChangesImpl.ChangeSetMembers(m_NoSuccessorSet, pred, true));
         }

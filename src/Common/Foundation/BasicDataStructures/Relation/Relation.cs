@@ -221,8 +221,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Relation
 
         /// <summary>
         /// Items mapping to null live only in nullCache, because the bidirectional dictionary holds
-        /// non-null targets; removing from cache keeps an item that changed to null out of its old
-        /// target's list.
+        /// non-null targets; each branch removes the item from the other store, so an item that
+        /// changed to or from null leaves its old list.
         /// </summary>
         private void SetCache(T2 t2)
         {
@@ -230,6 +230,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Relation
             if (t1 != null)
             {
                 cache[t2] = t1;
+                nullCache.Remove(t2);
             }
             else
             {
