@@ -3,14 +3,23 @@ using System.Collections.Generic;
 using System.Linq;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
+using torneTec.Common.Foundation.BasicDataStructures.Enumerable;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.BasicDataStructures.PriorityQueue;
+using torneTec.Common.Foundation.BasicDataStructures.ReadSet;
+using torneTec.Common.Foundation.BasicDataStructures.Transaction;
 using Xunit;
 
 namespace Foundation.Tests
 {
     public class ContainerTests
     {
+        static IOrderedSet<string>[] OrderedSets()
+        {
+            return new IOrderedSet<string>[] { new OrderedSetListBased<string>(), new OrderedSetLinkedListBased<string>(),
+                new OrderedSetDictionaryBased<string>(), new OrderedSetDictionaryListBased<string>() };
+        }
+
         [Fact]
         public void SetsAndOrderedSets()
         {
@@ -23,13 +32,44 @@ namespace Foundation.Tests
             Assert.True(multi.IsIn("a"));
             multi.Remove("a");
             Assert.False(multi.IsIn("a"));
-            foreach (IOrderedSet<string> os in new IOrderedSet<string>[] { new OrderedSetListBased<string>(), new OrderedSetLinkedListBased<string>(),
-                new OrderedSetDictionaryBased<string>(), new OrderedSetDictionaryListBased<string>() })
+            foreach (IOrderedSet<string> os in OrderedSets())
             {
                 os.Add("b"); os.Add("a"); os.Add("b"); os.Insert(0, "c");
                 Assert.Equal(new[] { "c", "b", "a" }, os.ToArray());
                 Assert.Equal(2, os.IndexOf("a"));
             }
+        }
+
+        [Fact]
+        public void OrderedSetsRejectIndexPastEnd()
+        {
+            foreach (IOrderedSet<string> os in OrderedSets())
+            {
+                os.Add("x"); os.Add("y"); os.Add("z");
+                Assert.Equal("z", os.GetAt(2));
+                Assert.Throws<ArgumentOutOfRangeException>(() => os.GetAt(3));
+            }
+        }
+
+        [Fact]
+        public void ReadSetsEnumerablesAndStopwatch()
+        {
+            using (new ReadTransactionScope(new OneOfReadSet<int>())) { }
+            var s2 = new Set<int>();
+            var converted = new ConversionReadSet<string, int>(new Set<int>(), (out string t, int r) => { t = r.ToString(); return true; },
+                (out int r, string t) => int.TryParse(t, out r)) { BaseSet = s2 };
+            int heard = 0;
+            converted.Changed += (s, e) => heard++;
+            s2.BeginTransaction(false);
+            s2.Add(1);
+            s2.EndTransaction();
+            Assert.Equal(1, heard);
+            Assert.Equal("a,b,...", new[] { "a", "b", "c", "d" }.ToStringMax(",", 2, "..."));
+            var watch = new StopwatchExtended("w");
+            watch.Start();
+            Assert.Equal("Measuring time already started", Assert.Throws<Exception>(() => watch.Start()).Message);
+            watch.Stop();
+            Assert.Equal("Currently not measuring", Assert.Throws<Exception>(() => watch.Stop()).Message);
         }
 
         [Fact]

@@ -705,11 +705,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
             public T GetAt(int index)
             {
-                // index equal to count returns the last item instead of throwing; for 3 items,
-                // GetAt(3) returns the item at position 2.
-                if (index == this.count)
+                // The last item is taken from the tail without a walk; an index at or past count
+                // is out of range.
+                if (index >= this.count - 1)
                 {
-                    return this.tail.Payload;
+                    return index == this.count - 1 ? this.tail.Payload : throw new ArgumentOutOfRangeException(IndexTooBig);
                 }
 
                 var current = this.head;

@@ -588,11 +588,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerable
             foreach (object o in eN)
             {
                 // The separator is written before every element except the first, so no trailing
-                // separator appears. Example with separator "," and maxNum 2 on a, b, c, d: a, b
-                // and c are written, then on d the separator and the ellipsis, giving "a,b,c,...".
-                // The ellipsis appears only if an element remains once num exceeds maxNum.
+                // separator appears. Example with separator "," and maxNum 2 on a, b, c, d: a and b
+                // are written, then on c the separator and the ellipsis, giving "a,b,...".
+                // The ellipsis appears only if an element remains once num reaches maxNum.
                 if (num > 0) sB.Append(separator);
-                if (num > maxNum)
+                if (num >= maxNum)
                 {
                     sB.Append(elipse);
                     return;

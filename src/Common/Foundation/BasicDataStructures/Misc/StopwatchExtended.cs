@@ -146,6 +146,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
         {
             if (isMeasuring)
                 throw new Exception("Measuring time already started");
+            isMeasuring = true;
             // The first start time is taken only on the first measurement.
             if (numberOfMeasurements == 0)
                 firstStart = DateTime.Now;
@@ -163,6 +164,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
         /// </summary>
         public void Stop ()
         {
+            if (!isMeasuring)
+                throw new Exception("Currently not measuring");
             stopwatch.Stop();
             lastStop = DateTime.Now;
             var userT = process.UserProcessorTime;
@@ -176,8 +179,6 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
             virtualMemorySizeChange = Math.Max(virtualMemorySizeChange,
                 process.VirtualMemorySize64 - startVirtualMemorySize);
 
-            if (isMeasuring)
-                throw new Exception("Currently not measuring");
             isMeasuring = false;
         }
 

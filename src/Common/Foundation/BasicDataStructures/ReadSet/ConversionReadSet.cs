@@ -41,8 +41,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
 
             // Subscription to the base set happens only while this set has handlers, and goes to
             // the base set current at that moment.
-            this.ChangedWrapper.ConnectFunctor += (u) => { baseSet.Changed += RaiseTranslatedEvent; };
-            this.ChangedWrapper.UnConnectFunctor += (u) => { baseSet.Changed -= RaiseTranslatedEvent; };
+            this.ChangedWrapper.ConnectFunctor += (u) => { this.baseSet.Changed += RaiseTranslatedEvent; };
+            this.ChangedWrapper.UnConnectFunctor += (u) => { this.baseSet.Changed -= RaiseTranslatedEvent; };
         }
 
         void RaiseTranslatedEvent(IReadSet<R> rS, ReadSetChangedEventArgs<R> eA)
@@ -55,8 +55,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
         public IReadSet<R> BaseSet
         {
             get { return baseSet; }
-            // Replacing the base set does not move a live subscription; it stays on the old set
-            // until the last handler is removed.
+            // Replacing the base set does not move a live subscription; it stays on the old set,
+            // so replace it only while no handler listens.
             set { baseSet = value; }
         }
 

@@ -194,8 +194,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
         {
             //create the instance
             ITransaction transaction = currentReadSet as ITransaction;
-            // Null when the current set has no transactions; EndReadTransaction cannot take this
-            // null and would throw casting it.
+            // Null when the current set has no transactions; EndReadTransaction then has nothing
+            // to end.
             if (transaction == null)
                 return null;
             return new TransactionInstance { transaction = transaction, transactionInstance = transaction.BeginReadTransaction() };
@@ -225,7 +225,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
         {
             // Takes only instances made by this class; any other type throws on the cast.
             TransactionInstance transactionInstance = (TransactionInstance)tI;
-            if (transactionInstance.transaction == null)
+            if (transactionInstance == null || transactionInstance.transaction == null)
                 return;
             transactionInstance.transaction.EndReadTransaction(transactionInstance.transactionInstance);
         }
