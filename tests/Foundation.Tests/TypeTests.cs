@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces.GenericIType;
+using torneTec.Common.Foundation.BasicDataStructures.Containers;
+using torneTec.Common.Foundation.BasicDataStructures.ITypeImpl;
 using torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using Xunit;
@@ -10,6 +13,14 @@ namespace Foundation.Tests
 {
     public class TypeTests
     {
+        [Flags]
+        public enum F { A = 1, B = 2, AB = 3, C = 4 }
+
+        static ISetType<string, string> Choices()
+        {
+            return ValueTypeHelperFoundation.Set.Create<string>(o => new[] { "a", "b", "c" }, s => s, null, 0, false);
+        }
+
         public TypeTests()
         {
             Initialization.BasicInitialization();
@@ -53,13 +64,31 @@ namespace Foundation.Tests
         [Fact]
         public void SetTypeOfChoices()
         {
-            ISetType<string, string> set = ValueTypeHelperFoundation.Set.Create<string>(o => new[] { "a", "b", "c" }, s => s, null, 0, false);
+            ISetType<string, string> set = Choices();
             IEnumerable<string> v;
             Assert.True(set.TryStringToValue("x", set.ValueToString("x", new[] { "a", "c" }, null, null), out v, null, null));
             Assert.Equal(new[] { "a", "c" }, v.OrderBy(s => s).ToArray());
             v = set.AddElements("x", v, new[] { "b" });
             v = set.RemoveElements("x", v, new[] { "a" });
             Assert.Equal(new[] { "b", "c" }, v.OrderBy(s => s).ToArray());
+        }
+
+        [Fact]
+        public void ValueTypesRoundTripThroughText()
+        {
+            IType ints = SimpleSetType.Create1(ITypeServicePoint.intType);
+            var set = new Set<object>();
+            set.Add(1); set.Add(2);
+            string text = ints.ValueToString(set);
+            Assert.Equal(text, ints.ValueToString(ints.StringToValue(text)));
+            IType words = SimpleTranslationType.Create(ITypeServicePoint.intType, new Dictionary<object, string[]> { { 1, new[] { "one", "eins" } }, { 2, new[] { "two" } } });
+            Assert.Equal(1, words.StringToValue("eins"));
+            object v;
+            Assert.False(words.TryStringToValue("three", out v));
+            IEnumerable<string> choices;
+            Assert.False(Choices().TryStringToValue("x", "a; zzz", out choices, null, null));
+            IType flags = ITypeServicePoint.TypeForType(typeof(F));
+            Assert.Equal("A", flags.ValueToString(F.A));
         }
 
         [Fact]

@@ -377,9 +377,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 						}
 						else
 						{
-							// The separator passed in is not used here; elements are always joined
-							// with ", ".
-							stringBuilder.Append(", ");
+							stringBuilder.Append(separator);
 						}
 						stringBuilder.Append(functor(item));
 					}

@@ -150,7 +150,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 
             var backwardFunctor
                 = new Functor<string, IEnumerable<object>>(
-                    str => new object[] { table.FirstOrDefault(trs => trs.Value.Contains(str)).Key }
+                    str => table.Where(trs => trs.Value.Contains(str)).Select(trs => trs.Key)
                 );
 
             var translationFunction

@@ -1503,11 +1503,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                       delegate(object v)
                       {
                           // This casts both operands to int, so flag enums whose underlying type
-                          // is not int fail the unbox here. Defined members that share any bit
-                          // with the value are listed, including composite members, and zero
-                          // members never match.
+                          // is not int fail the unbox here. Defined non-zero members whose bits
+                          // are all contained in the value are listed, as in the element list.
                           return
-                                    (((int)o) & ((int)v)) != 0;
+                                    ((int)v) != 0 && (((int)o) & ((int)v)) == ((int)v);
                       }
                   ).Aggregate((string)null,
                       delegate(string s, object v)

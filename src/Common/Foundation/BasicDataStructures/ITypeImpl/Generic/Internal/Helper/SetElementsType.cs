@@ -40,8 +40,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
 
     public override bool FromArbitraryValue(T obj, ref object o, string staticEnv, string dynEnv)
     {
-      // Any T passes unchanged, without checking that it is among the related values.
-      if (o is T)
+      // A T passes unchanged when it is among the related values.
+      if (o is T t && Values(obj)?.Contains(t) == true)
       {
         return true;
       }
