@@ -1721,8 +1721,7 @@ namespace torneTec
                         {
                             logFileOld = this.LogFile;
 
-                            // Only the LogFile property changes here. The FileTarget created by
-                            // EnableFileLogging keeps the FileName it was built with.
+                            this.targetFile.FileName = fileName;
                             this.LogFile = fileName;
                             hasReplacedLogFile = true;
                         }

@@ -38,12 +38,13 @@ namespace SetupGen.Tests
         [Fact]
         public void IniFile_RejectsSettingsOutsideSectionsAndEmptyNames()
         {
+            string missing = Path.Combine(TestEnv.Root, "none.ini"); // TestEnv first: it initialises the Logger
             Assert.False(new IniFileHandler().FromString("Key=value\n[S]\n"));
             Assert.False(new IniFileHandler().FromString("[S]\n=value\n"));
             Assert.False(new IniFileHandler().FromString("[S]\nno pair\n"));
             Assert.False(new IniFileHandler().FromString("[ ]\n"));
             Assert.Throws<ArgumentNullException>(() => new IniFileHandler().ReadFile(null));
-            Assert.Throws<FileNotFoundException>(() => new IniFileHandler().ReadFile(Path.Combine(TestEnv.Root, "none.ini")));
+            Assert.Throws<FileNotFoundException>(() => new IniFileHandler().ReadFile(missing));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using LogManager = NLog.LogManager;
 using torneTec.SetupGen.Logging;
+using torneTec.SetupGen.PackageDB;
 using Xunit;
 
 namespace SetupGen.Tests
@@ -36,6 +37,67 @@ namespace SetupGen.Tests
             Assert.Equal(new[] { "7", "Info", "copying files", "" }, line.Split('\t').Skip(1));
             Assert.Contains("copying files", File.ReadAllText(xml));
             Assert.DoesNotContain("hidden", File.ReadAllText(file) + File.ReadAllText(xml) + console);
+        }
+
+        [Fact]
+        public void Logger_FileAndXmlFileModeWritesBothFiles()
+        {
+            string dir = TestEnv.NewDir();
+            string file = Path.Combine(dir, "a.log"), xml = Path.Combine(dir, "a.xml");
+            try
+            {
+                Logger.Instance.Init(Logger.Modes.File | Logger.Modes.XmlFile, file, "T", xml);
+                Logger.Instance.LogInfoMessage("to both");
+                LogManager.Flush();
+                Assert.Contains("to both", File.ReadAllText(file));
+                Assert.True(File.Exists(xml), "no XML log");
+                Assert.Contains("to both", File.ReadAllText(xml));
+            }
+            finally
+            {
+                TestEnv.ResetLogger();
+            }
+        }
+
+        [Fact]
+        public void Logger_SecondRedirectReportsTheFileOfTheFirst()
+        {
+            string dir = TestEnv.NewDir();
+            string a = Path.Combine(dir, "a.log"), b = Path.Combine(dir, "b.log"), c = Path.Combine(dir, "c.log");
+            try
+            {
+                Logger.Instance.Init(Logger.Modes.File, a, "T");
+                Logger.Instance.SetNewLoggingFile(b);
+                Logger.Instance.SetNewLoggingFile(c);
+                LogManager.Flush();
+                Assert.Contains("Logging was redirected from file <" + b + "> to <" + c + ">.", File.ReadAllText(c));
+            }
+            finally
+            {
+                TestEnv.ResetLogger();
+            }
+        }
+
+        [Fact]
+        public void LoggerNonSingleton_WritesToTheRedirectedFile()
+        {
+            string dir = TestEnv.NewDir();
+            string a = Path.Combine(dir, "a.log"), b = Path.Combine(dir, "b.log");
+            try
+            {
+                var logger = new LoggerNonSingleton();
+                logger.Init(LoggerNonSingleton.Modes.File, a, "Setup", null);
+                logger.SetNewLoggingFile(b);
+                logger.LogInfoMessage(1, "after");
+                LogManager.Flush();
+                Assert.True(File.Exists(b), "no redirected log");
+                Assert.Contains("after", File.ReadAllText(b));
+                Assert.False(File.Exists(a) && File.ReadAllText(a).Contains("after"));
+            }
+            finally
+            {
+                TestEnv.ResetLogger();
+            }
         }
 
         [Fact]
@@ -74,7 +136,7 @@ namespace SetupGen.Tests
         {
             string dir = TestEnv.NewDir();
             string packageDb = Path.Combine(dir, "PackageDB.xml"), log = Path.Combine(dir, "app.log");
-            File.WriteAllText(packageDb, "<PackageTree AddinAssemblyVersion=\"2.1.0.0\" AddinFileVersion=\"2.1.7.3\" />");
+            PackageTree.SaveToArchive(new PackageTree("Product") { AddinAssemblyVersion = "2.1.0.0", AddinFileVersion = "2.1.7.3" }, packageDb);
             Logger.Instance.Init(Logger.Modes.File, log, "App");
             try
             {

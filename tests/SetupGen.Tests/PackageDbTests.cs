@@ -33,6 +33,9 @@ namespace SetupGen.Tests
         public void PackageTree_IsSavedAndLoadedBackAsGZipAndAsXmlFile()
         {
             PackageTree tree = NewProductTree("Product");
+            tree.AddinAssemblyVersion = "2.1.0.0";
+            tree.AddinFileVersion = "2.1.7.3";
+            tree.MemberRevision = "42";
             byte[] stored = PackageTree.SerializePackageTree(tree);
             Assert.Equal(new byte[] { 0x1f, 0x8b }, stored.Take(2));
             string file = Path.Combine(TestEnv.NewDir(), "PackageDB.xml");
@@ -48,6 +51,7 @@ namespace SetupGen.Tests
                 Assert.Equal(true, core.Shared);
                 Assert.Equal("OS=Win", loaded.GetRelation(app, core).UseDependencyExpression);
                 Assert.Equal(new[] { "App" }, loaded.TopLevelPackages.Select(p => p.Name));
+                Assert.Equal("2.1.0.0 2.1.7.3 42", loaded.AddinAssemblyVersion + " " + loaded.AddinFileVersion + " " + loaded.MemberRevision);
             }
         }
 
@@ -71,16 +75,25 @@ namespace SetupGen.Tests
         }
 
         [Fact]
+        public void PackageTreeReadonly_ShowsEachRelationOfATopLevelPackageOnce()
+        {
+            PackageReadonly app = new PackageTreeReadonly(NewProductTree("Readonly")).TopLevelPackages.Single();
+            Assert.Equal(1, app.RelatedParents.Count);
+            Assert.Equal(new[] { "Redist" }, app.RelatedSetups.Select(s => s.DestinationPackage));
+        }
+
+        [Fact]
         public void ExpandPackageTree_ReplacesDollarByTheInheritedExpansionId()
         {
             var tree = new PackageTree("Platforms");
             Package x64 = tree.NewTopLevelPackage("Platform64", true, false, null, "64 bit", "", "x64", Guid.NewGuid(), null, null, null, null, null);
-            Package runtime = x64.NewChildPackage("Runtime_$", true, false, false, "Runtime", "", null, Guid.NewGuid(), null, null, null, null, null, null);
+            Package runtime = x64.NewChildPackage("Runtime_$", true, false, false, "Runtime", "", null, Guid.NewGuid(), null, null, null, null, null, "OS=Win");
             runtime.NewChildPackage("Common", true, false, false, "Common", "", null, Guid.NewGuid(), null, null, null, null, null, null);
 
             PackageTree expanded = PackageTree.ExpandPackageTree(tree);
             Assert.Equal(new[] { "Common", "Platform64", "Runtime_x64" }, expanded.Packages.Select(p => p.Name).OrderBy(n => n));
             Assert.Equal("Runtime_x64:R | ", Relations(expanded["Platform64"]));
+            Assert.Equal("OS=Win", expanded["Platform64"].RelatedChilds.Single().UseDependencyExpression);
             Assert.Equal(tree["Common"].GUID, expanded["Common"].GUID);
             Assert.NotEqual(runtime.GUID, expanded["Runtime_x64"].GUID);
             Assert.Empty(PackageTree.TestExpandPackageTree(tree));
@@ -126,6 +139,7 @@ namespace SetupGen.Tests
             Package d = b.NewChildPackage("D", true, false, false, null);
             c.NewChildRelation(d, true, false, false, null);
             a.NewSetupRelation("Missing");
+            b.NewSetupRelation("RedistB");
 
             List<string> order = tree.GetTopologicalSort(tree).OrderBy(e => e.Key).Select(e => e.Value?.Name).ToList();
             Assert.Equal(5, order.Count);

@@ -10,8 +10,8 @@ namespace torneTec.SetupGen.Logging
     {
         /// <summary>
         /// Writes one Info line with the add-in versions stored as attributes on the root element
-        /// of a package database XML file. Nothing is written if either attribute is missing or
-        /// empty.
+        /// of a package database XML file, or on its PackageDB element. Nothing is written if
+        /// either attribute is missing or empty.
         /// </summary>
         public static void LogPackageDbCreationVersions(string filename, Logger logger)
         {
@@ -29,8 +29,10 @@ namespace torneTec.SetupGen.Logging
                 return;
             }
 
-            XmlAttribute addAssemblyVersionAttribute = extDSDocument.DocumentElement.Attributes["AddinAssemblyVersion"];
-            XmlAttribute addinFileVersionAttribute = extDSDocument.DocumentElement.Attributes["AddinFileVersion"];
+            // PackageTree.SaveToArchive writes the versions on the PackageDB element inside the root.
+            XmlElement versionsElement = extDSDocument.DocumentElement["PackageDB"] ?? extDSDocument.DocumentElement;
+            XmlAttribute addAssemblyVersionAttribute = versionsElement.Attributes["AddinAssemblyVersion"];
+            XmlAttribute addinFileVersionAttribute = versionsElement.Attributes["AddinFileVersion"];
             string assemblyVersion = string.Empty;
             string fileVersion = string.Empty;
 

@@ -220,9 +220,9 @@ namespace torneTec.SetupGen.Logging
                         throw new ArgumentException("The parameter fileName must not be empty.", Logger.ParameterFilename);
                     }
 
-                    // Only the XmlFile flag decides whether the file rule is final; see
+                    // The file rule is final only when no XML rule follows it; see
                     // EnableFileLoggingForAgent.
-                    bool stop = (logMode & Modes.XmlFile) == Modes.XmlFile;
+                    bool stop = (logMode & Modes.XmlFile) != Modes.XmlFile;
                     this.EnableFileLoggingForAgent(fileName, stop);
                 }
 
@@ -320,9 +320,9 @@ namespace torneTec.SetupGen.Logging
                         throw new ArgumentException("The parameter fileName must not be empty.", Logger.ParameterFilename);
                     }
 
-                    // Only the XmlFile flag decides whether the file rule is final; see
+                    // The file rule is final only when no XML rule follows it; see
                     // EnableFileLogging.
-                    bool stop = (logMode & Modes.XmlFile) == Modes.XmlFile;
+                    bool stop = (logMode & Modes.XmlFile) != Modes.XmlFile;
                     this.EnableFileLogging(fileName, stop);
                 }
 
@@ -375,8 +375,6 @@ namespace torneTec.SetupGen.Logging
         /// <param name="fileName">Name of the new logging file.</param>
         public void SetNewLoggingFile(string fileName)
         {
-            // LogFile is never updated here, so oldFileName and LogFile keep holding the name from
-            // initialisation.
             string oldFileName = null;
             bool successful;
             // Shares the lock with Instance and GetFullStackTrace. The file target is changed
@@ -389,6 +387,7 @@ namespace torneTec.SetupGen.Logging
                     // Throws NullReferenceException, which the catch handles, when no file target
                     // was set up by an Init.
                     this.targetFile.FileName = fileName;
+                    this.LogFile = fileName;
                     successful = true;
                 }
                 catch (Exception ex)
@@ -1545,9 +1544,8 @@ namespace torneTec.SetupGen.Logging
                 if (stop)
                 {
                     // Final stops NLog from passing the event to rules added after this one. In
-                    // Init the XML rule is added after the file rule, so with both File and
-                    // XmlFile requested but not All, file-matched events never reach the XML
-                    // target.
+                    // Init the XML rule is added after the file rule, so the file rule is final
+                    // only when XmlFile is not requested.
                     this.logRuleFile.Final = true;
                 }
 

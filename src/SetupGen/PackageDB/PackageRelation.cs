@@ -79,8 +79,8 @@ namespace torneTec.SetupGen.PackageDB
             isRequired = template.IsRequired;
             isOptional = template.IsOptional;
             isForbidden = template.IsForbidden;
-            // Flag checks are skipped and the dependency expression is not copied, so the new
-            // relation keeps the empty default. The relation registers itself as a child of
+            UseDependencyExpression = template.UseDependencyExpression;
+            // Flag checks are skipped. The relation registers itself as a child of
             // sourceParam; only that child list is updated, not the destination's parent list.
             sourceParam.AddRelationToRelatedChilds(this);
         }

@@ -1241,6 +1241,9 @@ namespace torneTec.SetupGen.PackageDB
         {
             // Same name.
             this.name = source.Name;
+            this.AddinAssemblyVersion = source.AddinAssemblyVersion;
+            this.AddinFileVersion = source.AddinFileVersion;
+            this.MemberRevision = source.MemberRevision;
 
             // Clean this tree.
             this.topLevelPackages.Clear();
@@ -1441,17 +1444,17 @@ namespace torneTec.SetupGen.PackageDB
             {
                 if (r != null && !string.IsNullOrEmpty(r.DestinationPackage))
                 { 
-                    // The destination of a setup relation is looked up by name and used without a
-                    // null check, so a setup naming a package not in this tree fails here.
+                    // The destination of a setup relation is looked up by name; a setup naming a
+                    // package not in this tree has no successors of its own, as at the top level.
                     var dest = this.GetPackageByName(r.DestinationPackage);
 
                     // generate TopologicalSort item in dictionary
                     this.CreatePackageItemInDictionary(r.DestinationPackage);
 
-                    this.TopologicalSortAddSuccessor(packageItem.PackageName, dest.Name);
+                    this.TopologicalSortAddSuccessor(packageItem.PackageName, r.DestinationPackage);
 
                     // recrusivly iterate over the destination.
-                    if (this.HasSuccessors(dest.Name))
+                    if (dest != null && this.HasSuccessors(dest.Name))
                     {
                         // get required and optional packages of the successors
                         foreach (var innerRelation in dest.RelatedChilds)

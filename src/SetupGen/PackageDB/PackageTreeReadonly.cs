@@ -27,24 +27,13 @@ namespace torneTec.SetupGen.PackageDB {
 		/// Creates a readonly package tree from the passed package tree.
 		/// </summary>
 		public PackageTreeReadonly(PackageTree packageTree) {
-			// Only top level packages are wrapped here. Each one's parent and setup relations are
-			// copied into read-only counterparts before the package is added to topLevelPackages.
+			// Only top level packages are wrapped here; NewPackageReadonly wraps each one's
+			// relations before the package is added to topLevelPackages.
 			wrappedPackageTree = packageTree;
 			basePackage = new PackageReadonly(packageTree.BasePackage, this);
 			foreach(Package topLevelPackage in packageTree.TopLevelPackages) {
 				PackageReadonly topLevelPackageReadonly =
 					PackageReadonly.NewPackageReadonly(topLevelPackage, this);
-				foreach(PackageRelation relatedParent in topLevelPackage.RelatedParents) {
-					PackageRelationReadonly relatedParentReadonly =
-						new PackageRelationReadonly(relatedParent, this);
-					topLevelPackageReadonly.WritableRelatedParents.Add(relatedParentReadonly);
-				}
-				foreach(SetupRelation relatedSetup in topLevelPackage.RelatedSetups) {
-
-					SetupRelationReadonly relatedSetupReadonly =
-						new SetupRelationReadonly(relatedSetup);
-					topLevelPackageReadonly.WritableRelatedSetups.Add(relatedSetupReadonly);
-				}
 				topLevelPackages.Add(topLevelPackageReadonly);
 			}
 			// This is a snapshot of PackagesDict taken once, after all top level packages are

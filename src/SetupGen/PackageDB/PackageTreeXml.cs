@@ -127,6 +127,9 @@ namespace torneTec.SetupGen.PackageDB {
 			// someone's child then gets a relation instead of a second package. Each top level
 			// relation must name an entry in PackagesList.
 			PackageTree resultPackageTree = new PackageTree(sourcePackageTreeXml.Name);
+			resultPackageTree.AddinAssemblyVersion = sourcePackageTreeXml.AddinAssemblyVersion;
+			resultPackageTree.AddinFileVersion = sourcePackageTreeXml.AddinFileVersion;
+			resultPackageTree.MemberRevision = sourcePackageTreeXml.MemberRevision;
 			// first add top level packages
 			foreach(PackageRelationXml topLevelPackageXml in sourcePackageTreeXml.TopLevelPackages) {
 				// try to find position in packagesList
