@@ -1,15 +1,15 @@
-// Stand-in for the Windows Installer automation object (COM ProgID "WindowsInstaller.Installer"),
-// which Linux lacks. Found by Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer")
-// through its [ProgId] when this assembly lies beside the program. It opens real .msi/.msp files
-// read-only and answers the queries the code makes, "SELECT <columns|*> FROM <table> [WHERE <column>=<'text'|?>]",
-// from the table exported by Debian's msitools (`msiinfo export <package> <table>`).
+// Stand-in for the Windows Installer automation object (COM ProgID "WindowsInstaller.Installer"), which Linux lacks.
+// Found by Microsoft.VisualBasic.Interaction.CreateObject("WindowsInstaller.Installer") through its [ProgId] when this
+// assembly lies beside the program. Debian's libmsi (LibMsi.cs) does the work: it opens real .msi/.msp files in the
+// modes the callers pass (read-only, transact, direct, create) and runs Windows Installer SQL itself (joins, `?`
+// parameters, streams, commit). libmsi has no modify call, so View.Modify runs INSERT/UPDATE/DELETE statements keyed
+// by the table's primary keys. View.GetError and Record.FormatText, which the project never calls, throw
+// NotSupportedException.
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using static WindowsInstaller.StandIn.LibMsi;
 
 namespace WindowsInstaller.StandIn
 {
@@ -18,213 +18,214 @@ namespace WindowsInstaller.StandIn
     {
         public MsiUILevel UILevel { get; set; } = MsiUILevel.msiUILevelDefault;
 
-        public Record CreateRecord(int Count) => new RecordStandIn(Count);
+        public Record CreateRecord(int Count) => new RecordStandIn(libmsi_record_new((uint)Count));
 
         public Database OpenDatabase(string DatabasePath, object OpenMode)
         {
-            if (Convert.ToInt32(OpenMode) != (int)MsiOpenDatabaseMode.msiOpenDatabaseModeReadOnly)
+            int mode = Convert.ToInt32(OpenMode);
+            uint[] flags = { DbReadOnly, DbTransact, 0, DbCreate | DbTransact, DbCreate };
+            if ((mode & ~(int)MsiOpenDatabaseMode.msiOpenDatabaseModePatchFile) >= flags.Length)
             {
-                throw new NotSupportedException("The Windows Installer stand-in opens databases read-only.");
+                throw new NotSupportedException("OpenDatabase: open mode " + mode);
             }
-            string path = DatabasePath.Replace('\\', '/');
-            if (!File.Exists(path))
-            {
-                throw new COMException("OpenDatabase,DatabasePath,OpenMode: cannot open " + DatabasePath, unchecked((int)0x80004005));
-            }
-            return new DatabaseStandIn(path);
+            uint patch = (mode & (int)MsiOpenDatabaseMode.msiOpenDatabaseModePatchFile) != 0 ? DbPatch : 0;
+            IntPtr database = libmsi_database_new(Utf8(DatabasePath.Replace('\\', '/')), flags[mode & ~(int)MsiOpenDatabaseMode.msiOpenDatabaseModePatchFile] | patch, IntPtr.Zero, out IntPtr error);
+            Check(database != IntPtr.Zero, error, "OpenDatabase,DatabasePath,OpenMode: " + DatabasePath);
+            return new DatabaseStandIn(database);
         }
     }
 
     public class DatabaseStandIn : Database
     {
-        private readonly string path;
+        internal readonly IntPtr Handle;
 
-        internal DatabaseStandIn(string path)
+        internal DatabaseStandIn(IntPtr handle)
         {
-            this.path = path;
+            Handle = handle;
         }
+
+        ~DatabaseStandIn() => g_object_unref(Handle);
 
         public View OpenView(string Sql)
         {
-            var m = Regex.Match(Sql.Trim(), @"^SELECT\s+(?<cols>.+?)\s+FROM\s+`?(?<table>\w+)`?(\s+WHERE\s+`?(?<wcol>\w+)`?\s*=\s*(?<wval>\?|'[^']*'))?\s*$", RegexOptions.IgnoreCase);
-            if (!m.Success)
-            {
-                throw new COMException("OpenView,Sql: the stand-in cannot run " + Sql, unchecked((int)0x80004005));
-            }
-            string[] lines = MsiInfo("export", path, m.Groups["table"].Value).Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
-            string[] names = lines[0].Split('\t');
-            var rows = lines.Skip(3).Where(l => l.Length > 0).Select(l => l.Split('\t')).ToList();
-            string cols = m.Groups["cols"].Value.Trim();
-            int[] selected = cols == "*"
-                ? Enumerable.Range(0, names.Length).ToArray()
-                : cols.Split(',').Select(c => Column(names, c)).ToArray();
-            int where = m.Groups["wcol"].Success ? Column(names, m.Groups["wcol"].Value) : -1;
-            string literal = m.Groups["wval"].Success && m.Groups["wval"].Value != "?" ? m.Groups["wval"].Value.Trim('\'') : null;
-            string[] types = lines[1].Split('\t');
-            return new ViewStandIn(names, selected, rows, where, literal) { Types = types, Path = path };
+            IntPtr query = libmsi_query_new(Handle, Utf8(Sql), out IntPtr error);
+            Check(query != IntPtr.Zero, error, "OpenView,Sql: " + Sql);
+            return new ViewStandIn(this, query, Sql);
         }
 
-        public void Commit()
-        {
-            // read-only: nothing to write
-        }
+        public void Commit() => Check(libmsi_database_commit(Handle, out IntPtr error), error, "Commit");
 
-        private static int Column(string[] names, string column)
+        /// <summary>Runs one statement with the record's fields bound to its `?` markers.</summary>
+        internal void Run(string sql, RecordStandIn parameters)
         {
-            int i = Array.IndexOf(names, column.Trim().Trim('`'));
-            if (i < 0)
-            {
-                throw new COMException("OpenView,Sql: unknown column " + column, unchecked((int)0x80004005));
-            }
-            return i;
-        }
-
-        internal static string MsiInfo(params string[] args)
-        {
-            var psi = new ProcessStartInfo("msiinfo", string.Join(" ", args.Select(a => "\"" + a + "\"")))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            using (var p = Process.Start(psi))
-            {
-                string output = p.StandardOutput.ReadToEnd();
-                string error = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                if (p.ExitCode != 0)
-                {
-                    throw new COMException("msiinfo " + string.Join(" ", args) + ": " + error.Trim(), unchecked((int)0x80004005));
-                }
-                return output;
-            }
+            var view = (ViewStandIn)OpenView(sql);
+            view.Execute(parameters);
+            view.Close();
         }
     }
 
     public class ViewStandIn : View
     {
-        private readonly string[] names;
-        private readonly int[] selected;
-        private readonly List<string[]> rows;
-        private readonly int whereColumn;
-        private readonly string whereLiteral;
-        private IEnumerator<string[]> cursor;
+        private readonly DatabaseStandIn database;
+        private readonly IntPtr handle;
+        private readonly string sql;
 
-        // column types of the export ("s72", "v0" = binary stream) and the package, for streams
-        internal string[] Types { get; set; }
-
-        internal string Path { get; set; }
-
-        internal ViewStandIn(string[] names, int[] selected, List<string[]> rows, int whereColumn, string whereLiteral)
+        internal ViewStandIn(DatabaseStandIn database, IntPtr handle, string sql)
         {
-            this.names = names;
-            this.selected = selected;
-            this.rows = rows;
-            this.whereColumn = whereColumn;
-            this.whereLiteral = whereLiteral;
+            this.database = database;
+            this.handle = handle;
+            this.sql = sql;
         }
+
+        ~ViewStandIn() => g_object_unref(handle);
 
         public void Execute(Record Params = null)
         {
-            string value = whereLiteral ?? (whereColumn >= 0 ? Params?[1] : null);
-            cursor = rows.Where(r => whereColumn < 0 || (r.Length > whereColumn && r[whereColumn] == value)).ToList().GetEnumerator();
+            Check(libmsi_query_execute(handle, (Params as RecordStandIn)?.Handle ?? IntPtr.Zero, out IntPtr error), error, "Execute,Params: " + sql);
+            GC.KeepAlive(Params);
         }
 
         public Record Fetch()
         {
-            if (cursor == null || !cursor.MoveNext())
-            {
-                return null;
-            }
-            var record = new RecordStandIn(selected.Length);
-            for (int i = 0; i < selected.Length; i++)
-            {
-                record[i + 1] = selected[i] < cursor.Current.Length ? cursor.Current[selected[i]] : "";
-                if (Types != null && Types[selected[i]].StartsWith("v", StringComparison.OrdinalIgnoreCase) && record[i + 1] != "")
-                {
-                    // the export names the stream ("Table.Key"); its bytes are read on demand
-                    record.Streams[i + 1] = (Path, record[i + 1]);
-                }
-            }
-            return record;
+            IntPtr record = libmsi_query_fetch(handle, out IntPtr error);
+            Check(true, error, "Fetch: " + sql);
+            return record == IntPtr.Zero ? null : new RecordStandIn(record);
         }
 
+        /// <summary>
+        /// Insert (and InsertTemporary), Update and Delete of a record of this view, as SQL statements on the view's
+        /// table (the first after FROM) keyed by its primary keys.
+        /// </summary>
         public void Modify(MsiViewModify Mode, Record Record)
         {
-            throw new NotSupportedException("The Windows Installer stand-in opens databases read-only.");
+            var record = (RecordStandIn)Record;
+            string table = Regex.Match(sql, @"\bFROM\s+`?(\w+)`?", RegexOptions.IgnoreCase).Groups[1].Value;
+            string[] names = Fields(this[MsiColumnInfo.msiColumnInfoNames]), types = Fields(this[MsiColumnInfo.msiColumnInfoTypes]);
+            IntPtr keyRecord = libmsi_database_get_primary_keys(database.Handle, Utf8(table), out IntPtr error);
+            Check(keyRecord != IntPtr.Zero, error, "Modify: primary keys of " + table);
+            string[] keys = Fields(new RecordStandIn(keyRecord));
+            int[] keyColumns = keys.Select(k => Array.IndexOf(names, k)).ToArray();
+            int[] otherColumns = Enumerable.Range(0, names.Length).Except(keyColumns).ToArray();
+            string where = " WHERE " + string.Join(" AND ", keys.Select(k => "`" + k + "` = ?"));
+            if (Mode == MsiViewModify.msiViewModifyInsert || Mode == MsiViewModify.msiViewModifyInsertTemporary)
+            {
+                database.Run("INSERT INTO `" + table + "` (" + string.Join(", ", names.Select(n => "`" + n + "`")) + ") VALUES ("
+                    + string.Join(", ", names.Select(n => "?")) + ")" + (Mode == MsiViewModify.msiViewModifyInsertTemporary ? " TEMPORARY" : ""), record);
+                return;
+            }
+            if (keyColumns.Contains(-1))
+            {
+                throw new COMException("Modify,Mode,Record: the view lacks a primary key of " + table, unchecked((int)0x80004005));
+            }
+            switch (Mode)
+            {
+                case MsiViewModify.msiViewModifyUpdate:
+                    database.Run("UPDATE `" + table + "` SET " + string.Join(", ", otherColumns.Select(c => "`" + names[c] + "` = ?")) + where,
+                        record.Copy(otherColumns.Concat(keyColumns).ToArray(), types));
+                    break;
+                case MsiViewModify.msiViewModifyDelete:
+                    database.Run("DELETE FROM `" + table + "`" + where, record.Copy(keyColumns, types));
+                    break;
+                default:
+                    throw new NotSupportedException("Modify: mode " + Mode);
+            }
         }
 
-        public void Close()
-        {
-            cursor = null;
-        }
+        public void Close() => Check(libmsi_query_close(handle, out IntPtr error), error, "Close");
 
         public Record this[MsiColumnInfo Info]
         {
             get
             {
-                var record = new RecordStandIn(selected.Length);
-                for (int i = 0; i < selected.Length; i++)
-                {
-                    record[i + 1] = Info == MsiColumnInfo.msiColumnInfoTypes && Types != null ? Types[selected[i]] : names[selected[i]];
-                }
-                return record;
+                IntPtr record = libmsi_query_get_column_info(handle, Info == MsiColumnInfo.msiColumnInfoTypes ? 1 : 0, out IntPtr error);
+                Check(record != IntPtr.Zero, error, "ColumnInfo: " + sql);
+                return new RecordStandIn(record);
             }
         }
 
-        public string GetError() => "";
+        public string GetError() => throw new NotSupportedException("View.GetError");
+
+        private static string[] Fields(Record record) => Enumerable.Range(1, record.FieldCount).Select(i => record[i]).ToArray();
     }
 
     public class RecordStandIn : Record
     {
-        private readonly string[] fields;
+        internal readonly IntPtr Handle;
 
-        internal RecordStandIn(int count)
+        internal RecordStandIn(IntPtr handle)
         {
-            fields = new string[count + 1];
+            Handle = handle;
         }
+
+        ~RecordStandIn() => g_object_unref(Handle);
 
         public string this[int Field]
         {
-            get => fields[Field] ?? "";
-            set => fields[Field] = value;
+            get => Text(libmsi_record_get_string(Handle, (uint)Field), true) ?? "";
+            set => libmsi_record_set_string(Handle, (uint)Field, Utf8(value));
         }
 
-        public int get_IntegerData(int Field) => int.TryParse(fields[Field], out int v) ? v : unchecked((int)0x80000000);
+        public int get_IntegerData(int Field) => libmsi_record_get_int(Handle, (uint)Field);
 
-        public void set_IntegerData(int Field, int p1) => fields[Field] = p1.ToString();
+        public void set_IntegerData(int Field, int p1) => libmsi_record_set_int(Handle, (uint)Field, p1);
 
-        public void SetStream(int Field, string FilePath) => throw new NotSupportedException("Streams are not supported by the Windows Installer stand-in.");
+        public void SetStream(int Field, string FilePath)
+        {
+            if (!libmsi_record_load_stream(Handle, (uint)Field, Utf8(FilePath.Replace('\\', '/'))))
+            {
+                throw new COMException("SetStream,Field,FilePath: " + FilePath, unchecked((int)0x80004005));
+            }
+        }
 
-        internal readonly Dictionary<int, (string Package, string Stream)> Streams = new Dictionary<int, (string, string)>();
-
+        /// <summary>The stream's bytes, or null when the field holds no stream.</summary>
         private byte[] StreamBytes(int field)
         {
-            if (!Streams.TryGetValue(field, out var stream))
-            {
-                return new byte[0];
-            }
-            var psi = new ProcessStartInfo("msiinfo", "extract \"" + stream.Package + "\" \"" + stream.Stream + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            using (var p = Process.Start(psi))
-            using (var bytes = new MemoryStream())
-            {
-                p.StandardOutput.BaseStream.CopyTo(bytes);
-                p.WaitForExit();
-                return bytes.ToArray();
-            }
+            IntPtr stream = libmsi_record_get_stream(Handle, (uint)field);
+            return stream == IntPtr.Zero ? null : ReadAll(stream);
         }
 
         // msiReadStreamBytes: one character per byte
-        public string ReadStream(int Field, int Length, MsiReadStream Format) => new string(StreamBytes(Field).Take(Length).Select(b => (char)b).ToArray());
+        public string ReadStream(int Field, int Length, MsiReadStream Format) => new string((StreamBytes(Field) ?? new byte[0]).Take(Length).Select(b => (char)b).ToArray());
 
-        public int FieldCount => fields.Length - 1;
+        public int FieldCount => (int)libmsi_record_get_field_count(Handle);
 
-        public bool get_IsNull(int Field) => string.IsNullOrEmpty(fields[Field]);
+        public bool get_IsNull(int Field) => libmsi_record_is_null(Handle, (uint)Field);
 
-        public int get_DataSize(int Field) => Streams.ContainsKey(Field) ? StreamBytes(Field).Length : (fields[Field] ?? "").Length;
+        public int get_DataSize(int Field) => StreamBytes(Field)?.Length ?? this[Field].Length;
 
-        public void ClearData() => Array.Clear(fields, 0, fields.Length);
+        public void ClearData() => libmsi_record_clear(Handle);
 
-        public string FormatText() => string.Join(" ", Enumerable.Range(1, FieldCount).Select(i => i + ": " + this[i]));
+        public string FormatText() => throw new NotSupportedException("Record.FormatText");
+
+        /// <summary>A new record of the given fields (0-based columns) in that order; types are the view's column types.</summary>
+        internal RecordStandIn Copy(int[] columns, string[] types)
+        {
+            var copy = new RecordStandIn(libmsi_record_new((uint)columns.Length));
+            for (int i = 0; i < columns.Length; i++)
+            {
+                uint from = (uint)columns[i] + 1, to = (uint)i + 1;
+                char type = char.ToLowerInvariant(types[columns[i]][0]);
+                if (type == 'v')
+                {
+                    byte[] bytes = StreamBytes((int)from);
+                    if (bytes != null)
+                    {
+                        LibMsi.SetStream(copy.Handle, to, bytes);
+                    }
+                }
+                else if (!libmsi_record_is_null(Handle, from))
+                {
+                    if (type == 'i' || type == 'j')
+                    {
+                        libmsi_record_set_int(copy.Handle, to, libmsi_record_get_int(Handle, from));
+                    }
+                    else
+                    {
+                        copy[i + 1] = this[(int)from];
+                    }
+                }
+            }
+            return copy;
+        }
     }
 }

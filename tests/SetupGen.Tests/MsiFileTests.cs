@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using torneTec.SetupGen.Helpers.MsiFileAccess;
 using torneTec.SetupGen.Helpers.MsInstallerInterface;
 using torneTec.SetupGen.PackageDB;
+using Database = WindowsInstaller.Database;
+using Record = WindowsInstaller.Record;
 using Xunit;
 
 namespace SetupGen.Tests
@@ -91,5 +95,47 @@ namespace SetupGen.Tests
                 Assert.Null(BinariesTableAccess.GetBinaryData(connector, "NoSuchRow"));
             }
         }
+
+        [Fact]
+        public void MsInstallerConnector_WritesATableWhoseFilesGiveTheFeatureSize()
+        {
+            string msi = Path.Combine(TestEnv.NewDir(), "product.msi");
+            using (Process make = Process.Start(new ProcessStartInfo("bash", $"\"{Tools()}/make-msi.sh\" \"{msi}\" {{22222222-2222-3333-4444-555555555555}} 1.0.0.0 Product") { UseShellExecute = false }))
+            {
+                make.WaitForExit();
+                Assert.Equal(0, make.ExitCode);
+            }
+            string feature = "_" + AppGuid.ToString("N").ToUpperInvariant() + "1000";
+            var fileTable = new MsInstallerDbTableDefinition("File", 3, new[] { "File", "Component_", "FileSize" }, new[] { "s72", "s72", "i4" });
+            using (var connector = new MsInstallerConnector(new FileInfo(msi), true))
+            {
+                Database db = connector.MsInstallerDatabase;
+                db.OpenView("CREATE TABLE `File` (`File` CHAR(72) NOT NULL, `Component_` CHAR(72) NOT NULL, `FileSize` LONG NOT NULL PRIMARY KEY `File`)").Execute(null);
+                db.OpenView("CREATE TABLE `FeatureComponents` (`Feature_` CHAR(38) NOT NULL, `Component_` CHAR(72) NOT NULL PRIMARY KEY `Feature_`, `Component_`)").Execute(null);
+                db.OpenView("INSERT INTO `FeatureComponents` (`Feature_`, `Component_`) VALUES ('" + feature + "', 'Core')").Execute(null);
+                foreach (string row in new[] { "'a.dll', 'Core', 100", "'b.dll', 'Core', 1", "'c.dll', 'Other', 7" })
+                {
+                    db.OpenView("INSERT INTO `File` (`File`, `Component_`, `FileSize`) VALUES (" + row + ")").Execute(null);
+                }
+                Record core = connector.Installer.CreateRecord(1);
+                core[1] = "Core";
+                connector.ModifyTable(fileTable, "SELECT * FROM `File` WHERE `Component_` = ?", core, (Record r, out MsInstallerConnector.ViewModifyAction action) =>
+                {
+                    r.set_IntegerData(3, 250);
+                    action = r[1] == "b.dll" ? MsInstallerConnector.ViewModifyAction.msiViewModifyUpdate : MsInstallerConnector.ViewModifyAction.msiViewModifyNone;
+                    return true;
+                });
+            }
+
+            var rows = new List<string>();
+            using (var connector = new MsInstallerConnector(new FileInfo(msi)))
+            {
+                connector.ReadTable(fileTable, "SELECT * FROM `File`", null, r => { rows.Add(r[1] + " " + r[2] + " " + r.get_IntegerData(3)); return true; });
+            }
+            Assert.Equal(new[] { "a.dll Core 100", "b.dll Core 250", "c.dll Other 7" }, rows.OrderBy(r => r));
+            Assert.Equal(350, MsiFeatureStore.GetFeatureSizesBySql(msi, new[] { feature })[feature]);
+        }
+
+        private static string Tools([CallerFilePath] string source = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "../../stubs/tools"));
     }
 }
