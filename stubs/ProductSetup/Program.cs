@@ -2,7 +2,7 @@
 // It seeds an installed product instance for the patch installer, with mono, MONO_REGISTRY_PATH and MSI_STANDIN_STORE set:
 //   ProductSetup.exe --product-code {GUID} --version 23.1.0.0 --install-dir DIR [--msi-product-code {GUID}]
 //     [--display-name NAME] [--inactive] [--prerelease] [--creation-timestamp TS] [--product UniqueName=Version ...]
-//     [--extension UniqueName:Kind=Version ...] [--session-manager-version V]
+//     [--extension UniqueName:Kind=Version ...] [--session-manager-version V] [--tools]
 // It writes
 //  - DIR/Setup/<name>.msi, a real package (msitools' msibuild) with ProductCode (--msi-product-code, default
 //    --product-code), ProductVersion, ProductName and CreationTimestamp, installed into the msi.dll stand-in's store
@@ -14,6 +14,8 @@
 //    with --inactive, PreRelease, CreationTimestamp);
 //  - DIR/Setup/BootStrapper.exe (an empty placeholder) and DIR/Setup/SetupInfo.xml with PreRelease "1"/"0" (as the
 //    patch installer reads it) and the products and extensions given;
+//  - with --tools: the product's Tools programs DIR/Tools/DSPInstExec.exe and RegFreeApplicationManifestCollector.exe
+//    (the stand-ins of stubs/ProductTools) and the collector's config file DIR/InstallationSet/Info/RFAMCCFG.dat;
 //  - with --session-manager-version V: the Session Manager's MSI product {D71E17C0-D641-4A0F-9AA3-2DFD600CB15D}, version V.
 // Exit code 0, or 1 with the reason on stderr.
 using System;
@@ -50,6 +52,7 @@ namespace ProductSetupStandIn
                     {
                         case "--inactive":
                         case "--prerelease":
+                        case "--tools":
                             flags.Add(args[i]);
                             break;
                         case "--product":
@@ -82,6 +85,15 @@ namespace ProductSetupStandIn
                 string setupDir = Path.Combine(dir, "Setup");
                 Directory.CreateDirectory(setupDir);
                 Directory.CreateDirectory(Path.Combine(dir, "Tools"));
+                if (flags.Contains("--tools"))
+                {
+                    foreach (string tool in new[] { "DSPInstExec.exe", "RegFreeApplicationManifestCollector.exe" })
+                    {
+                        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool), Path.Combine(dir, "Tools", tool), true);
+                    }
+                    Directory.CreateDirectory(Path.Combine(dir, "InstallationSet", "Info"));
+                    File.WriteAllLines(Path.Combine(dir, "InstallationSet", "Info", "RFAMCCFG.dat"), new[] { @"Bin\Product.exe", @"Bin\Product.Tools.dll" });
+                }
 
                 // the product's package, installed into the store
                 var properties = new List<string>();

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using torneTec.SetupGen.Logging;
@@ -10,7 +11,8 @@ namespace torneTec.SetupGen.Helpers
     public static class Execute
     {
         /// <summary>
-        /// Runs the command in its own folder, waits for it and collects what it writes.
+        /// Runs the command in its own folder, waits for it and collects what it writes. A .bat or .cmd file runs, as
+        /// on Windows, through the command interpreter named by ComSpec (cmd.exe when it is unset).
         /// </summary>
         /// <param name="command">The program or script to run.</param>
         /// <param name="arguments">Its command line arguments.</param>
@@ -28,6 +30,11 @@ namespace torneTec.SetupGen.Helpers
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
+            if (command.Extension.Equals(".bat", StringComparison.OrdinalIgnoreCase) || command.Extension.Equals(".cmd", StringComparison.OrdinalIgnoreCase))
+            {
+                startInfo.FileName = Environment.GetEnvironmentVariable("ComSpec") ?? "cmd.exe";
+                startInfo.Arguments = ("/c \"" + command.FullName + "\" " + arguments).TrimEnd();
+            }
 
             using (Process process = Process.Start(startInfo))
             {

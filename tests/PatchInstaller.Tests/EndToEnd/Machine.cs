@@ -156,6 +156,7 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
             start.EnvironmentVariables["TMPDIR"] = Path.Combine(Root, "tmp");
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["BIN"] = Bin;
+            start.EnvironmentVariables["ComSpec"] = Path.Combine(Bin, "cmd", "cmd.exe");
             using (Process process = Process.Start(start))
             {
                 process.StandardOutput.ReadToEndAsync();

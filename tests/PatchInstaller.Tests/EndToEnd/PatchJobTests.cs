@@ -144,23 +144,54 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
         }
 
         /// <summary>
-        /// CustomInstall.bat runs after the patch, with the product's MSI properties exported; a .bat cannot run on this
-        /// host, so the run ends failed after the patch was applied.
+        /// After the patch and after its removal the reg-free manifest collector runs (through the product's DSPInstExec)
+        /// and CustomInstall.bat runs with the installation's properties exported (DS_ prefixed).
         /// </summary>
         [Fact]
-        public void PostInstallActionRunsAfterThePatch()
+        public void PostInstallStepsRunAfterThePatchAndAfterItsRemoval()
         {
             using (var m = new Machine())
             {
-                m.Seed(0, "23.1.0.0");
-                File.WriteAllText(Path.Combine(m.Payload, "CustomInstall.bat"), "@echo off\r\n");
+                string code = Path.Combine(m.Root, "product0", "Tools", "code.txt"), log = Path.Combine(m.Root, "product0", "Tools", "RegFreeApplicationManifestCollector.log");
+                m.Seed(0, "23.1.0.0", "--tools");
+                File.WriteAllText(Path.Combine(m.Payload, "CustomInstall.bat"), "@echo off\r\necho %DS_MAINPRODUCTCODE%> \"%DS_DSTOOLSDIR%\\code.txt\"\r\n");
+                m.Build(false, m.SubPatch("23.1.0.0", "23.2.0.0", Msp, 0));
+
+                Assert.Equal(Machine.Success, m.Patch("", gui: true));
+
+                Assert.Equal(new[] { Msp }, m.Patches(Machine.Msi(0)));
+                Assert.Equal(Machine.Main(0), File.ReadAllText(code).Trim());
+                Assert.Contains("RFAMCCFG.dat", File.ReadAllText(log));
+                File.Delete(code);
+                File.Delete(log);
+
+                Assert.Equal(Machine.Success, m.Uninstall("--uninstall --nogui"));
+
+                Assert.Empty(m.Patches(Machine.Msi(0)));
+                Assert.Equal(Machine.Main(0), File.ReadAllText(code).Trim());
+                Assert.Contains("RFAMCCFG.dat", File.ReadAllText(log));
+            }
+        }
+
+        /// <summary>A failing follow-up step fails the run after the patch was applied.</summary>
+        [Theory]
+        [InlineData(true, "@echo off", "No dSPInstExec installed")]
+        public void AFailingPostInstallStepFailsTheRun(bool withoutDspInstExec, string script, string logged)
+        {
+            using (var m = new Machine())
+            {
+                m.Seed(0, "23.1.0.0", "--tools");
+                if (withoutDspInstExec)
+                {
+                    File.Delete(Path.Combine(m.Root, "product0", "Tools", "DSPInstExec.exe"));
+                }
+                File.WriteAllText(Path.Combine(m.Payload, "CustomInstall.bat"), script + "\r\n");
                 m.Build(false, m.SubPatch("23.1.0.0", "23.2.0.0", Msp, 0));
 
                 Assert.Equal(Machine.Failure, m.Patch("--install --nogui"));
 
                 Assert.Equal(new[] { Msp }, m.Patches(Machine.Msi(0)));
-                Assert.Contains("Property with name \"DSTOOLSDIR\" found", m.Log);
-                Assert.Matches("Executing \".*/CustomInstall.bat\"", m.Log);
+                Assert.Contains(logged, m.Log);
             }
         }
 
