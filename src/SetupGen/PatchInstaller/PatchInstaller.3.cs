@@ -104,15 +104,15 @@ namespace torneTec.SetupGen.PatchInstaller
                                                                // The installation settings are exported into this
                                                                // process's environment before the script starts, so
                                                                // the child process inherits them. Its result is the
-                                                               // method's result unless an exception follows.
+                                                               // method's result unless the script fails or an
+                                                               // exception follows.
                                                                success = SetEnvironmentFromPropertyString();
 
                                                                string procOutput;
-                                                               // A non-zero exit code is only logged. It does not
-                                                               // set success to false.
                                                                if (Execute.ExecuteCommandEx(fileInfoFilename, "", true, out procOutput) != 0)
                                                                {
                                                                    Logger.Instance.LogErrorMessage("Can't execute post action \"" + fileInfoFilename.FullName + "\".");
+                                                                   success = false;
                                                                }
 
                                                            }

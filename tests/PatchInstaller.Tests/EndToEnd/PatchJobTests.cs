@@ -176,6 +176,7 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
         /// <summary>A failing follow-up step fails the run after the patch was applied.</summary>
         [Theory]
         [InlineData(true, "@echo off", "No dSPInstExec installed")]
+        [InlineData(false, "exit /b 3", "Can't execute post action")]
         public void AFailingPostInstallStepFailsTheRun(bool withoutDspInstExec, string script, string logged)
         {
             using (var m = new Machine())
