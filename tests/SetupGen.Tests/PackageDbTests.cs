@@ -94,6 +94,7 @@ namespace SetupGen.Tests
             Assert.Equal(new[] { "Common", "Platform64", "Runtime_x64" }, expanded.Packages.Select(p => p.Name).OrderBy(n => n));
             Assert.Equal("Runtime_x64:R | ", Relations(expanded["Platform64"]));
             Assert.Equal("OS=Win", expanded["Platform64"].RelatedChilds.Single().UseDependencyExpression);
+            Assert.NotNull(expanded.GetRelation(expanded["Runtime_x64"], expanded["Common"]));
             Assert.Equal(tree["Common"].GUID, expanded["Common"].GUID);
             Assert.NotEqual(runtime.GUID, expanded["Runtime_x64"].GUID);
             Assert.Empty(PackageTree.TestExpandPackageTree(tree));

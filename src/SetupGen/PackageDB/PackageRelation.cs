@@ -81,8 +81,9 @@ namespace torneTec.SetupGen.PackageDB
             isForbidden = template.IsForbidden;
             UseDependencyExpression = template.UseDependencyExpression;
             // Flag checks are skipped. The relation registers itself as a child of
-            // sourceParam; only that child list is updated, not the destination's parent list.
+            // sourceParam, and the destination gets the matching parent relation.
             sourceParam.AddRelationToRelatedChilds(this);
+            destinationParam.AddRelationToRelatedParents(sourceParam, isRequired, isOptional, isForbidden, UseDependencyExpression);
         }
 
         /// <summary>
