@@ -6,6 +6,7 @@
 // by the table's primary keys. View.GetError and Record.FormatText, which the project never calls, throw
 // NotSupportedException.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
@@ -69,6 +70,8 @@ namespace WindowsInstaller.StandIn
         private readonly DatabaseStandIn database;
         private readonly IntPtr handle;
         private readonly string sql;
+        // Rows read ahead of an update or delete through Modify, which moves libmsi's cursor.
+        private readonly Queue<Record> ahead = new Queue<Record>();
 
         internal ViewStandIn(DatabaseStandIn database, IntPtr handle, string sql)
         {
@@ -81,12 +84,17 @@ namespace WindowsInstaller.StandIn
 
         public void Execute(Record Params = null)
         {
+            ahead.Clear();
             Check(libmsi_query_execute(handle, (Params as RecordStandIn)?.Handle ?? IntPtr.Zero, out IntPtr error), error, "Execute,Params: " + sql);
             GC.KeepAlive(Params);
         }
 
         public Record Fetch()
         {
+            if (ahead.Count > 0)
+            {
+                return ahead.Dequeue();
+            }
             IntPtr record = libmsi_query_fetch(handle, out IntPtr error);
             Check(true, error, "Fetch: " + sql);
             return record == IntPtr.Zero ? null : new RecordStandIn(record);
@@ -117,6 +125,12 @@ namespace WindowsInstaller.StandIn
             {
                 throw new COMException("Modify,Mode,Record: the view lacks a primary key of " + table, unchecked((int)0x80004005));
             }
+            var rest = new List<Record>();
+            for (Record next; (next = Fetch()) != null;)
+            {
+                rest.Add(next);
+            }
+            rest.ForEach(ahead.Enqueue);
             switch (Mode)
             {
                 case MsiViewModify.msiViewModifyUpdate:
@@ -131,7 +145,11 @@ namespace WindowsInstaller.StandIn
             }
         }
 
-        public void Close() => Check(libmsi_query_close(handle, out IntPtr error), error, "Close");
+        public void Close()
+        {
+            ahead.Clear();
+            Check(libmsi_query_close(handle, out IntPtr error), error, "Close");
+        }
 
         public Record this[MsiColumnInfo Info]
         {

@@ -122,7 +122,8 @@ namespace SetupGen.Tests
                 connector.ModifyTable(fileTable, "SELECT * FROM `File` WHERE `Component_` = ?", core, (Record r, out MsInstallerConnector.ViewModifyAction action) =>
                 {
                     r.set_IntegerData(3, 250);
-                    action = r[1] == "b.dll" ? MsInstallerConnector.ViewModifyAction.msiViewModifyUpdate : MsInstallerConnector.ViewModifyAction.msiViewModifyNone;
+                    action = r[1] == "a.dll" ? MsInstallerConnector.ViewModifyAction.msiViewModifyDelete
+                        : r[1] == "b.dll" ? MsInstallerConnector.ViewModifyAction.msiViewModifyUpdate : MsInstallerConnector.ViewModifyAction.msiViewModifyNone;
                     return true;
                 });
             }
@@ -132,8 +133,8 @@ namespace SetupGen.Tests
             {
                 connector.ReadTable(fileTable, "SELECT * FROM `File`", null, r => { rows.Add(r[1] + " " + r[2] + " " + r.get_IntegerData(3)); return true; });
             }
-            Assert.Equal(new[] { "a.dll Core 100", "b.dll Core 250", "c.dll Other 7" }, rows.OrderBy(r => r));
-            Assert.Equal(350, MsiFeatureStore.GetFeatureSizesBySql(msi, new[] { feature })[feature]);
+            Assert.Equal(new[] { "b.dll Core 250", "c.dll Other 7" }, rows.OrderBy(r => r));
+            Assert.Equal(250, MsiFeatureStore.GetFeatureSizesBySql(msi, new[] { feature })[feature]);
         }
 
         private static string Tools([CallerFilePath] string source = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "../../stubs/tools"));
