@@ -8,10 +8,16 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.Start
 {
     /// <summary>
     /// Runs the program's entry point in an application domain of its own (its state is static) and answers the
-    /// usage window the way a user would.
+    /// usage window the way a user would. Mono may crash when a domain starts while other tests run, so these run alone.
     /// </summary>
+    [Collection(nameof(StartTests))]
     public class StartTests
     {
+        [CollectionDefinition(nameof(StartTests), DisableParallelization = true)]
+        public class Alone
+        {
+        }
+
         [Fact]
         public void HelpShowsTheUsageWithTheOptions()
         {
@@ -72,18 +78,25 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.Start
                 {
                     while (true)
                     {
-                        foreach (Form form in Application.OpenForms)
+                        try
                         {
-                            // Found by name: the program's assembly is loaded in this domain only once it runs.
-                            if (form.GetType().Name == "TornetecLastMinuteInfoDialog" && form.Visible)
+                            foreach (Form form in Application.OpenForms)
                             {
-                                form.Invoke((Action)(() =>
+                                // Found by name: the program's assembly is loaded in this domain only once it runs.
+                                if (form.GetType().Name == "TornetecLastMinuteInfoDialog" && form.Visible && form.IsHandleCreated)
                                 {
-                                    Text = ((RichTextBox)form.GetType().GetField("richTextBoxInfo").GetValue(form)).Text;
-                                    ((Button)form.GetType().GetField("btnCancel").GetValue(form)).PerformClick();
-                                }));
-                                return;
+                                    form.Invoke((Action)(() =>
+                                    {
+                                        Text = ((RichTextBox)form.GetType().GetField("richTextBoxInfo").GetValue(form)).Text;
+                                        ((Button)form.GetType().GetField("btnCancel").GetValue(form)).PerformClick();
+                                    }));
+                                    return;
+                                }
                             }
+                        }
+                        catch (Exception)
+                        {
+                            // The window is still being built (or the form list changed): look again.
                         }
 
                         Thread.Sleep(100);
