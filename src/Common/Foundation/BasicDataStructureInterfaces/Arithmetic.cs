@@ -331,15 +331,15 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
         }
 
         /// <summary>
-        /// For collections this takes Current from a fresh enumerator that has not been advanced,
-        /// so it does not inspect the first element. A null pType throws.
+        /// For collections this looks up the first element, and an empty collection gives null.
+        /// A null pType throws.
         /// </summary>
         public static IsSmallerFunctionality IsSmallerFunctor(object pType)
         {
             if (pType is System.Collections.IEnumerable)
             {
                 var c = ((System.Collections.IEnumerable)pType).GetEnumerator();
-                return IsSmallerFunctor(c.Current);
+                return c.MoveNext() ? IsSmallerFunctor(c.Current) : null;
             }
             else
             {
