@@ -32,13 +32,11 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
             {
                 IGenericObject a = x as IGenericObject;
                 IGenericObject b = y as IGenericObject;
-                // Returns false if either side is not an IGenericObject, even when both are the
-                // same object or both are null.
+                // Falls back to default object equality if either side is not an IGenericObject.
                 if (a == null || b == null)
-                    return false;
-                // Compared with == on object, which is reference equality, so only the identical
-                // equality object counts as equal.
-                return (a.GetEqualityObject1(m_EqualName, m_AddArgs) == b.GetEqualityObject1(m_EqualName, m_AddArgs));
+                    return object.Equals(x, y);
+                // Compared by value with object.Equals on the equality objects.
+                return object.Equals(a.GetEqualityObject1(m_EqualName, m_AddArgs), b.GetEqualityObject1(m_EqualName, m_AddArgs));
             }
 
             public override int GetHashCode(T obj)
