@@ -62,9 +62,9 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
         {
             lock (servicesDictionary)
             {
-                // Returns the live key collection, so the lock only covers obtaining it, not
-                // enumerating it.
-                return servicesDictionary.Keys;
+                // Returns a copy of the keys taken under the lock, so enumerating it does not
+                // touch the live collection.
+                return new List<string>(servicesDictionary.Keys);
             }
         }
 
