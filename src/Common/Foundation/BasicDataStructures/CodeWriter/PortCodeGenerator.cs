@@ -193,20 +193,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.CodeWriter
 
             this.namePortDict = new ExtendedDictionary<string, P>();
             this.readCodeFunctorDict = new ExtendedDictionary<P, Functor<P, string, string>>(eC, null);
-            // On a lookup miss the read functor comes from GetReadCodeFunctorFunctor. That
-            // property must therefore be set before any port is read that GetCodeWriter has not
-            // prepared.
+            // On a lookup miss the read functor comes from GetReadCodeFunctorFunctor. If that
+            // property is not set, a miss gives null.
             readCodeFunctorDict.SetDefaultFunction(
                     new Functor<P, Functor<P, string, string>>(
                     delegate(P port1)
                     {
-                        return GetReadCodeFunctorFunctor.Invoke(port1);
+                        return GetReadCodeFunctor(port1);
                     }
                 ));
             
             this.writeCodeFunctorDict = new ExtendedDictionary<P, Functor<P, string, string>>(eC, null);
-            // The same rule holds for writes: a miss calls GetWriteCodeFunctorFunctor, which must
-            // be set first.
+            // For writes, a miss calls GetWriteCodeFunctorFunctor, which must be set first.
             writeCodeFunctorDict.SetDefaultFunction(
                     new Functor<P, Functor<P, string, string>>(
                     delegate(P port1)
@@ -255,7 +253,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.CodeWriter
             if (GetWriteCodeFunctor(port) != null)
                 return;
 
-            PrepareReadWriteFunctor.Invoke(cW, port, GetPortName(port));
+            Pair<Functor<P, string, string>, Functor<P, string, string>> pair = PrepareReadWriteFunctor.Invoke(cW, port, GetPortName(port));
+            writeCodeFunctorDict[port] = pair.First;
+            readCodeFunctorDict[port] = pair.Second;
         }
 
         public string GetWritePortCode(Type objType, object obj, string v)
