@@ -665,26 +665,42 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
             // The filter checks the map while items is enumerated, and each item is added to the
             // map inside the loop. That is why repeats within the input are also skipped.
-            foreach (var item in items.Where(item => !this.map.ContainsKey(item)))
+            try
             {
-                var newItem = new Item(item);
-                if (first == null)
+                foreach (var item in items.Where(item => !this.map.ContainsKey(item)))
                 {
-                    first = newItem;
-                    last = first;
+                    var newItem = new Item(item);
+                    if (first == null)
+                    {
+                        first = newItem;
+                        last = first;
+                    }
+                    else
+                    {
+                        last.Successor = newItem;
+                        newItem.Predecessor = last;
+                        last = newItem;
+                    }
+
+                    // The map entry goes in as each node is created. A failure while enumerating
+                    // takes these items out of the map again before it propagates.
+                    this.map.Add(item, newItem);
                 }
-                else
+            }
+            catch
+            {
+                for (var node = first; node != null; node = node.Successor)
                 {
-                    last.Successor = newItem;
-                    newItem.Predecessor = last;
-                    last = newItem;
+                    this.map.Remove(node.Payload);
                 }
 
-                // The map entry goes in as each node is created, so a failure while enumerating
-                // leaves these items in the map but not linked into the chain.
-                this.map.Add(item, newItem);
+                first = null;
+                last = null;
+                throw;
             }
         }
+
+        private IEqualityComparer<T> Comparer => ((Dictionary<T, Item>)this.map).Comparer;
 
         private void AssertValidIndex(int index)
         {
@@ -752,7 +768,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         public void IntersectWith(IEnumerable<T> other)
         {
             // Snapshots other first, so a lazy or repeated sequence is read only once.
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.Comparer);
 
             // toList is required because modifying the collection during enumeration
             // is forbidden.
@@ -779,10 +795,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// <summary>Modifies the current <see cref="ISet{T}" /> object to contain only elements that are present either in that object or in the specified collection, but not both.</summary>
         public void SymmetricExceptWith(IEnumerable<T> other)
         {
-            foreach (var item in other)
+            foreach (var item in new HashSet<T>(other, this.Comparer))
             {
                 // Remove returns false for an absent item, which then gets added. A value repeated
-                // in other toggles each time it occurs.
+                // in other is handled once.
                 if (!this.Remove(item))
                 {
                     this.Add(item);
@@ -793,7 +809,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// <summary>Determines whether a <see cref="ISet{T}" /> object is a subset of the specified collection.</summary>
         public bool IsSubsetOf(IEnumerable<T> other)
         {
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.Comparer);
 
             // Every own key must be in other. An empty set is a subset of anything.
             return this.map.Keys.All(otherSet.Contains);
@@ -807,15 +823,15 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         {
             var count = 0;
             // Counts the matched elements of other. count++ != -1 is always true and only
-            // increments. If other holds repeats, count counts each occurrence.
-            return other.All(x => this.map.ContainsKey(x) && count++ != -1)
+            // increments. Repeats in other are counted once.
+            return other.Distinct(this.Comparer).All(x => this.map.ContainsKey(x) && count++ != -1)
                    && this.Count > count;
         }
 
         /// <summary>Determines whether a <see cref="ISet{T}" /> object is a proper subset of the specified collection.</summary>
         public bool IsProperSubsetOf(IEnumerable<T> other)
         {
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.Comparer);
 
             // Proper subset: all own keys are contained and other has more distinct values. For
             // example, {1,2} against {1,2,3} gives 3 > 2.
@@ -829,9 +845,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         public bool SetEquals(IEnumerable<T> other)
         {
             var count = 0;
-            // Counts occurrences in other and compares the count with Count. Every element must
+            // Counts distinct values in other and compares the count with Count. Every element must
             // also be a member.
-            return other.All(x => this.map.ContainsKey(x) && count++ != -1)
+            return other.Distinct(this.Comparer).All(x => this.map.ContainsKey(x) && count++ != -1)
                    && this.Count == count;
         }
 
@@ -849,20 +865,20 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             public Item Successor { get; set; }
 
             /// <summary>
-            /// Recursive walk to the head. This costs O(position) and recurses once per
-            /// predecessor, so positions far from the head mean deep recursion.
+            /// Iterative walk to the head. This costs O(position), one step per
+            /// predecessor.
             /// </summary>
             public int Index
             {
                 get
                 {
-                    var predecessor = this.Predecessor;
-                    if (predecessor == null)
+                    var index = 0;
+                    for (var predecessor = this.Predecessor; predecessor != null; predecessor = predecessor.Predecessor)
                     {
-                        return 0;
+                        index++;
                     }
 
-                    return predecessor.Index + 1;
+                    return index;
                 }
             }
         }
