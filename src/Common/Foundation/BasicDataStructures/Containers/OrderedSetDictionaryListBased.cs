@@ -562,7 +562,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// </summary>
         public void IntersectWith(IEnumerable<T> other)
         {
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.map.Comparer);
             // A copy is needed because removing during enumeration of the list would throw.
             var toDelte = (from item in this
                            where !otherSet.Contains(item)
@@ -593,10 +593,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// </summary>
         public void SymmetricExceptWith(IEnumerable<T> other)
         {
-            foreach (var item in other)
+            foreach (var item in other.Distinct(this.map.Comparer))
             {
                 // A failed Remove means absent, so the item is added at the end. Repeats in other
-                // toggle each time.
+                // are handled once.
                 if (!this.Remove(item))
                 {
                     this.Add(item);
@@ -610,7 +610,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// </summary>
         public bool IsSubsetOf(IEnumerable<T> other)
         {
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.map.Comparer);
 
             return this.map.Keys.All(otherSet.Contains);
         }
@@ -628,9 +628,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         public bool IsProperSupersetOf(IEnumerable<T> other)
         {
             var count = 0;
-            // Counts occurrences in other. The increment is always true and only counts, so
-            // repeats in other are counted more than once.
-            return other.All(x => this.map.ContainsKey(x) && count++ != -1)
+            // Counts distinct values in other. The increment is always true and only counts, so
+            // repeats in other are counted once.
+            return other.Distinct(this.map.Comparer).All(x => this.map.ContainsKey(x) && count++ != -1)
                    && this.Count > count;
         }
 
@@ -640,7 +640,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// </summary>
         public bool IsProperSubsetOf(IEnumerable<T> other)
         {
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.map.Comparer);
 
             // Proper subset means all keys are contained and other has more distinct values.
             return this.map.Keys.All(otherSet.Contains) && otherSet.Count > this.map.Keys.Count;
@@ -659,7 +659,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         public bool SetEquals(IEnumerable<T> other)
         {
             var count = 0;
-            return other.All(x => this.map.ContainsKey(x) && count++ != -1)
+            return other.Distinct(this.map.Comparer).All(x => this.map.ContainsKey(x) && count++ != -1)
                    && this.Count == count;
         }
 
