@@ -335,8 +335,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             IEnumerable<T> other)
         {
             // The other sequence is copied into a hash set first so each membership test is O(1);
-            // it uses the default comparer, not this set's.
-            var otherSet = new HashSet<T>(other);
+            // it uses this set's comparer.
+            var otherSet = new HashSet<T>(other, this.hashSet.Comparer);
 
             // doing the linear search twice because we don't
             // want to modify the list while enumerating it
@@ -371,7 +371,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         public void SymmetricExceptWith(
             IEnumerable<T> other)
         {
-            foreach (var item in other)
+            foreach (var item in other.Distinct(this.hashSet.Comparer))
             {
                 // An item present in both is removed, one only in other is added at the end.
                 if (!this.Remove(item))
