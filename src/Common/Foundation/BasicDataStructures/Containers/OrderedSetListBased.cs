@@ -22,7 +22,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
         /// <summary>
         /// The list keeps order and the hash set uniqueness; the list itself has no comparer, so
-        /// position lookups use the default equality.
+        /// position lookups use the comparer of the hash set.
         /// </summary>
         public OrderedSetListBased(IEqualityComparer<T> comparer = null)
         {
@@ -85,8 +85,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
                 return -1;
             }
 
-            // List.IndexOf uses the default equality, not the comparer given to the set.
-            return this.list.IndexOf(item);
+            // The list is searched with the comparer given to the set.
+            return this.list.FindIndex(x => this.hashSet.Comparer.Equals(x, item));
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
             // The index is taken from the list before removing, so the caller gets the position
             // the item had.
-            index = this.list.IndexOf(item);
+            index = this.list.FindIndex(x => this.hashSet.Comparer.Equals(x, item));
             this.list.RemoveAt(index);
             return true;
         }
@@ -269,7 +269,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         {
             // An absent item gives -1 here, and List.InsertRange then throws once any new item is
             // present.
-            int index = this.list.IndexOf(item);
+            int index = this.IndexOf(item);
             this.InsertRange(index, items);
         }
 
@@ -281,7 +281,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             T newValue)
         {
             // An absent item gives -1 + 1 = 0, so newValue goes to the front.
-            int index = this.list.IndexOf(item) + 1;
+            int index = this.IndexOf(item) + 1;
             return this.Insert(index, newValue);
         }
 
@@ -289,7 +289,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             T item,
             IEnumerable<T> items)
         {
-            int index = this.list.IndexOf(item) + 1;
+            int index = this.IndexOf(item) + 1;
             this.InsertRange(index, items);
         }
 
@@ -319,7 +319,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         public void IntersectWith(
             IEnumerable<T> other)
         {
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.hashSet.Comparer);
 
             // doing the linear search twice because we don't
             // want to modify the list while enumerating it
@@ -353,8 +353,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         public void SymmetricExceptWith(
             IEnumerable<T> other)
         {
+            var seen = new HashSet<T>(this.hashSet.Comparer);
             foreach (var item in other)
             {
+                if (!seen.Add(item))
+                {
+                    continue;
+                }
+
                 // An item in both is removed; one only in other is appended at the end.
                 if (!this.Remove(item))
                 {
