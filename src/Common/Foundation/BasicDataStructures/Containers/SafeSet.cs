@@ -32,6 +32,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         }
         if (!rwLock.TryEnterWriteLock(tS))
         {
+          rwLock.ExitUpgradeableReadLock();
           return false;
         }
       }
