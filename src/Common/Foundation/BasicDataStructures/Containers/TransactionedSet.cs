@@ -29,9 +29,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
         public override bool BeginReadTransaction(TimeSpan tS, out ITransactionInstance tI)
         {
-            // The result of TryEnterReadLock is not checked, so the base read transaction starts
-            // whether or not the lock was obtained within tS.
-            rwlock.TryEnterReadLock(tS);
+            // The base read transaction starts only when the lock was obtained within tS.
+            if (!rwlock.TryEnterReadLock(tS))
+            {
+                tI = null;
+                return false;
+            }
             return base.BeginReadTransaction(tS, out tI);
         }
 
@@ -50,11 +53,15 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         }
 
         /// <summary>
-        /// Waits without a time limit for the write lock and keeps it until EndTransaction.
+        /// Waits up to SetBase.Infinity (24 hours) for the write lock, throws if it is not obtained,
+        /// and keeps it until EndTransaction.
         /// </summary>
         public override void BeginTransaction(bool undoRequested)
         {
-            rwlock.TryEnterWriteLock(Infinity);
+            if (!rwlock.TryEnterWriteLock(Infinity))
+            {
+                throw new Exception("Could not open Transaction");
+            }
             base.BeginTransaction(undoRequested);
         }
 
@@ -74,9 +81,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
         public override bool BeginWriteTransaction(TimeSpan tS, out ITransactionInstance tI)
         {
-            // As with the read lock, the result is ignored and the base write transaction starts
-            // either way.
-            rwlock.TryEnterWriteLock(tS);
+            // As with the read lock, the base write transaction starts only when the lock was
+            // obtained within tS.
+            if (!rwlock.TryEnterWriteLock(tS))
+            {
+                tI = null;
+                return false;
+            }
             return base.BeginWriteTransaction(tS, out tI);
         }
 
