@@ -81,10 +81,16 @@ namespace torneTec.Common.Foundation.BasicDataStructures.DirectedGraph
 		/// </summary>
 		public void AddNode(N node)
 		{
-            // A new node starts in both boundary sets; AddEdge later takes it out of them.
+            // A node goes into a boundary set only if it has no edges on that side yet; AddEdge later takes it out of them.
             this.nodeSet.Add(node);
-            this.noPredecessorSet.Add(node);
-            this.noSuccessorSet.Add(node);
+            if (incomingEdges[node].Count == 0)
+            {
+                this.noPredecessorSet.Add(node);
+            }
+            if (outgoingEdges[node].Count == 0)
+            {
+                this.noSuccessorSet.Add(node);
+            }
         }
 
 		/// <summary>
@@ -92,10 +98,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.DirectedGraph
 		/// </summary>
 		public void AddNodes(System.Collections.Generic.IEnumerable<N> nodes)
 		{
-            // Every node in the sequence is added to all three sets.
-            this.nodeSet.Add(nodes);
-            this.noPredecessorSet.Add(nodes);
-            this.noSuccessorSet.Add(nodes);
+            // Every node in the sequence is added as by AddNode.
+            foreach (N node in nodes)
+            {
+                AddNode(node);
+            }
         }
 
 		/// <summary>
