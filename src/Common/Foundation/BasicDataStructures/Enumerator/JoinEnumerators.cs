@@ -181,6 +181,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerator
         public override void Dispose()
         {
             base.Dispose();
+            if(this.m_EnumeratorList != null)
+            {
+                foreach(IEnumerator<T> e in this.m_EnumeratorList)
+                {
+                    e.Dispose();
+                }
+            }
             this.m_EnumeratorList = null;
             if(this.m_CurrentEnumerator != null)
             {
