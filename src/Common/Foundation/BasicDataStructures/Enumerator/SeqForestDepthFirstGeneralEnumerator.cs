@@ -108,7 +108,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerator
 
         public void Reset()
         {
-            this.nodeEnumerator = this.nodes.GetEnumerator();
+            this.nodeEnumerator = this.nodes == null ? null : this.nodes.GetEnumerator();
             this.stack.Clear();
             this.Current = default(R);
         }
