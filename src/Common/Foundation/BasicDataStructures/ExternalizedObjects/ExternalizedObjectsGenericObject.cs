@@ -45,9 +45,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ExternalizedObjects
                 {
                     object xObj = xGO.GetEqualityObject1(equalName, addArgs);
                     object yObj = yGO.GetEqualityObject1(equalName, addArgs);
-                    // The equality objects are compared with ==, which for object is reference
-                    // identity, so two equal but separate instances compare unequal.
-                    return xObj == yObj;
+                    // The equality objects are compared with object.Equals, which treats two nulls
+                    // as equal and otherwise uses the objects' own Equals.
+                    return object.Equals(xObj, yObj);
                 }
             }
             public int GetHashCode(T obj)
