@@ -158,9 +158,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 if (args == null)
                 {
                     self.topNodes.IsDirty = true;
-                    ILookup<TSource, TSource> topNodesLookup = self.topNodes.Value.ToLookup((TSource a) => a);
+                    ILookup<TSource, TSource> topNodesLookup = self.topNodes.Value.ToLookup((TSource a) => a, self.equalityComparer);
                     ILookup<TSource, TSource> parentsWithDirtyChildren = (from a in self.children.Keys
-                                                                          select a).ToLookup((TSource a) => a);
+                                                                          select a).ToLookup((TSource a) => a, self.equalityComparer);
                     foreach (KeyValuePair<TSource, CachedNodes> keyValuePair in self.children)
                     {
                         keyValuePair.Value.IsDirty = true;
@@ -176,13 +176,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                     if (args.TopNodesChanged)
                     {
                         self.topNodes.IsDirty = true;
-                        topNodes = self.topNodes.Value.ToLookup((TSource a) => a);
+                        topNodes = self.topNodes.Value.ToLookup((TSource a) => a, self.equalityComparer);
                     }
                     IFunction<TSource, bool> childrenChanged = args.ChildrenChanged;
                     if (childrenChanged == null)
                     {
                         ILookup<TSource, TSource> parentsWithDirtyChildren = (from a in self.children.Keys
-                                                                              select a).ToLookup((TSource a) => a);
+                                                                              select a).ToLookup((TSource a) => a, self.equalityComparer);
                         IList<TSource> list = new List<TSource>();
                         foreach (KeyValuePair<TSource, CachedNodes> keyValuePair in self.children)
                         {
@@ -321,19 +321,20 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 ILookup<TSource, TSource> currentParents = System.Linq.Enumerable.Empty<TSource>().ToLookup((TSource a) => a);
                 // The new stale test keeps a node stale only if it was stale before and was not
                 // refreshed in this burst. A parent refetched now, or the top list if it was
-                // refetched, stops being reported as stale.
+                // refetched, stops being reported as stale. Before the first change nothing is
+                // stale.
                 IFunction<TSource, bool> previouslyDirty = this.staleStateProperty.GetterFunction;
                 if (this.topNodesChanged)
                 {
-                    currentTopNodes = this.topNodes.Value.ToLookup((TSource a) => a);
+                    currentTopNodes = this.topNodes.Value.ToLookup((TSource a) => a, this.equalityComparer);
                 }
                 if (this.changedSet != null)
                 {
-                    currentParents = this.changedSet.ToLookup((TSource a) => a);
+                    currentParents = this.changedSet.ToLookup((TSource a) => a, this.equalityComparer);
                 }
                 this.staleStateProperty.GetterFunction = new SimpleFunction<TSource, bool>(delegate (TSource source)
                 {
-                    return previouslyDirty.Apply(source) && (!currentTopNodes.Contains(source) && !currentParents.Contains(source));
+                    return previouslyDirty != null && previouslyDirty.Apply(source) && (!currentTopNodes.Contains(source) && !currentParents.Contains(source));
                 });
                 // Clearing the pending set and the flag together with the timer field lets the
                 // next finished fetch start a new burst.
@@ -342,6 +343,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
             }
             lock (this.eventSyncObj)
             {
+                this.staleStateProperty.RaiseEvent(null);
                 this.RaiseEvent(simpleForestChangedEventArgs);
             }
         }
