@@ -254,6 +254,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 return InitializeTopNodesSet();
             });
             cacheHit = cacheHitTmp;
+            // Null means an invalidation cleared the set between the flag check and the read
+            // inside EnsureInitialized, so the lookup is repeated and builds the set again.
+            if (done == null)
+                return IsTopNode(topNode, out cacheHit);
             return done.IsIn(topNode);
         }
 
@@ -356,6 +360,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 return InitializeTopNodes();
             });
             cacheHit = cacheHitTmp;
+            // Null means an invalidation cleared the list between the flag check and the read
+            // inside EnsureInitialized, so the load is repeated.
+            if (topNodes == null)
+                return GetTopNodes(out cacheHit);
             return topNodes;
         }
 
@@ -516,10 +524,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 if (eventArgs == null)
                 {
                     callRaiseEvent = true;
+                    Volatile.Write(ref weakThis.m_TopNodesInitialized, false);
+                    Volatile.Write(ref weakThis.m_TopNodesSetInitialized, false);
                     weakThis.m_TopNodes = null;
-                    weakThis.m_TopNodesInitialized = false;
                     weakThis.m_TopNodesSet = null;
-                    weakThis.m_TopNodesSetInitialized = false;
                     lock (weakThis.m_Children)
                     {
                         weakThis.m_TimeStamp++;
@@ -532,10 +540,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                     if (eventArgs.TopNodesChanged)
                     {
                         callRaiseEvent = true;
+                        Volatile.Write(ref weakThis.m_TopNodesInitialized, false);
+                        Volatile.Write(ref weakThis.m_TopNodesSetInitialized, false);
                         weakThis.m_TopNodes = null;
-                        weakThis.m_TopNodesInitialized = false;
                         weakThis.m_TopNodesSet = null;
-                        weakThis.m_TopNodesSetInitialized = false;
                     }
 
                     // Check if we have to invalidate from any to top level
