@@ -155,7 +155,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
 		{
 			// A node for which the filter is true is not descended into, so its children are left
 			// out of the flattened sequence.
-			if (m_FilterFunctor(t))
+			if (m_FilterFunctor != null && m_FilterFunctor(t))
 				return null;
 			else		
 				return m_Cache.GetOrAdd(t, (tuple) => { return Children(tuple); }).GetEnumerator();
