@@ -145,7 +145,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Function
                 if (return_f == null)
                     return null;
                 else
-                    result = System.Linq.Enumerable.Concat(result, return_f);
+                {
+                    IFunction<T, R> candidate = f;
+                    result = System.Linq.Enumerable.Concat(result,
+                        System.Linq.Enumerable.Where(return_f, x => f_Dispatcher.Apply(x) == candidate));
+                }
             }
             return result;
         }
