@@ -62,7 +62,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
         public Boolean CreateValue(T obj, out IEnumerable<TValue> v, IEnumerable<TValue> elems)
         {
             Object objRetValue = null;
-            Boolean success = adaptee.SetTypeCreate(ref objRetValue, elems.ToList());
+            Boolean success = adaptee.VectorTypeCreateValue(out objRetValue, elems.Cast<Object>());
             // Unlike SetTypeAdapter.Create, which leaves v unchanged on failure, this out
             // parameter is always assigned and is null on failure.
             v = success ? (IEnumerable<TValue>)objRetValue : null;
