@@ -188,8 +188,19 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic
             /// <inheritdoc />
             public int GetHashCode(IEnumerable<TValue> obj)
             {
-                // The hash is computed from the sequence itself and does not use elementComparer.
-                return CompareEnumerables.CalculateHashCode(obj, null);
+                // When order matters, the hash is computed from the sequence itself and does not use
+                // elementComparer. Otherwise it combines the hashes of the distinct elements under
+                // elementComparer, so order and repeats do not change it.
+                if (orderIsRelevant || obj == null)
+                {
+                    return CompareEnumerables.CalculateHashCode(obj, null);
+                }
+                int hash = 0;
+                foreach (TValue elem in new HashSet<TValue>(obj, elementComparer))
+                {
+                    hash ^= elem == null ? 0 : elementComparer.GetHashCode(elem);
+                }
+                return hash;
             }
             #endregion
         }
