@@ -176,7 +176,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic
                     {
                         // The element comparer is looked up per index. A missing element type or
                         // comparer at any position makes the vectors unequal.
-                        var equalityComparer = getElementType(v1, index)?.EqualityComparer(obj);
+                        var elementType = getElementType(v1, index);
+                        var equalityComparer = elementType?.EqualityComparer(obj);
                         if (equalityComparer == null)
                         {
                             return false;
@@ -187,10 +188,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic
                             return false;
                         }
 
-                        // Both vectors must have equal comparers at the same index, so two values
-                        // with different element types at one position never compare equal.
-                        var equalityComparer2 = getElementType(v2, index)?.EqualityComparer(obj);
-                        if (!Equals(equalityComparer, equalityComparer2))
+                        // Both vectors must have the same element type or equal comparers at the
+                        // same index, so two values with different element types at one position
+                        // never compare equal.
+                        var elementType2 = getElementType(v2, index);
+                        var equalityComparer2 = elementType2?.EqualityComparer(obj);
+                        if (!Equals(elementType, elementType2) && !Equals(equalityComparer, equalityComparer2))
                         {
                             return false;
                         }
