@@ -141,7 +141,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
             if (!upperBoundIncluded)
                 upperBound = upperBound - 1;
 
-            int nVals = (upperBound - lowerBound + 1);
+            // The count is taken in long and capped at int.MaxValue because NumberOfValues is an int.
+            long test = (long)upperBound - lowerBound + 1;
+            int nVals = ((test < int.MaxValue) ? (int)test : int.MaxValue);
             sRT.NumberOfValuesFunctor = delegate { return nVals; };
             sRT.ValuesFunctor = delegate { return IntRangeEnumerable(lowerBound, upperBound); };
         }
@@ -192,7 +194,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
             if (!upperBoundIncluded)
                 upperBound = upperBound - 1;
 
-            int nVals = (int)(upperBound - lowerBound + 1);
+            // The count is capped at int.MaxValue because NumberOfValues is an int.
+            ulong test = unchecked((ulong)(upperBound - lowerBound));
+            int nVals = ((upperBound < lowerBound || test < int.MaxValue) ? (int)(upperBound - lowerBound + 1) : int.MaxValue);
             sRT.NumberOfValuesFunctor = delegate { return nVals; };
             sRT.ValuesFunctor = delegate { return LongRangeEnumerable(lowerBound, upperBound); };
         }
@@ -214,9 +218,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
             if (!upperBoundIncluded)
                 upperBound = upperBound - 1;
 
-            // The count is capped at int.MaxValue because NumberOfValues is an int.
+            // The count is capped at int.MaxValue because NumberOfValues is an int. The full range
+            // 0..ulong.MaxValue wraps the count to 0 and is capped too.
             ulong test = upperBound - lowerBound + 1;
-            int nVals = ((test < int.MaxValue) ? Convert.ToInt32(test) : int.MaxValue);
+            int nVals = ((test < int.MaxValue && (test > 0 || upperBound < lowerBound)) ? Convert.ToInt32(test) : int.MaxValue);
 
             sRT.NumberOfValuesFunctor = delegate { return nVals; };
             sRT.ValuesFunctor = delegate { return ULongRangeEnumerable(lowerBound, upperBound); };
