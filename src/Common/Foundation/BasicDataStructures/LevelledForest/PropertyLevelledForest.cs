@@ -338,10 +338,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.LevelledForest
 
 
 
-            // The level above the changed one is dropped too, since its Second sets hold nodes
-            // computed from this level's property. E.g. level 2 changing with 4 cached levels
-            // removes levels 1 to 3; level 0 removes all.
-            int min = Math.Max (level - 1, 0);
+            // The level above the changed one holds nodes computed from this level's property, and a
+            // removed level is rebuilt only through the filled Second sets above it, so every cached
+            // level down from level 0 is dropped.
+            int min = 0;
 
             m_ParentChildCache.RemoveRange (min, m_ParentChildCache.Count - min);
 
