@@ -196,7 +196,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.LevelledForest
 
         {
 
-            if ((m_ParentChildCache.Count - 1) < level)
+            if ((level > 0) && (m_ParentChildCache.Count < level))
 
             {
 
@@ -295,6 +295,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.LevelledForest
 
 
 
+            // Lower levels are built first, so that the cache appended below lands at index level.
+            while (m_ParentChildCache.Count < level)
+            {
+                Children (m_ParentChildCache.Count, t);
+            }
+
             ExtendedDictionary<T, Set<T>> childCache = new ExtendedDictionary<T, Set<T>> ();
 
             childCache.SetDefaultFunction (delegate (T a) { return new Set<T> (); });
@@ -360,8 +366,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.LevelledForest
 
 
 
-            // Appended at the end, so this only matches index level when lower levels were built
-            // first.
+            // Appended at the end, which is index level since the lower levels were built above.
             m_ParentChildCache.Add (childCache);
 
             return childCache[t];
