@@ -43,11 +43,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
         return this.m_Value == null;
       AssociateValue<T, A> associateValue = obj as AssociateValue<T, A>;
       if (associateValue != null)
-        return this.m_Value.Equals((object) associateValue.m_Value);
+        return object.Equals((object) this.m_Value, (object) associateValue.m_Value);
       if (obj.GetType() == typeof (T))
       {
         T obj1 = (T) obj;
-        return this.m_Value.Equals((object) obj1);
+        return object.Equals((object) this.m_Value, (object) obj1);
       }
       return false;
     }
