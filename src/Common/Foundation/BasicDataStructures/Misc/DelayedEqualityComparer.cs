@@ -45,12 +45,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
       // The counters are not incremented atomically, so counts from concurrent callers can be
       // lost.
       ++m_EqualCalls;
+      WaitCallDelay();
       return this.m_EqualityComparer.Equals(x, y);
     }
 
     public int GetHashCode(T obj)
     {
       ++m_HashCalls;
+      WaitCallDelay();
       return this.m_EqualityComparer.GetHashCode(obj);
     }
 
