@@ -316,9 +316,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
             {
                 foreach (string dirName in dirNames)
                 {
-                    // This overload forces existence, so each step creates its folder no matter
-                    // what forceExist is.
-                    dI = CreateDirectoryInfo(steerer, dI, new string[] { dirName });
+                    // Each step only names its folder; creation happens once below when
+                    // forceExist is true.
+                    dI = CreateDirectoryInfo(steerer, false, dI, new string[] { dirName });
                 }
             }
 
