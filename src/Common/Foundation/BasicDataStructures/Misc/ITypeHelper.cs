@@ -326,7 +326,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
 			{
 				if (f_rateIsValue != null)
 				{
-					// shortcut for subclasses where rateIsValue functor is already set uniformly by all values
+					// The rating functor only rates values already accepted by the decorated type
+					// and, if a set was given, contained in it.
+					if (Decorated.RateIsValue(v) <= 0.0 || (this.values != null && this.values.Contains(v) == false))
+						return 0.0;
 					return f_rateIsValue(v);
 				}
 
