@@ -56,9 +56,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
 			if (v == null)
 				return null;
 			string sV = v.ToString();
-			// An empty args list returns the plain string, but args itself must not be null: Count
-			// is read without a check.
-			if (args.Count == 0)
+			// An empty or null args list returns the plain string.
+			if (args == null || args.Count == 0)
 				return sV;
 			object[] argsArray = new object[args.Count];
 			args.CopyTo(argsArray, 0);
@@ -84,8 +83,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
 			builder.Append(v);
 			// StringBuilder.Append of a null element appends nothing, so null args are skipped
 			// silently.
-			foreach (object o in args)
-				builder.Append(o);
+			if (args != null)
+				foreach (object o in args)
+					builder.Append(o);
 			return builder.ToString();
 		}
 		#endregion
