@@ -89,7 +89,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
             var millisecondsO = steerer.Query("waitForProcessMilliseconds");
             if (millisecondsO != null)
                 milliseconds = (int)millisecondsO;
-            proc.WaitForExit(milliseconds);
+            var exitedInTime = proc.WaitForExit(milliseconds);
             if (!proc.HasExited)
             {
                 steerer.Error("Terminating", new object[] {proc});
@@ -104,6 +104,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
 
             proc.Refresh();
             var exitCode = proc.ExitCode;
+            // After an exit within the time limit, the wait without a limit also waits until both
+            // output streams have been read to their end.
+            if (exitedInTime)
+                proc.WaitForExit();
             // The short pause lets the last pending output events reach the buffers before reading
             // is cancelled.
             Thread.Sleep(10);
