@@ -23,7 +23,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
             // Null is given the fixed hash 11.
             if (ReferenceEquals(obj, null)) 
                 return 11;
-            return 13*obj.GetHashCode() + obj.GetType().GetHashCode();
+            return 13*System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj) + obj.GetType().GetHashCode();
         }
     }
 }
