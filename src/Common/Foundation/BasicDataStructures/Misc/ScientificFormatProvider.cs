@@ -39,7 +39,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
           double doubleArg = convertibleArg.ToDouble (baseFormatProvider);
           // The decimal exponent. Example: 12345 gives 4.
           int exp = (int)Math.Floor (Math.Log10 (Math.Abs (doubleArg)));
+          // A digit count after the S, as in "S2", stands for that many fraction zeros. Any other
+          // text, as in "S###", is used as the fraction pattern itself.
           string digits = format.Substring (1);
+          int count;
+          if (int.TryParse (digits, System.Globalization.NumberStyles.None, null, out count))
+            digits = new string ('0', count);
 
           if (exp < -NumberOfUnchangedNegativeDigits || exp >= NumberOfUnchangedPositiveDigits)
           {
