@@ -152,6 +152,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
                 firstStart = DateTime.Now;
             ++numberOfMeasurements;
             // Snapshots at start are subtracted in Stop to get the growth within this interval.
+            process.Refresh();
             startPeakVirtualMemorySize = process.PeakVirtualMemorySize64;
             startVirtualMemorySize = process.VirtualMemorySize64;
             startUserTime = process.UserProcessorTime;
@@ -168,6 +169,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
                 throw new Exception("Currently not measuring");
             stopwatch.Stop();
             lastStop = DateTime.Now;
+            process.Refresh();
             var userT = process.UserProcessorTime;
             var priviledgedT = process.PrivilegedProcessorTime;
             // CPU times add up over all intervals, while the memory figures keep only the largest
