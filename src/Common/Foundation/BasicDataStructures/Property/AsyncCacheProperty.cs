@@ -309,17 +309,24 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
                 // no event.
                 VoidFunctor v = () =>
                 {
-                    R newValue = f(t);
-                    if (!Equals(newValue, value))
+                    try
                     {
-                        value = newValue;
-                        aCP.CacheValueCalculated(t);
+                        R newValue = f(t);
+                        if (!Equals(newValue, value))
+                        {
+                            value = newValue;
+                            aCP.CacheValueCalculated(t);
+                        }
                     }
-                    // OutstandingResults is decremented even when the value did not change, so it
-                    // counts computations still running and reaches zero once all have finished.
-                    lock (aCP.valueCache)
+                    finally
                     {
-                        aCP.OutstandingResults--;
+                        // OutstandingResults is decremented even when the value did not change or f
+                        // threw, so it counts computations still running and reaches zero once all
+                        // have finished.
+                        lock (aCP.valueCache)
+                        {
+                            aCP.OutstandingResults--;
+                        }
                     }
                 };
                 aCP.Schedule(v);
