@@ -251,14 +251,22 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
                             ISet<T> changedSet = new HashSet<T>(thisProp.equalityComparer);
                             lock (thisProp.m_Cache)
                             {
-                                // Only keys already cached are tested. ToArray snapshots them so
-                                // entries can be removed while iterating. needEvent stays false if
-                                // none match.
+                                // Only keys already cached, and the null slot if it holds a value,
+                                // are tested. ToArray snapshots them so entries can be removed while
+                                // iterating. needEvent stays false if none match.
                                 foreach (T t in thisProp.m_Cache.Keys.Where(changed.Apply).ToArray())
                                 {
                                     needEvent = true;
                                     thisProp.m_Cache.Remove(t);
                                     changedSet.Add(t);
+                                }
+
+                                if (thisProp.m_HasNullCached && changed.Apply(default(T)))
+                                {
+                                    needEvent = true;
+                                    thisProp.m_HasNullCached = false;
+                                    thisProp.m_NullCache = default(R);
+                                    changedSet.Add(default(T));
                                 }
                             }
 
@@ -308,6 +316,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
                                         thisProp.m_TypeCache.Remove(t);
                                         changedSet.Add(t);
                                     }
+
+                                    if (thisProp.m_TypeHasNullCached && metaDataChanged.Apply(default(T)))
+                                    {
+                                        needEvent = true;
+                                        thisProp.m_TypeHasNullCached = false;
+                                        thisProp.m_TypeNullCache = null;
+                                        changedSet.Add(default(T));
+                                    }
                                 }
 
                                 // If only metadata produced a narrowed event, Changed and
@@ -338,7 +354,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
                             // With both caches empty, no stored entry depends on notifications, so
                             // the source is released. The next relevant GetValue or TypeApply
                             // reconnects. The null checks cover the state left by Dispose.
-                            if ((thisProp.m_Cache == null || thisProp.m_Cache.Count == 0) && (thisProp.m_TypeCache == null || thisProp.m_TypeCache.Count == 0))
+                            if ((thisProp.m_Cache == null || thisProp.m_Cache.Count == 0) && (thisProp.m_TypeCache == null || thisProp.m_TypeCache.Count == 0) && !thisProp.m_HasNullCached && !thisProp.m_TypeHasNullCached)
                             {
                                 thisProp.EnsureEventsDisconnected();
                             }
