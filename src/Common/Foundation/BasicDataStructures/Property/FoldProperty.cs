@@ -484,7 +484,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
       IFunction<T1,IType> typeFunc=m_FoldedProperty.ValueTypeFunction;
  
       // With no type this is a direct cast from R to R1, which throws if the value is not an R1.
-      R1 unpackedp2=(R1)(object)p.Second;
+      R1 unpackedp2;
       bool b=true;
       foreach(T1 t1 in v)
       {
@@ -501,6 +501,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
             continue;
           }
           unpackedp2=(R1)arbValue;
+        }
+        else
+        {
+          unpackedp2=(R1)(object)p.Second;
         }
         b &= foldFunc.Apply(new Pair<T1,R1>(t1, unpackedp2));
       }
