@@ -591,9 +591,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
 
          var propIi = fI.Apply(t);
          var propIr = m_OuterProperty;
+         if (propIr == null) return Bool3.False;
 
          // Without a backward function, settability is asked of the outer property at the mapped
-         // key. This passes m_OuterProperty without a null check.
+         // key. A missing outer property means nothing can be set.
          return PropertyIsSettable(propIr, propIi);
 
       }
