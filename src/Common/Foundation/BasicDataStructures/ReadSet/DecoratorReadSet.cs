@@ -22,8 +22,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
         IReadSet<T> decorated;
 
         /// <summary>
-        /// Adapter so inner set events could be relayed with this set as sender; the constructor
-        /// never subscribes it.
+        /// Adapter so inner set events are relayed with this set as sender; it is subscribed to
+        /// the inner set only while this set has handlers.
         /// </summary>
         void RaiseEvent(IReadSet<T> sender, ReadSetChangedEventArgs<T> eA)
         {
@@ -42,6 +42,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
         public DecoratorReadSet(IReadSet<T> decorated)
         {
             Decorated = decorated;
+            if (decorated != null)
+            {
+                this.ChangedWrapper.ConnectFunctor += (u) => { this.decorated.Changed += RaiseEvent; };
+                this.ChangedWrapper.UnConnectFunctor += (u) => { this.decorated.Changed -= RaiseEvent; };
+            }
         }
 
         public override long Count
