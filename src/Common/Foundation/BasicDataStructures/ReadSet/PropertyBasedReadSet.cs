@@ -26,8 +26,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
         R m_Value;
         IProperty<T, R> m_Property;
         /// <summary>
-        /// Never assigned here, so IsIn, Count and enumeration go through the null branches: always
-        /// false, zero and empty.
+        /// The property's getter function; without a property or getter, IsIn, Count and
+        /// enumeration go through the null branches: always false, zero and empty.
         /// </summary>
         IFunction<T, R> m_PropFunction;
         #endregion
@@ -58,6 +58,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
         public PropertyBasedReadSet(IProperty<T, R> prop, R v)
         {
             this.Property = prop;
+            m_PropFunction = (prop != null) ? prop.GetterFunction : null;
             this.Value = v;
         }
         #endregion
