@@ -61,7 +61,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SignalChain
 		}
 		private static void DoHandleEvent(ISignalChain<T> sC, SignalChainChangedEventArgs<T> eA, CacheSignalChain<T> thisSC)
 		{
-			lock (thisSC)
+			lock (thisSC.lockObject)
 			{
 				// Counts the change notices received. It advances once per notice, before the
 				// dictionaries are emptied.
