@@ -713,7 +713,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                 }
 
                 // An element without a role attribute is not interpreted. It is kept only if
-                // GetChildNodesWithoutRole was called, and otherwise it is dropped.
+                // GetChildNodesWithoutRole was called, and otherwise it is dropped. Other nodes,
+                // such as text or comments, have no role and are skipped.
                 if (role == null && childNode.NodeType == XmlNodeType.Element)
                 {
                     if (this.isChildNodeWithoutRoleActionSet)
@@ -721,7 +722,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                         context.ChildNodesWithoutRole.Add(childNode);
                     }
                 }
-                else
+                else if (role != null)
                 {
                     // The child is interpreted before its role is looked up, so interpretation
                     // runs even for roles the command does not declare.
@@ -735,7 +736,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
             }
 
             // We can assume that all values provided by consumer are set.
-            object returned = this.CommandFunc(context);
+            object returned = this.CommandFunc?.Invoke(context);
 
             // A null result is returned without consulting returnTypes.
             if (returned == null)
