@@ -38,9 +38,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
     public static void AddCommands<T>(SimpleInterpreter sI, Functor<string, string> nC)
     {
       sI.AddInterpreterFunctor(nC("CreateSimpleInitiallyExpandedFunctor"), CreateSimpleInitiallyExpandedFunctorDocumentedCommand<T>());
-      // This name is registered as given, without going through nC, so a translator that renames
-      // commands leaves this one unchanged.
-      sI.AddInterpreterFunctor("CreateCompareBasedOnChildCountAndValueFunctor", GetCreateCompareBasedOnChildCountAndValueFunctorDocumentedCommand<T>());
+      // This name also goes through nC, so a translator that renames commands renames this one too.
+      sI.AddInterpreterFunctor(nC("CreateCompareBasedOnChildCountAndValueFunctor"), GetCreateCompareBasedOnChildCountAndValueFunctorDocumentedCommand<T>());
     }
     
     /// <summary>
