@@ -933,7 +933,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                 {
                     break;
                 }
-                foreach (FileInfo f in d.GetFiles(filePattern, searchOption))
+                foreach (FileInfo f in d.GetFiles(filePattern ?? "*", searchOption))
                 {
                     res = sI.Interpret(f.FullName);
                     maxFiles--;
