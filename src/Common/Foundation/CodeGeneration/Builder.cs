@@ -85,7 +85,7 @@ namespace torneTec.Common.Foundation.CodeGeneration
       {
         // In safe mode a taken name gets a numeric suffix, for example "Cfg" becomes "Cfg_2", so
         // the check below cannot throw.
-        propObjName = GetUniqueName(typeName, n => !TypeCache.ContainsKey(n));
+        propObjName = GetUniqueName(typeName, n => !TypeCache.ContainsKey(n) && modBuilder.GetType(n) == null);
       }
 
       // if object name in type cache stop creation
@@ -280,7 +280,8 @@ namespace torneTec.Common.Foundation.CodeGeneration
       ConstructorInfo baseClassCtor = null;
       if (baseClass != null)
       {
-        baseClassCtor = baseClass.GetConstructor(baseClassCtorArgs);
+        baseClassCtor = baseClass.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+          null, baseClassCtorArgs, null);
         // When the base is itself a generated property type whose constructor takes only the map,
         // the map argument is shared: offs=0 and the new constructor is just (map).
         if (
@@ -492,8 +493,18 @@ namespace torneTec.Common.Foundation.CodeGeneration
           il.DeclareLocal(typeof(bool));
           il.Emit(OpCodes.Ldarg_0);
           il.Emit(OpCodes.Callvirt, mbGetter);
-          il.Emit(OpCodes.Ldarg_1);
-          il.Emit(OpCodes.Ceq);
+          if (type.IsValueType && !type.IsPrimitive && !type.IsEnum)
+          {
+            il.Emit(OpCodes.Box, type);
+            il.Emit(OpCodes.Ldarg_1);
+            il.Emit(OpCodes.Box, type);
+            il.Emit(OpCodes.Call, typeof(object).GetMethod("Equals", new Type[] { typeof(object), typeof(object) }));
+          }
+          else
+          {
+            il.Emit(OpCodes.Ldarg_1);
+            il.Emit(OpCodes.Ceq);
+          }
           il.Emit(OpCodes.Stloc_0);
           il.Emit(OpCodes.Ldloc_0);
           il.Emit(OpCodes.Brtrue_S, retL);
