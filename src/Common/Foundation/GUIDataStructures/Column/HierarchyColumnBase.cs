@@ -300,8 +300,8 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column
       {
         foreach (IEnumerable<T> tl in eN)
         {
-          // Each element goes through Value, not HierarchyValueBase.
-          yield return Value(tl);
+          // Each element goes through HierarchyValueBase, as in the single-item overload.
+          yield return HierarchyValueBase(tl);
         }
       }
     }
