@@ -227,9 +227,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
                     changing = false;
                 }
             }));
-            // The handler stays attached to the settings' Changed event, keeping the combo box
-            // referenced.
+            // The handler stays attached to the settings' Changed event until the combo box is
+            // disposed.
             visualizationModifierSettings.Changed += changedFunctor;
+            comboBox.Disposed += (a, b) => { visualizationModifierSettings.Changed -= changedFunctor; };
             // First fill, then sync, so the initial selection can match an existing item.
             d.Invoke(null, null);
             changedFunctor.Invoke(null, null);
