@@ -37,9 +37,12 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Controls
         {
           // Measures the item with a control-backed graphics so the client area fits its bounding
           // box; the sizes are truncated to whole pixels.
-          IGraphics g = CreateGraphics(null);
-          RectangleF boundBox = value.BoundingBox(g, null);
-          ClientSize = new Size((int)boundBox.Width, (int)boundBox.Height);
+          using (Graphics baseGraphics = this.CreateGraphics())
+          {
+            IGraphics g = CreateGraphics(baseGraphics);
+            RectangleF boundBox = value.BoundingBox(g, null);
+            ClientSize = new Size((int)boundBox.Width, (int)boundBox.Height);
+          }
 
         }
       }
@@ -65,8 +68,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Controls
     /// <returns></returns>
     public virtual IGraphics CreateGraphics(Graphics baseGraphics)
     {
-      // Without a paint graphics object, one is created from the control itself, e.g. for
-      // measuring and hit tests.
+      // Without a paint graphics object, one is created from the control itself.
       if (baseGraphics == null)
       {
         baseGraphics = this.CreateGraphics();
@@ -100,21 +102,24 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Controls
     /// <returns>True if canceled.</returns>
     public bool Find(IVisitor<Object> visitor, Point p, int lowRange, int highRange)
     {
-      IGraphics g = CreateGraphics(null);
-
-      for (int r = lowRange; r <= highRange; r++)
+      using (Graphics baseGraphics = this.CreateGraphics())
       {
-        // A tiny rectangle at the point grown by r on each side, so r = 2 gives a box about 4
-        // pixels wide.
-        RectangleF searchBounds = new RectangleF(new PointF(p.X, p.Y), new SizeF(0.01f, 0.01f));
-        searchBounds.Inflate(r,r);
-        // Returns as soon as a pass reports false; further passes only run while each returns
-        // true.
-        if (!m_DrawItem.Find(g, visitor, searchBounds, null))
-          return false;
-      }
+        IGraphics g = CreateGraphics(baseGraphics);
 
-      return true;
+        for (int r = lowRange; r <= highRange; r++)
+        {
+          // A tiny rectangle at the point grown by r on each side, so r = 2 gives a box about 4
+          // pixels wide.
+          RectangleF searchBounds = new RectangleF(new PointF(p.X, p.Y), new SizeF(0.01f, 0.01f));
+          searchBounds.Inflate(r,r);
+          // Returns as soon as a pass reports false; further passes only run while each returns
+          // true.
+          if (!m_DrawItem.Find(g, visitor, searchBounds, null))
+            return false;
+        }
+
+        return true;
+      }
     }
 
     /// <summary>
@@ -125,9 +130,12 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Controls
     /// <returns>True if canceled.</returns>
     public bool Find(IVisitor<Object> visitor, Rectangle rect)
     {
-      IGraphics g = CreateGraphics(null);
-      RectangleF fRect = new RectangleF(rect.X, rect.Y, rect.Width, rect.Height);
-      return m_DrawItem.Find(g, visitor, fRect, null);
+      using (Graphics baseGraphics = this.CreateGraphics())
+      {
+        IGraphics g = CreateGraphics(baseGraphics);
+        RectangleF fRect = new RectangleF(rect.X, rect.Y, rect.Width, rect.Height);
+        return m_DrawItem.Find(g, visitor, fRect, null);
+      }
     }
 
     /// <summary>
