@@ -1138,11 +1138,11 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Controls
             {
                 var lbo = m_mapListBoxObjects[o];
                 bool s;
-                // The flag read from the cache says which list to search. With apply/cancel on, it
-                // reflects the last applied state rather than the item's current list.
+                // The flag read from the cache says which list to search first. With apply/cancel
+                // on, it reflects the last applied state, so the other list is searched as well.
                 if (m_ItemCache.ContainsKey(lbo) && m_ItemCache.TryGetValue(lbo, out s))
                 {
-                    var res = RemoveItemFromListBoxInternal(lbo, s);
+                    var res = RemoveItemFromListBoxInternal(lbo, s) || RemoveItemFromListBoxInternal(lbo, !s);
                     // The item leaves the cache and the map as well as the list, so CancelChanges
                     // never brings a removed item back.
                     m_ItemCache.Remove(lbo);
