@@ -46,9 +46,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
       // Centred on the origin, because DrawHandle has already translated to the handle position;
       // the square spans 6 device pixels.
       RectangleF rectangle=new RectangleF( -w, -h,2*w,2*h );
-      Brush brush = new SolidBrush(Color.Green);
-      g.FillRectangle(brush,rectangle);
-      g.DrawRectangle(new Pen(Color.Black), rectangle.Left,rectangle.Top,rectangle.Width,rectangle.Height);
+      using(Brush brush = new SolidBrush(Color.Green))
+        g.FillRectangle(brush,rectangle);
+      using(Pen pen = new Pen(Color.Black))
+        g.DrawRectangle(pen, rectangle.Left,rectangle.Top,rectangle.Width,rectangle.Height);
       }
 
     /// moves the graphics to the handle position before drawing the handle
