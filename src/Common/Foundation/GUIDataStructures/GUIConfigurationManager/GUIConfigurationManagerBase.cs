@@ -1128,7 +1128,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUIConfigurationManager
                 eD.DefaultFunction = args;
 
                 // The relation is looked up with the names read from the Names attribute only.
-                return GetRelated1(relation, l, args);
+                return GetRelated1(relation, l, eD);
             });
 
             return dC;
