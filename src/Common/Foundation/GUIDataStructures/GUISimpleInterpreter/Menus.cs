@@ -144,7 +144,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
     [SICmdIndex("Menu")]
     public object InterpretAddToMenu(SimpleInterpreter sI, XmlNode node) {
       object result = null;
-      string create = sI.GetStringAttribute(node, "Create", "ContextMenuStrip");
+      string create = sI.GetStringAttribute(node, "Create");
 
       switch (create) {
         case "ContextMenu":
@@ -367,7 +367,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
 
       string text = sI.GetStringAttribute(node, "text");
       string staticEnv = sI.GetStringAttribute(node, "staticEnv", "InterpretCreateMenuItem");
-      string dynEnv = sI.GetStringAttribute(node, "dynEnv");
+      string dynEnv = sI.GetStringAttribute(node, "dynEnv", GetDynEnv(sI, node));
       var subMenuCommands = new List<XmlNode>();
       bool enabled = sI.GetBoolAttribute(node, "enabled", true);
       Functor<bool> enabledFunctor = null;
@@ -625,10 +625,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
               addToCategoriesFunctor(enabledCategoriesFunctors, activatedCategories);
               addToCategoriesFunctor(disabledCategoriesFunctors, deactivatedCategories);
 
-              // The adjuster is fetched before the scope is pushed; the push of the adjuster and
-              // its pop in finally are both guarded by the same null test so the stack stays
-              // balanced.
+              // The adjuster is fetched before the scope is pushed; its pop in finally runs only
+              // when it was actually pushed, so the stack stays balanced.
               Functor<ToolStripItem, bool> f = GetMenuItemAdjuster(sender, eA);
+              bool adjusterPushed = false;
 
               try {
                 context.SimpleInterpreter.PushNewScope();
@@ -699,6 +699,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
 
                 if (f != null) {
                   MenuHelper.PushMenuItemAdjuster(f);
+                  adjusterPushed = true;
                 }
 
                 foreach (XmlNode noRole in getNoRoleFunc(context)) {
@@ -712,7 +713,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
                 return cMS;
               }
               finally {
-                if (f != null) {
+                if (adjusterPushed) {
                   MenuHelper.PopMenuItemAdjuster();
                 }
 
