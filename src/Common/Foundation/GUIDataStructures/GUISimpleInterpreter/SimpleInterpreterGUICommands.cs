@@ -240,7 +240,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
                 //get event args from context
                 ViewControllerEventArgs e = GetEventArgs(sI, node);
                 //get the environment
-                string dynEnv = DynamicEnv;
+                string dynEnv = GetDynEnv(sI, node);
                 //get menu from context
                 object menu = GetMenu(sI, node);
                 //call the actual action-method.
@@ -326,9 +326,11 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
                 }
                 //get event arguments from context
                 ViewControllerEventArgs eA = GetEventArgs(sI, node);
+                //get the environment
+                string dynEnv = GetDynEnv(sI, node);
                 // The show decision is made once, when the menu is interpreted, not when it opens.
                 // A null showFunctor always shows the item.
-                if (showFunctor != null && (!showFunctor(sP, DynamicEnv, eA)))
+                if (showFunctor != null && (!showFunctor(sP, dynEnv, eA)))
                 {
                     return null;
                 }
@@ -340,18 +342,18 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
                     return null;
                 }
                 //create Menu
-                var aMCItem = new GeneralMenuItem(text, "SimpleInterpreterGUISelectionCommands<" + typeof(T).ToString() + ">", DynamicEnv);
+                var aMCItem = new GeneralMenuItem(text, "SimpleInterpreterGUISelectionCommands<" + typeof(T).ToString() + ">", dynEnv);
                 //set enabled
                 if (enabledFunctor != null)
                 {
                     // The enabled state is evaluated lazily through the item's functor, using the
                     // selection provider and event args captured at build time.
-                    aMCItem.EnabledFunctor = () => enabledFunctor(sP, DynamicEnv, eA);
+                    aMCItem.EnabledFunctor = () => enabledFunctor(sP, dynEnv, eA);
                 }
                 //set fresh apply method
                 aMCItem.Click += delegate (object a, EventArgs b)
                 {
-                    applyFunctor(sP, DynamicEnv, eA);
+                    applyFunctor(sP, dynEnv, eA);
                 };
                 //add created menu this to the menu
                 MenuHelper.AddMenuItem(menu, aMCItem);
