@@ -187,12 +187,13 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Images
       Image img = m_FileImageMap[filePath];
       if (img != null)
         return GetIndex(img);
-      // The stream is closed right after decoding. GDI+ may need the stream for the image's
-      // lifetime, so some formats can fail when drawn later.
+      // The stream is closed right after decoding. The decoded image is copied into a new bitmap
+      // first, so the cached image does not depend on the stream.
       FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
       try
       {
-        img = Image.FromStream(stream);
+        using (Image loaded = Image.FromStream(stream))
+          img = new Bitmap(loaded);
       }
       finally
       {
