@@ -425,9 +425,8 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Misc
         }
         if (ctrl == null)
           ctrl = GetSender (sI, node);
-        // This stores the IType as a data value under Name through SetAdditionalData, not through
-        // SetAdditionalDataType.
-        AdditionalControlData.SetAdditionalData (ctrl, name, type);
+        // This stores the IType as the type of Name through SetAdditionalDataType.
+        AdditionalControlData.SetAdditionalDataType (ctrl, name, type);
         return type;
       }
 
