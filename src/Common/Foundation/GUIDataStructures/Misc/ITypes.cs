@@ -13,7 +13,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Misc {
 
       torneTec.Common.Foundation.BasicDataStructureInterfaces.ITypeServicePoint.imageType =
         new torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.SimpleType(
-          Type.GetType("System.Drawing.Image")) {
+          typeof(System.Drawing.Image)) {
           StringToValueFunctor = s => {
             // An unreadable file or path yields null instead of an exception.
             try {
