@@ -156,9 +156,13 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
 							finish = VisitFunctor(elem);
 
 							// The node is visited before the limit is checked, so at least one
-							// node is visited even when MaxVisits is zero or negative.
+							// node is visited even when MaxVisits is zero or negative. The queue is
+							// emptied on stopping, so a later Apply starts with its own nodes only.
 							if (finish == false || nVisit >= MaxVisits)
+							{
+								PriorityQueue.Clear();
 								break;
+							}
 
 							// Children are queued only after a successful visit. This gives
 							// breadth-first order with the default queue.
