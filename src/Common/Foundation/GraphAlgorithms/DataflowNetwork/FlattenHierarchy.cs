@@ -48,10 +48,11 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.DataflowNetwork {
             }
             IEqualityComparer<B> bEC = dF.BlockEqualityComparer;
             // An outer link that reaches a port of this block leaves the level and goes up. Any
-            // other target is a sibling, whose reachable leaf ports join the link at this level.
-            foreach (Pair<P,P> cnct in upCncts) {
-                P port = cnct.First;
-                foreach (P succ in dF.GetOuterSuccessors(cnct.Second)) {
+            // other target is a sibling, whose reachable leaf ports join the link at this level;
+            // a link passing straight through the sibling is followed on from its other port.
+            for (int i = 0; i < upCncts.Count; i++) {
+                P port = upCncts[i].First;
+                foreach (P succ in dF.GetOuterSuccessors(upCncts[i].Second)) {
                     if (bEC.Equals(dF.GetOwningBlock(succ), block)) {
                         upCnctFunctor(port, succ);
                         continue;
@@ -59,11 +60,16 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.DataflowNetwork {
                     foreach (P downCnct in downCncts[succ]) {
                         cnctFunctor(port, downCnct);
                     }
+                    foreach (P cross in crossCncts[succ]) {
+                        upCncts.Add(FTuple.Get<P,P>(port, cross));
+                    }
                 }
             }
             // An inner link that targets another port of this block passes straight across it. A
             // link into a child is expanded to the leaf ports it reaches, then handed upward as a
-            // down link.
+            // down link; a link passing straight through the child is followed on from its other
+            // port in the loop below.
+            List<Pair<P,P>> throughCncts = new List<Pair<P,P>>();
             foreach (P port in dF.GetPorts(block)) {
                 foreach (P succ in dF.GetInnerSuccessors(port)) {
                     isLeaf = false;
@@ -73,6 +79,24 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.DataflowNetwork {
                     }
                     foreach (P downCnct in downCncts[succ]) {
                         downCnctFunctor(port, downCnct);
+                    }
+                    foreach (P cross in crossCncts[succ]) {
+                        throughCncts.Add(FTuple.Get<P,P>(port, cross));
+                    }
+                }
+            }
+            for (int i = 0; i < throughCncts.Count; i++) {
+                P port = throughCncts[i].First;
+                foreach (P succ in dF.GetOuterSuccessors(throughCncts[i].Second)) {
+                    if (bEC.Equals(dF.GetOwningBlock(succ), block)) {
+                        crossCnctFunctor(port, succ);
+                        continue;
+                    }
+                    foreach (P downCnct in downCncts[succ]) {
+                        downCnctFunctor(port, downCnct);
+                    }
+                    foreach (P cross in crossCncts[succ]) {
+                        throughCncts.Add(FTuple.Get<P,P>(port, cross));
                     }
                 }
             }
