@@ -96,9 +96,9 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.DataflowNetwork
             PortCodeGenerator<B, P> portCG = new PortCodeGenerator<B, P>(myWriter, dFN, isOutPortFunctor, portTypeFunctor, portNameFunctor);
             portCG.InitializePrepareReadWriteFunctorForCPPLocalVariables();
 
-            // The signature comes from the network's top block ports, while the body below is
-            // generated from the contained blocks of the block argument.
-            B b = dFN.TopBlock;
+            // The signature comes from the block argument's ports, and the body below is
+            // generated from the contained blocks of the same block.
+            B b = block;
 
             List<P> inPorts = new List<P>();
             List<P> outPorts = new List<P>();
@@ -118,7 +118,7 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.DataflowNetwork
                     string portName = portNameFunctor(port);
                     string type = portTypeFunctor(port);
 
-                    // Reads of a top-level input port become the function argument itself. A cast
+                    // Reads of a block input port become the function argument itself. A cast
                     // is added only when the reader expects another type; for example an int port
                     // read as float gives "(float)x".
                     getReadCodeFunctorFunctor[port] = (port1, expectedType) =>
@@ -133,7 +133,7 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.DataflowNetwork
                 }
             }
 
-            // Only top-level input ports are in this map, so reads of other ports go through
+            // Only the block's input ports are in this map, so reads of other ports go through
             // whatever the port code generator does on a missing entry.
             portCG.GetReadCodeFunctorFunctor = getReadCodeFunctorFunctor.Apply;
 
