@@ -107,7 +107,8 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.SimpleInterpreter {
                 }
             }
             // Only the first element is used as the start node, and an empty list gives no start
-            // node. startNodes1 is dereferenced here without a null check.
+            // node. A missing StartNodes list is treated as empty.
+            startNodes1 = startNodes1 ?? Enumerable.Empty<T>();
             IEnumerable<T> startNodes = startNodes1.FirstOrDefault() is T node1 ? new T[] {node1} : Enumerable.Empty<T>();
             IEnumerable<T> endNodes = Enumerable.Empty<T>();
             // The end node is the last start node, taken only when the list has at least two
