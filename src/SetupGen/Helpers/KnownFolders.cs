@@ -13,7 +13,7 @@ namespace torneTec.SetupGen.Helpers
         /// </summary>
         private const int MaxPath = 260;
 
-        [DllImport("shell32.dll")]
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
         private static extern int SHGetFolderPath(IntPtr hwndOwner, int nFolder, IntPtr hToken, uint dwFlags, [Out] System.Text.StringBuilder pszPath);
 
         public static string DsHGetKnownFolderPath(KnownFolder.SpecialFolderCSIDL knownFolderType)
