@@ -26,6 +26,11 @@ namespace torneTec.SetupGen.Helpers
                 //or does not exist (has already been processed)
                 return true;
             }
+            catch (System.UnauthorizedAccessException)
+            {
+                //the file cannot be opened for writing, e.g. it is read only
+                return true;
+            }
             finally
             {
                 // The probe handle is closed at once so that the check itself does not keep the
