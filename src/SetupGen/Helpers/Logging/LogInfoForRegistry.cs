@@ -89,9 +89,8 @@ namespace torneTec.SetupGen.Helpers.Logging
                 {
                     if (subKey != null)
                     {
-                        // DeleteValue throws ArgumentException when the value is missing, and that
-                        // exception is not caught here.
-                        subKey.DeleteValue("TempLogDir");
+                        // A missing value is ignored.
+                        subKey.DeleteValue("TempLogDir", false);
                     }
                 }
             }
