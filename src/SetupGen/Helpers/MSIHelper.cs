@@ -263,7 +263,7 @@ namespace torneTec.SetupGen.Helpers
                         // and a destination directory of "C:\Program Files (x86)\Common
                         // Files\A\B", the suffix is "A\B", and the 64-bit target becomes
                         // "<CommonFilesDir>\A\B\<msi name>".
-                        var targetSuffix = fiDestinationMsi.DirectoryName.Substring(commonFilesFolder.Length);
+                        var targetSuffix = Filesystem.EndWithPathSeperator(fiDestinationMsi.DirectoryName).Substring(commonFilesFolder.Length);
                         string destFilenameForCommonFiles64 = Path.Combine(commonFiles64Folder, targetSuffix, fiSourceMsi.Name);
 
                         Logger.Instance.LogTraceMessage(
@@ -976,8 +976,12 @@ namespace torneTec.SetupGen.Helpers
                         message = string.Format("Could not install the msi file. Reason: Error code {0}", comp.ExitCode);
                         Logger.Instance.LogWarningMessage(message);
 
-                        // Without retryAfterReboot, a failed install returns 0 and is only logged
-                        // as a warning. Callers that pass false cannot tell failure from success.
+                        // Without retryAfterReboot, a failed install throws an MSIHelperException,
+                        // so callers that pass false can tell failure from success.
+                        if (!retryAfterReboot)
+                        {
+                            throw new MSIHelperException(message);
+                        }
                         if (retryAfterReboot)
                         {
                             Logger.Instance.LogInfoMessage("Schedule another installation attempt after the next reboot.");
@@ -1213,9 +1217,8 @@ namespace torneTec.SetupGen.Helpers
             logname = CreateMSILogfileName(productCode);
 
             ProcessStartInfo proStartInfo = new ProcessStartInfo();
-            // Unlike install and repair, this relies on msiexec.exe being found through the search
-            // path, not on the system directory.
-            proStartInfo.FileName = "msiexec.exe";
+            // Like install and repair, this uses msiexec.exe from the system directory.
+            proStartInfo.FileName = Path.Combine(Environment.SystemDirectory, "msiexec.exe");
             // The product code is passed with its braces, as msiexec /x expects. Only the log
             // folder name has them stripped.
             string msiargs = "/x " + productCode + " /quiet /norestart /l*v " + logname;
