@@ -51,12 +51,12 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
         public enum InstallLevel : int
         {
             /// <summary>
-            /// 0 lets the package use its own default level. -1 requests the maximum, so every
+            /// 0 lets the package use its own default level. 0xFFFF requests the maximum, so every
             /// feature gets installed.
             /// </summary>
             INSTALLLEVEL_DEFAULT = 0,
             INSTALLLEVEL_MINIMUM = 1,
-            INSTALLLEVEL_MAXIMUM = -1
+            INSTALLLEVEL_MAXIMUM = 0xFFFF
         }
 
         /// <summary>
@@ -156,11 +156,11 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
         public enum LogAttributes : uint
         {
             /// <summary>
-            /// With the value 0, this flag cannot be tested with HasFlag and adds nothing when
-            /// combined.
+            /// Each value is a separate bit, so the flags can be combined and tested with
+            /// HasFlag.
             /// </summary>
-            INSTALLLOGATTRIBUTES_APPEND = 0x0,
-            INSTALLLOGATTRIBUTES_FLUSHEACHLINE = 0x1
+            INSTALLLOGATTRIBUTES_APPEND = 0x1,
+            INSTALLLOGATTRIBUTES_FLUSHEACHLINE = 0x2
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
         /// <summary>
         /// Specifies whether you want to commit or rollback the transaction
         /// </summary>
-        public enum MsiTransactionState : ulong
+        public enum MsiTransactionState : uint
         {
             /// <summary>
             /// Discards all changes done in the scope of the associated MSI transaction.
