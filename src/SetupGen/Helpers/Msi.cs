@@ -154,7 +154,7 @@ namespace torneTec.SetupGen.Helpers
             // ReSharper restore InconsistentNaming
         }
 
-        enum MsiTransactionState : ulong
+        enum MsiTransactionState : uint
         {
             // dwTransactionState for MsiEndTransaction.
             // ReSharper disable InconsistentNaming
