@@ -19,9 +19,8 @@ namespace torneTec.SetupGen.Helpers
         /// <returns>Status if MSI in progress</returns>
         public static bool PollIsNoMsiInProgress(int checkIntervalInSeconds, int iterationCount)
         {
-            // Returns true only when no InProgress key was seen; despite the name, the flag set at
-            // 69 is false when the key is absent, so callers get the inverse of what the name
-            // says.
+            // Returns true when a check sees no InProgress key; false when the key is still
+            // present on the last check.
             var isNoMsiInProgress = true;
             // An interval outside 1..1000 seconds collapses polling to a single check; the sleep
             // still runs with that interval if the key is found, so 0 or negative values reach
@@ -41,11 +40,11 @@ namespace torneTec.SetupGen.Helpers
                     // Setting the index to the count ends the loop after this pass, so one clear
                     // check is enough to stop polling.
                     iterationIdx = iterationCount;
-                    isNoMsiInProgress = false;
-                }
-                else if (iterationIdx >= iterationCount)
-                {
                     isNoMsiInProgress = true;
+                }
+                else if (iterationIdx >= iterationCount - 1)
+                {
+                    isNoMsiInProgress = false;
                     iterationIdx = iterationCount;
                 }
 
