@@ -43,10 +43,10 @@ namespace torneTec.SetupGen.Helpers
             }
 
             Version version;
-            // The fast path leaves InitialVersionString null; only the manual parse below records
-            // the input string.
+            // Both the fast path and the manual parse below record the input string.
             if (Version.TryParse(versionString, out version))
             {
+                this.InitialVersionString = versionString;
                 this.MajorVersion = version.Major;
                 this.MinorVersion = version.Minor;
                 this.BuildNumber = version.Build > 0 ? version.Build : 0;
@@ -349,12 +349,17 @@ namespace torneTec.SetupGen.Helpers
         /// <summary>
         /// Required by the compiler if we override <see cref="Equals(object)"/>
         /// </summary>
-        /// <returns>The base hash code</returns>
+        /// <returns>A hash code built from the version numbers</returns>
         public override int GetHashCode()
         {
-            // Returns the reference-based hash, so two equal versions can hash differently and
-            // break use as dictionary keys.
-            return base.GetHashCode();
+            // Built from the same fields that Equals compares, so equal versions hash alike.
+            unchecked
+            {
+                var hash = this.MajorVersion;
+                hash = (hash * 397) ^ this.MinorVersion;
+                hash = (hash * 397) ^ this.BuildNumber;
+                return (hash * 397) ^ this.RevisionNumber;
+            }
         }
 
         /// <summary>
