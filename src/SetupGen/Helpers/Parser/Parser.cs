@@ -83,7 +83,7 @@ namespace torneTec.SetupGen.Helpers.Parser
                         // Substring throws, and the result is empty.
                         int startIndex = indexOfProperty + NEXT_VALUE_INDICATOR.Length;
                         // end '"'
-                        int endIndex = strToParse.IndexOf(NEXT_VALUE_INDICATOR, startIndex + 1, StringComparison.Ordinal);
+                        int endIndex = strToParse.IndexOf(NEXT_VALUE_INDICATOR, startIndex, StringComparison.Ordinal);
                         rtnValue = strToParse.Substring(startIndex, endIndex - startIndex);
                     }
                     else
