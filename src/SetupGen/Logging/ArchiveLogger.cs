@@ -41,10 +41,9 @@ namespace torneTec.SetupGen.Logging
             // what is preferable here
             //
             FileInfo fileInfo = new FileInfo(fileName);
-            // A bare name such as "setup.log" gives a relative FileInfo whose DirectoryName is
-            // still the full current folder, so this branch only runs when the path has no folder
-            // at all, e.g. a root path.
-            if (string.IsNullOrEmpty(fileInfo.DirectoryName))
+            // A bare name such as "setup.log" has no folder part in fileName itself, so this
+            // branch runs for it and the log goes to the temp folder.
+            if (string.IsNullOrEmpty(Path.GetDirectoryName(fileName)))
             {
                 //
                 // determine a default file location if we don't get one
@@ -135,7 +134,7 @@ namespace torneTec.SetupGen.Logging
             //
             FileInfo fileInfo = new FileInfo(fileName);
             // Same path handling as the first constructor.
-            if (string.IsNullOrEmpty(fileInfo.DirectoryName))
+            if (string.IsNullOrEmpty(Path.GetDirectoryName(fileName)))
             {
                 //
                 // determine a default file location if we don't get one
