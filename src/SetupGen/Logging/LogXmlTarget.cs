@@ -347,11 +347,6 @@ namespace torneTec.SetupGen.Logging
                 xtw.WriteElementString("log4j", "message", DummyNamespace, logEvent.FormattedMessage);
                 if (logEvent.Exception != null)
                 {
-                    xtw.WriteElementString("log4j", "throwable", DummyNamespace, logEvent.Exception.ToString());
-                }
-
-                if (logEvent.Exception != null)
-                {
                     xtw.WriteStartElement("log4j", "throwable", DummyNamespace);
                     xtw.WriteCData(logEvent.Exception.ToString());
                     xtw.WriteEndElement();
