@@ -28,7 +28,7 @@ namespace torneTec.SetupGen.PackageDB
         /// </summary>
         /// <param name="destinationPackage">The destination package.</param>
         protected internal PackageRelation(Package destinationPackage)
-            : this(destinationPackage, false, false, false, null)
+            : this(destinationPackage, true, false, false, null)
         { }
 
         /// <summary>
