@@ -287,7 +287,8 @@ namespace torneTec.SetupGen.PackageDB {
 							relatedChild.UseDependencyExpression);
 				}
 
-				// recursive call for each relatedChild
+				// recursive call for each relatedChild that has an entry in PackagesList
+				if(childPackageXml != null)
 				AddChildsRecursivelyToPackageTree(sourcePackageTreeXml,
 					destinationPackageName,
 					destinationPackageTree);
