@@ -40,13 +40,9 @@ namespace torneTec.SetupGen.PatchInstaller
                 frmLastMinute.lblHeaderTitle.Text = UserInterface.Forms.Properties.Resources.Error_Cannot_install_update;
                 frmLastMinute.lblHeaderText.Text = UserInterface.Forms.Properties.Resources.Error_conditions_not_met;
                 frmLastMinute.richTextBoxInfo.Text = errorMessage;
-                // The dialog is shown from a worker task while this thread keeps pumping messages
-                // with DoEvents, so the background window stays responsive. dlgResult is written
-                // inside the closure and is read only after the task has completed.
-                Task showBgWnd = Task.Run(() => { dlgResult = frmLastMinute.ShowDialog(BackgroundWindow.BackgroundForm); });
-                // Busy loop: it returns only once the dialog has closed, so the method blocks its
-                // caller just as a modal ShowDialog would.
-                while (!showBgWnd.IsCompleted) { Application.DoEvents(); }
+                // The dialog is shown modally on this thread, which owns the background window.
+                // Its message loop keeps the background window responsive until it closes.
+                dlgResult = frmLastMinute.ShowDialog(BackgroundWindow.BackgroundForm);
 
                 // Cancel needs a confirmation. "No" sets showAgain and the same form is shown
                 // again. "Yes" ends the loop and returns Cancel. Any other result leaves the loop
@@ -81,10 +77,9 @@ namespace torneTec.SetupGen.PatchInstaller
             frmLastMinute.lblHeaderText.Text = "Commandline Help";
             frmLastMinute.richTextBoxInfo.Text = helpMessage;
             frmLastMinute.StartPosition = FormStartPosition.CenterScreen;
-            // Same pattern as the error dialog: a worker task shows the dialog while this thread
-            // pumps messages until it closes.
-            Task showBgWnd = Task.Run(() => { dlgResult = frmLastMinute.ShowDialog(BackgroundWindow.BackgroundForm); });
-            while (!showBgWnd.IsCompleted) { Application.DoEvents(); }
+            // Same pattern as the error dialog: the dialog is shown modally on this thread.
+            dlgResult = frmLastMinute.ShowDialog(BackgroundWindow.BackgroundForm);
+            frmLastMinute.Dispose();
             return dlgResult;
         }
 
