@@ -713,10 +713,10 @@ namespace torneTec.SetupGen.PatchInstaller
                         }
 
                         // Only products that carry the TornetecCreated value and an install
-                        // location count. The paths are compared as whole strings without case, so
-                        // a difference in a trailing backslash or a relative form prevents a
+                        // location count. The paths are compared without case and without trailing
+                        // path separators, so a relative form prevents a
                         // match.
-                        if ((!string.IsNullOrEmpty(mainEntry.TornetecCreated)) && (!string.IsNullOrEmpty(mainEntry.InstallLocation)) && (installDirectoryName.ToUpper().Equals(mainEntry.InstallLocation.ToUpper())))
+                        if ((!string.IsNullOrEmpty(mainEntry.TornetecCreated)) && (!string.IsNullOrEmpty(mainEntry.InstallLocation)) && (installDirectoryName.TrimEnd('\\', '/').ToUpper().Equals(mainEntry.InstallLocation.TrimEnd('\\', '/').ToUpper())))
 
                         {
 
