@@ -717,6 +717,9 @@ namespace torneTec.SetupGen.PatchInstaller
             {
                 Logger.Instance.LogErrorMessage("The value \"InstallProperties\" in the main ARP entry does not exist or is invalid. Can't install this patch.");
                 msiPatchUninstalledSuccessfully = false;
+                bool isRestartRequired;
+                SetupGenMsiHelper.EndTransaction(false, out isRestartRequired);
+                MainResultRebootNeeded |= isRestartRequired;
                 return false;
             }
 
