@@ -510,6 +510,15 @@ namespace torneTec.SetupGen.PatchInstaller
                                     SetProgressMessage(UserInterface.Forms.Properties.Resources.BackgroundWindow_Activity_CollectingUserInput);
                                     retVal = ShowErrorSummaryDialog(blockedInstallTargetAndReason.ToString(), allowRetryInDisplay);
                                     nextToShow = "SelectProductInstancesDialog";
+                                    // without a retry option the summary, however it is closed, ends the whole
+                                    // installation as an error
+                                    if (!allowRetryInDisplay)
+                                    {
+                                        MainResultError = true;
+                                        MainResultErrorReported = true;
+                                        return mainPatchGuid;
+                                    }
+
                                     if (DialogResult.Cancel == retVal)
                                     {
                                         Logger.Instance.LogTraceMessage("User cancelled torneTec Setup.");
