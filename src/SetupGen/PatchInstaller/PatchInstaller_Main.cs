@@ -136,6 +136,8 @@ namespace torneTec.SetupGen.PatchInstaller
                         UserInterface.MessageBoxes.UniversalMessageBox(message, Resources.Title_TornetecPatch, MessageBoxButtons.OK,
                             MessageBoxIcon.Warning);
                     }
+                    // main function well return 'MainResultError'
+                    MainResultErrorReported = true;
                     // leave method if no prerelease mismatches, different creation timestamp and no inactive sets are found
                     return false;
                 }
