@@ -32,9 +32,9 @@ namespace torneTec.SetupGen.PatchInstaller.UserInterface.Forms
 
         private void MainBackgroundForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Every close request is refused, so the hidden form, its tray icon and its progress
-            // controls stay alive for the whole setup.
-            e.Cancel = true;
+            // Close requests coming from an owner or MDI parent are refused, so the hidden form, its tray icon
+            // and its progress controls stay alive for the whole setup.
+            e.Cancel = e.CloseReason == CloseReason.FormOwnerClosing || e.CloseReason == CloseReason.MdiFormClosing;
         }
     }
 }
