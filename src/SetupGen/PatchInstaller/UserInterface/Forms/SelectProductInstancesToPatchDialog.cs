@@ -111,11 +111,19 @@ namespace torneTec.SetupGen.PatchInstaller.UserInterface.Forms
             if (IsInitializing) { return; }
 
             System.Threading.Timer lTimer = null;
-            // This is a one-shot timer, because its period is Infinite. It reads the list after
-            // 500 ms, so it sees the check state after this click, and then disposes itself.
+            // This is a one-shot timer, because its period is Infinite. After 500 ms it has the list
+            // read on the dialog's own thread, so it sees the check state after this click, and then
+            // disposes itself.
             lTimer = new System.Threading.Timer((obj) =>
             {
-                evalList();
+                try
+                {
+                    BeginInvoke((MethodInvoker)evalList);
+                }
+                catch (InvalidOperationException)
+                {
+                    // The dialog has closed and its handle is gone: there is no list left to evaluate.
+                }
                 lTimer?.Dispose();
             }, null, 500, Timeout.Infinite);
         }
@@ -128,7 +136,14 @@ namespace torneTec.SetupGen.PatchInstaller.UserInterface.Forms
             // This is the same delayed re-evaluation as for a mouse click.
             lTimer = new System.Threading.Timer((obj) =>
             {
-                evalList();
+                try
+                {
+                    BeginInvoke((MethodInvoker)evalList);
+                }
+                catch (InvalidOperationException)
+                {
+                    // The dialog has closed and its handle is gone: there is no list left to evaluate.
+                }
                 lTimer?.Dispose();
             }, null, 500, Timeout.Infinite);
         }
