@@ -622,12 +622,12 @@ namespace torneTec.SetupGen.PatchInstaller.Utils
         /// </summary>
         private static void InitializeSessionManagerInfo()
         {
-            // When the version check fails, InstalledSets is emptied, but loading continues. The
-            // empty list is then replaced by whatever the adapter returns.
+            // When the version check fails, InstalledSets is emptied and nothing is loaded.
             if (!SessionManagerVersionInformation.CheckValidSessionManagerVersion(string.Empty))
             {
                 Logger.Instance.LogWarningMessage("CheckValidSessionManagerVersion returned false.");
                 InstalledSets = new List<InstallationSet>();
+                return;
             }
 
             Logger.Instance.LogTraceMessage("CheckValidSessionManagerVersion returned true.");
