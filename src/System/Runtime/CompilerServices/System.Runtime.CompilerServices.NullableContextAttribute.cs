@@ -13,12 +13,17 @@ namespace System.Runtime.CompilerServices
     /// Local definition of the attribute the compiler emits for nullable reference type contexts.
     /// </summary>
     [Embedded]
-    [AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
+    [AttributeUsage(AttributeTargets.Module | AttributeTargets.Class | AttributeTargets.Delegate | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Struct, AllowMultiple = false, Inherited = false)]
     internal sealed class NullableContextAttribute : Attribute
     {
         public readonly int Version;
 
         public NullableContextAttribute(int ver)
+        {
+            Version = ver;
+        }
+
+        public NullableContextAttribute(byte ver)
         {
             Version = ver;
         }
