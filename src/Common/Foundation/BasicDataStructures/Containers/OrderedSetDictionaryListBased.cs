@@ -285,18 +285,28 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
                         ? new List<Item>(collection.Count)
                         : new List<Item>(4);
 
-            foreach (var item in items)
+            try
             {
-                if (this.map.ContainsKey(item))
+                foreach (var item in items)
                 {
-                    continue;
-                }
+                    if (this.map.ContainsKey(item))
+                    {
+                        continue;
+                    }
 
-                // Map.Count already includes earlier items of this batch, so consecutive new items
-                // get consecutive positions after the current end.
-                var newItem = new Item(item, this.map.Count);
-                this.map.Add(item, newItem);
-                toAdd.Add(newItem);
+                    // Map.Count already includes earlier items of this batch, so consecutive new
+                    // items get consecutive positions after the current end.
+                    var newItem = new Item(item, this.map.Count);
+                    this.map.Add(item, newItem);
+                    toAdd.Add(newItem);
+                }
+            }
+            catch
+            {
+                // A failure while reading items, e.g. a null item, takes the items of this call
+                // out of the map again, so map and list stay in step.
+                toAdd.ForEach(x => this.map.Remove(x.Payload));
+                throw;
             }
 
             // The new nodes are appended in one call once the whole input has been read.
@@ -408,16 +418,25 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             // New nodes get consecutive positions starting at index, skipping duplicates, so their
             // stored Index is already right.
             var insertOffset = index;
-            foreach (var item in items)
+            try
             {
-                if (this.map.ContainsKey(item))
+                foreach (var item in items)
                 {
-                    continue;
-                }
+                    if (this.map.ContainsKey(item))
+                    {
+                        continue;
+                    }
 
-                var newItem = new Item(item, insertOffset++);
-                this.map.Add(item, newItem);
-                newItems.Add(newItem);
+                    var newItem = new Item(item, insertOffset++);
+                    this.map.Add(item, newItem);
+                    newItems.Add(newItem);
+                }
+            }
+            catch
+            {
+                // As in AddRange, a failure while reading items undoes this call's map entries.
+                newItems.ForEach(x => this.map.Remove(x.Payload));
+                throw;
             }
 
             // An empty newItems list is a harmless no-op for List.InsertRange.
