@@ -52,6 +52,18 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void OrderedSetsTreatRepeatsInOtherAsOne()
+        {
+            foreach (IOrderedSet<string> os in OrderedSets())
+            {
+                os.Add("a"); os.Add("b");
+                Assert.False(os.SetEquals(new[] { "a", "a" }));
+                os.SymmetricExceptWith(new[] { "c", "c" });
+                Assert.Equal(new[] { "a", "b", "c" }, os.ToArray());
+            }
+        }
+
+        [Fact]
         public void ReadSetsEnumerablesAndStopwatch()
         {
             using (new ReadTransactionScope(new OneOfReadSet<int>())) { }
