@@ -64,6 +64,19 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void OrderedSetsMatchItemsByTheirComparer()
+        {
+            foreach (IOrderedSet<string> os in new IOrderedSet<string>[] { new OrderedSetListBased<string>(StringComparer.OrdinalIgnoreCase),
+                new OrderedSetLinkedListBased<string>(StringComparer.OrdinalIgnoreCase) })
+            {
+                os.Add("a"); os.Add("b"); os.Add("c");
+                os.IntersectWith(new[] { "A", "B" });
+                Assert.True(os.Remove("B"));
+                Assert.Equal(new[] { "a" }, os.ToArray());
+            }
+        }
+
+        [Fact]
         public void ReadSetsEnumerablesAndStopwatch()
         {
             using (new ReadTransactionScope(new OneOfReadSet<int>())) { }
