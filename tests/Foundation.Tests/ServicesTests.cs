@@ -130,6 +130,7 @@ namespace Foundation.Tests
             LocalizationImpl.AddLocalization("Greeting", "TestEnv", "TestDyn", "Text", "Hello ");
             Assert.Equal("Hello Bob", Localization.Localize("Greeting", "TestEnv", "TestDyn", "Text", "Bob"));
             Assert.Equal("Unknown1", Localization.Localize("Unknown", "TestEnv", "TestDyn", "Text", 1));
+            Assert.Equal("Unknown", Localization.Localize1("Unknown", "TestEnv", "TestDyn", "Text", null));
             Assert.Equal("a-1", LocalizationImpl.FormatOrConcatStrings("a-{0}", new object[] { 1 }));
         }
     }
