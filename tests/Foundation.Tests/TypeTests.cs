@@ -71,6 +71,9 @@ namespace Foundation.Tests
             v = set.AddElements("x", v, new[] { "b" });
             v = set.RemoveElements("x", v, new[] { "a" });
             Assert.Equal(new[] { "b", "c" }, v.OrderBy(s => s).ToArray());
+            IEqualityComparer<IEnumerable<string>> comparer = set.EqualityComparer("x");
+            Assert.True(comparer.Equals(new[] { "a", "a", "b" }, new[] { "b", "a" }));
+            Assert.Equal(comparer.GetHashCode(new[] { "a", "a", "b" }), comparer.GetHashCode(new[] { "b", "a" }));
         }
 
         [Fact]
