@@ -108,6 +108,14 @@ namespace FoundationInterpreter.Tests
         }
 
         [Fact]
+        public void PropertyBasedReadSetHoldsTheElementsWithTheValue()
+        {
+            var set = new torneTec.Common.Foundation.BasicDataStructures.ReadSet.PropertyBasedReadSet<int, int>(Source(new Dictionary<int, int> { { 1, 0 }, { 2, 20 } }), 20);
+            Assert.True(set.IsIn(2));
+            Assert.False(set.IsIn(1));
+        }
+
+        [Fact]
         public void PropertyHeldByAnotherIsDisposedWithTheLastReference()
         {
             var src = Source(new Dictionary<int, int>());
