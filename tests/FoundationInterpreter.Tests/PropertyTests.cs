@@ -182,6 +182,25 @@ namespace FoundationInterpreter.Tests
         }
 
         [Fact]
+        public void PropertyObjectFactoryNotifiesOnStructProperty()
+        {
+            IPropertyObjectFactory factory = PropertyObjectFactory.Create();
+            factory.SupportPropertyNotifyChanged = true;
+            IPropertyBuilder builder = factory.CreateBuilder("H2Date" + Guid.NewGuid().ToString("N"));
+            builder.AddGetterSetterProperty("When", typeof(DateTime));
+            DateTime stored = DateTime.MinValue;
+            builder.Properties["When"] = new PropertyValue(o => stored, (o, v) => stored = (DateTime)v);
+            IPropertyObject obj = builder.CreateInstance();
+            var changed = new List<string>();
+            ((INotifyPropertyChanged)obj).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            var pi = obj.GetType().GetProperty("When");
+            pi.SetValue(obj, new DateTime(2020, 1, 2), null);
+            pi.SetValue(obj, new DateTime(2020, 1, 2), null);
+            Assert.Equal(new DateTime(2020, 1, 2), stored);
+            Assert.Equal(new[] { "When" }, changed);
+        }
+
+        [Fact]
         public void SetForestAndLicenceBasedPropertiesAndActionsFollowTheirInputs()
         {
             var set = new Set<int>();
