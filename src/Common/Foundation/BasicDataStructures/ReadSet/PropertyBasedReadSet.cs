@@ -60,11 +60,17 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
             this.Property = prop;
             m_PropFunction = (prop != null) ? prop.GetterFunction : null;
             this.Value = v;
+            if (prop != null)
+            {
+                this.ChangedWrapper.ConnectFunctor += (u) => { prop.Changed += PropertyEventHandler; };
+                this.ChangedWrapper.UnConnectFunctor += (u) => { prop.Changed -= PropertyEventHandler; };
+            }
         }
         #endregion
 
         /// <summary>
-        /// Relays property changes as Changed with null args; the constructor never subscribes it.
+        /// Relays property changes as Changed with null args; it is subscribed to the property only
+        /// while this set has handlers.
         /// </summary>
         void PropertyEventHandler(object sender, PropertyChangedEventArgs<T, R> e)
         {
