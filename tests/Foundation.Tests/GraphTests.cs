@@ -60,6 +60,16 @@ namespace Foundation.Tests
             Assert.Equal(new[] { "a" }, g.NoPredecessorSet.ToArray());
         }
 
+        [Fact]
+        public void BreadthFirstStartsAfreshAfterAnEarlyStop()
+        {
+            var order = new List<string>();
+            var bfs = new BreadthFirstSearch<string> { VisitFunctor = n => { order.Add(n); return true; }, MaxVisits = 1 };
+            bfs.Apply(Graph().NodeForest, new[] { "a", "b" });
+            bfs.Apply(Graph().NodeForest, new[] { "d" });
+            Assert.Equal("ad", string.Concat(order));
+        }
+
         // Edge length is the number at the end of the edge name.
         static FindShortestPath<string, string, int> Finder()
         {
