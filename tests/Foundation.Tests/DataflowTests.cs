@@ -69,6 +69,25 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void FlattenFollowsALinkPassingThroughABlock()
+        {
+            // T.a -> A.x, A.r -> P.x, P passes P.x -> P.r, P.r -> B.x, B.r -> T.y
+            var dF = new FunctorBasedDataflowNetwork<string, string>
+            {
+                ContainedBlocksFunctor = b => b == "T" ? new[] { "A", "P", "B" } : new string[0],
+                PortsFunctor = b => b == "T" ? new[] { "T.a", "T.y" } : new[] { b + ".x", b + ".r" },
+                OwningBlockFunctor = p => p.Split('.')[0],
+                InnerSuccessorsFunctor = p => p == "T.a" ? new[] { "A.x" } : p == "P.x" ? new[] { "P.r" } : new string[0],
+                OuterSuccessorsFunctor = p => p == "A.r" ? new[] { "P.x" } : p == "P.r" ? new[] { "B.x" } : p == "B.r" ? new[] { "T.y" } : new string[0]
+            };
+            dF.SetTopBlock("T");
+            var cncts = new List<string>();
+            FlattenHierarchy.Flatten(dF, "T", b => { }, (p1, p2) => cncts.Add(p1 + ">" + p2),
+                (p1, p2) => cncts.Add(p1 + "v" + p2), (p1, p2) => cncts.Add(p1 + "^" + p2), (p1, p2) => cncts.Add(p1 + "=" + p2));
+            Assert.Equal(new[] { "A.r>B.x", "B.r^T.y", "T.avA.x" }, cncts.OrderBy(s => s).ToArray());
+        }
+
+        [Fact]
         public void UnfoldNetwork()
         {
             // Type Main holds two instances u1, u2 of type Unit, which passes in to out: in -> u1 -> u2 -> out.
