@@ -126,8 +126,8 @@ namespace torneTec.SetupGen.Helpers
         {
             // ReSharper disable InconsistentNaming
 
-            INSTALLLOGATTRIBUTES_APPEND = 0x0,
-            INSTALLLOGATTRIBUTES_FLUSHEACHLINE = 0x1
+            INSTALLLOGATTRIBUTES_APPEND = 0x1,
+            INSTALLLOGATTRIBUTES_FLUSHEACHLINE = 0x2
             // ReSharper restore InconsistentNaming
         }
 
