@@ -10,6 +10,7 @@ using torneTec.SetupGen.Helpers.IniFile;
 using torneTec.SetupGen.Helpers.InstallationSetInstanceHelpers;
 using torneTec.SetupGen.Helpers.Logging;
 using torneTec.SetupGen.Helpers.MsiGuid;
+using torneTec.SetupGen.Helpers.Parser;
 using torneTec.SetupGen.Helpers.Progress;
 using torneTec.SetupGen.Helpers.Repair;
 using torneTec.SetupGen.Helpers.RunOnce;
@@ -45,6 +46,13 @@ namespace SetupGen.Tests
             Assert.False(new IniFileHandler().FromString("[ ]\n"));
             Assert.Throws<ArgumentNullException>(() => new IniFileHandler().ReadFile(null));
             Assert.Throws<FileNotFoundException>(() => new IniFileHandler().ReadFile(missing));
+        }
+
+        [Fact]
+        public void Parser_ReadsAnEmptyQuotedValueBeforeAnotherProperty()
+        {
+            TestEnv.NewDir();
+            Assert.Equal("", Parser.GetPropertyFromString("A", "A=\"\" B=\"x\""));
         }
 
         [Fact]
