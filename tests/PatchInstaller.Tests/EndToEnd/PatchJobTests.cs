@@ -57,6 +57,22 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
             }
         }
 
+        /// <summary>The folder named by --install matches an install location stored with a trailing backslash.</summary>
+        [Fact]
+        public void SilentInstallFindsTheNamedFolderStoredWithATrailingBackslash()
+        {
+            using (var m = new Machine())
+            {
+                m.Seed(0, "23.1.0.0");
+                m.SetArpValue(Machine.Main(0), "InstallLocation", m.Dir(0) + "\\");
+                m.Build(false, m.SubPatch("23.1.0.0", "23.2.0.0", Msp, 0));
+
+                Assert.Equal(Machine.Success, m.Patch($"--install \"{m.Dir(0)}\" --nogui"));
+
+                Assert.Equal(new[] { Msp }, m.Patches(Machine.Msi(0)));
+            }
+        }
+
         [Fact]
         public void SilentInstallWithSeveralTargetsAndNoneNamedFails()
         {
