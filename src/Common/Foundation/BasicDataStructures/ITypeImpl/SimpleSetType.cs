@@ -161,13 +161,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 				IEnumerable<T> enumerable = o as IEnumerable<T>;
 				if (enumerable == null)
 				{
-					// The hash is a plain sum, so order does not change it, but repeated elements
-					// add again, and sets that compare equal may hash differently if one holds
-					// duplicates.
 					return 13;
 				}
+				// The hash is a plain sum over the distinct elements, so neither order nor repeats
+				// change it, as they do not change equality.
 				int num = 18;
-				foreach (T item in enumerable)
+				foreach (T item in enumerable.Distinct(typeWrappedElemEc))
 				{
 					num += elemEC.GetHashCode(item);
 				}
