@@ -102,9 +102,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
                     changing = false;
                 }
             }));
-            // The handler stays attached to the settings' Changed event and keeps the checkbox
-            // referenced after it is disposed.
+            // The handler stays attached to the settings' Changed event until the checkbox is
+            // disposed.
             visualizationModifierSettings.Changed += changedFunctor;
+            checkbox.Disposed += (a, b) => { visualizationModifierSettings.Changed -= changedFunctor; };
             // Called once right away so the checkbox starts with the current value.
             changedFunctor.Invoke(null, null);
 

@@ -93,9 +93,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
                     }
                 };
 
-            // The handler is never removed here, so the settings keep a reference to the text box
-            // for as long as they live.
+            // The handler stays attached to the settings' Changed event until the text box is
+            // disposed.
             visualizationModifierSettings.Changed += c;
+            tB.Disposed += (a, b) => { visualizationModifierSettings.Changed -= c; };
 
             // Fills the box once at creation so it shows the current value before any change
             // event.
