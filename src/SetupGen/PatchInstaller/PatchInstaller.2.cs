@@ -750,15 +750,7 @@ public static partial class PatchInstaller
                         frmLastMinute.btnNext.Text = "&Install";
                     }
 
-                    Task lastMinuteInfoDlg = Task.Run(() =>
-                    {
-                        dlgResult = frmLastMinute.ShowDialog(BackgroundWindow.BackgroundForm);
-                    });
-
-                    while (!lastMinuteInfoDlg.IsCompleted)
-                    {
-                        Application.DoEvents();
-                    }
+                    dlgResult = frmLastMinute.ShowDialog(BackgroundWindow.BackgroundForm);
 
                     // Cancel needs a second confirmation. Answering No reshows the same form
                     // instance, while Yes returns Cancel.

@@ -233,8 +233,7 @@ namespace torneTec.SetupGen.PatchInstaller
             bool showAgain = true;
             while (showAgain)
             {
-                Task showDlg = Task.Run(() => { dlgResult = frmWelcome.ShowDialog(BackgroundWindow.BackgroundForm); });
-                while (!showDlg.IsCompleted) { Application.DoEvents(); }
+                dlgResult = frmWelcome.ShowDialog(BackgroundWindow.BackgroundForm);
 
                 showAgain = DialogResult.Cancel == dlgResult
                             && DialogResult.No == MessageBoxes.UniversalMessageBox(DoInstall ? Res.ConfirmInstallCancelPatch_Text : Res.ConfirmUninstallCancel_Text,
@@ -253,8 +252,7 @@ namespace torneTec.SetupGen.PatchInstaller
             var frmSelect = new SelectProductInstancesToPatchDialog();
             frmSelect.Text = patchDescription.Arp.DisplayName;
             DialogResult dlgResult = DialogResult.Cancel;
-            Task showDlg = Task.Run(() => { dlgResult = frmSelect.ShowDialog(BackgroundWindow.BackgroundForm); });
-            while (!showDlg.IsCompleted) { Application.DoEvents(); }
+            dlgResult = frmSelect.ShowDialog(BackgroundWindow.BackgroundForm);
             return dlgResult;
         }
 
