@@ -52,6 +52,31 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void OrderedSetsTreatRepeatsInOtherAsOne()
+        {
+            foreach (IOrderedSet<string> os in OrderedSets())
+            {
+                os.Add("a"); os.Add("b");
+                Assert.False(os.SetEquals(new[] { "a", "a" }));
+                os.SymmetricExceptWith(new[] { "c", "c" });
+                Assert.Equal(new[] { "a", "b", "c" }, os.ToArray());
+            }
+        }
+
+        [Fact]
+        public void OrderedSetsMatchItemsByTheirComparer()
+        {
+            foreach (IOrderedSet<string> os in new IOrderedSet<string>[] { new OrderedSetListBased<string>(StringComparer.OrdinalIgnoreCase),
+                new OrderedSetLinkedListBased<string>(StringComparer.OrdinalIgnoreCase) })
+            {
+                os.Add("a"); os.Add("b"); os.Add("c");
+                os.IntersectWith(new[] { "A", "B" });
+                Assert.True(os.Remove("B"));
+                Assert.Equal(new[] { "a" }, os.ToArray());
+            }
+        }
+
+        [Fact]
         public void ReadSetsEnumerablesAndStopwatch()
         {
             using (new ReadTransactionScope(new OneOfReadSet<int>())) { }

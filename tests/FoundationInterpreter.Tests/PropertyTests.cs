@@ -108,6 +108,14 @@ namespace FoundationInterpreter.Tests
         }
 
         [Fact]
+        public void PropertyBasedReadSetHoldsTheElementsWithTheValue()
+        {
+            var set = new torneTec.Common.Foundation.BasicDataStructures.ReadSet.PropertyBasedReadSet<int, int>(Source(new Dictionary<int, int> { { 1, 0 }, { 2, 20 } }), 20);
+            Assert.True(set.IsIn(2));
+            Assert.False(set.IsIn(1));
+        }
+
+        [Fact]
         public void PropertyHeldByAnotherIsDisposedWithTheLastReference()
         {
             var src = Source(new Dictionary<int, int>());
@@ -171,6 +179,25 @@ namespace FoundationInterpreter.Tests
             Assert.Equal("b", stored);
             Assert.Equal(new[] { "Name" }, changed);
             Assert.Same(builder.Properties, obj.Properties);
+        }
+
+        [Fact]
+        public void PropertyObjectFactoryNotifiesOnStructProperty()
+        {
+            IPropertyObjectFactory factory = PropertyObjectFactory.Create();
+            factory.SupportPropertyNotifyChanged = true;
+            IPropertyBuilder builder = factory.CreateBuilder("H2Date" + Guid.NewGuid().ToString("N"));
+            builder.AddGetterSetterProperty("When", typeof(DateTime));
+            DateTime stored = DateTime.MinValue;
+            builder.Properties["When"] = new PropertyValue(o => stored, (o, v) => stored = (DateTime)v);
+            IPropertyObject obj = builder.CreateInstance();
+            var changed = new List<string>();
+            ((INotifyPropertyChanged)obj).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            var pi = obj.GetType().GetProperty("When");
+            pi.SetValue(obj, new DateTime(2020, 1, 2), null);
+            pi.SetValue(obj, new DateTime(2020, 1, 2), null);
+            Assert.Equal(new DateTime(2020, 1, 2), stored);
+            Assert.Equal(new[] { "When" }, changed);
         }
 
         [Fact]

@@ -285,18 +285,28 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
                         ? new List<Item>(collection.Count)
                         : new List<Item>(4);
 
-            foreach (var item in items)
+            try
             {
-                if (this.map.ContainsKey(item))
+                foreach (var item in items)
                 {
-                    continue;
-                }
+                    if (this.map.ContainsKey(item))
+                    {
+                        continue;
+                    }
 
-                // Map.Count already includes earlier items of this batch, so consecutive new items
-                // get consecutive positions after the current end.
-                var newItem = new Item(item, this.map.Count);
-                this.map.Add(item, newItem);
-                toAdd.Add(newItem);
+                    // Map.Count already includes earlier items of this batch, so consecutive new
+                    // items get consecutive positions after the current end.
+                    var newItem = new Item(item, this.map.Count);
+                    this.map.Add(item, newItem);
+                    toAdd.Add(newItem);
+                }
+            }
+            catch
+            {
+                // A failure while reading items, e.g. a null item, takes the items of this call
+                // out of the map again, so map and list stay in step.
+                toAdd.ForEach(x => this.map.Remove(x.Payload));
+                throw;
             }
 
             // The new nodes are appended in one call once the whole input has been read.
@@ -408,16 +418,25 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             // New nodes get consecutive positions starting at index, skipping duplicates, so their
             // stored Index is already right.
             var insertOffset = index;
-            foreach (var item in items)
+            try
             {
-                if (this.map.ContainsKey(item))
+                foreach (var item in items)
                 {
-                    continue;
-                }
+                    if (this.map.ContainsKey(item))
+                    {
+                        continue;
+                    }
 
-                var newItem = new Item(item, insertOffset++);
-                this.map.Add(item, newItem);
-                newItems.Add(newItem);
+                    var newItem = new Item(item, insertOffset++);
+                    this.map.Add(item, newItem);
+                    newItems.Add(newItem);
+                }
+            }
+            catch
+            {
+                // As in AddRange, a failure while reading items undoes this call's map entries.
+                newItems.ForEach(x => this.map.Remove(x.Payload));
+                throw;
             }
 
             // An empty newItems list is a harmless no-op for List.InsertRange.
@@ -562,7 +581,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// </summary>
         public void IntersectWith(IEnumerable<T> other)
         {
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.map.Comparer);
             // A copy is needed because removing during enumeration of the list would throw.
             var toDelte = (from item in this
                            where !otherSet.Contains(item)
@@ -593,10 +612,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// </summary>
         public void SymmetricExceptWith(IEnumerable<T> other)
         {
-            foreach (var item in other)
+            foreach (var item in other.Distinct(this.map.Comparer))
             {
                 // A failed Remove means absent, so the item is added at the end. Repeats in other
-                // toggle each time.
+                // are handled once.
                 if (!this.Remove(item))
                 {
                     this.Add(item);
@@ -610,7 +629,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// </summary>
         public bool IsSubsetOf(IEnumerable<T> other)
         {
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.map.Comparer);
 
             return this.map.Keys.All(otherSet.Contains);
         }
@@ -628,9 +647,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         public bool IsProperSupersetOf(IEnumerable<T> other)
         {
             var count = 0;
-            // Counts occurrences in other. The increment is always true and only counts, so
-            // repeats in other are counted more than once.
-            return other.All(x => this.map.ContainsKey(x) && count++ != -1)
+            // Counts distinct values in other. The increment is always true and only counts, so
+            // repeats in other are counted once.
+            return other.Distinct(this.map.Comparer).All(x => this.map.ContainsKey(x) && count++ != -1)
                    && this.Count > count;
         }
 
@@ -640,7 +659,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// </summary>
         public bool IsProperSubsetOf(IEnumerable<T> other)
         {
-            var otherSet = new HashSet<T>(other);
+            var otherSet = new HashSet<T>(other, this.map.Comparer);
 
             // Proper subset means all keys are contained and other has more distinct values.
             return this.map.Keys.All(otherSet.Contains) && otherSet.Count > this.map.Keys.Count;
@@ -659,7 +678,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         public bool SetEquals(IEnumerable<T> other)
         {
             var count = 0;
-            return other.All(x => this.map.ContainsKey(x) && count++ != -1)
+            return other.Distinct(this.map.Comparer).All(x => this.map.ContainsKey(x) && count++ != -1)
                    && this.Count == count;
         }
 
