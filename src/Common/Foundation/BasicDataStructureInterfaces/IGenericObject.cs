@@ -1,74 +1,54 @@
+using System.Runtime.InteropServices;
 using System.Collections.Generic;
+using torneTec.Common.Foundation.FundamentalTypes;
 
 namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
 {
-    /// <summary>
-    /// Holds the comparer factory for IGenericObject equality.
-    /// </summary>
-    [System.Runtime.InteropServices.ComVisible(false)]
-    public static class GenericObjectServicePoint
-    {
-        /// <summary>
-        /// Makes an IQualityComparer from a property name and a collection of additional args.
-        /// </summary>
-        public static IEqualityComparer<T> GetEqualityComparer<T>(string equalName, System.Collections.IList addArgs)
-        {
-            // Each call makes a new comparer; the name and arguments are stored by reference.
-            return new MyEqualityComparer<T>(equalName, addArgs);
-        }
-        
-        private class MyEqualityComparer<T> : EqualityComparer<T>
-        {
-            private string m_EqualName;
-            private System.Collections.IList m_AddArgs;
-            
-            public MyEqualityComparer(string equalName, System.Collections.IList addArgs)
-            {
-                m_EqualName = equalName;
-                m_AddArgs = addArgs;
-            }
+	/// <summary>
+	/// Late-bound property and hierarchy access where the object describes itself.
+	/// </summary>
+	[ComVisible(false)]
+	public interface IGenericObject
+	{
+		object GetPropertyValue1(string propName, System.Collections.IList addArgs);
+		object GetPropertyValue(string propName, params object[] addArgs);
+		/// <summary>
+		/// The Once variants sit beside the plain getters and must be kept in step with them.
+		/// </summary>
+		object GetPropertyValue1Once(string propName, System.Collections.IList addArgs);
+		object GetPropertyValueOnce(string propName, params object[] addArgs);
+		/// <summary>
+		/// Returns whether the value was accepted.
+		/// </summary>
+		bool SetPropertyValue1(string propName, object value, System.Collections.IList addArgs);
+		bool SetPropertyValue(string propName, object value, params object[] addArgs);
 
-            public override bool Equals(T x, T y)
-            {
-                IGenericObject a = x as IGenericObject;
-                IGenericObject b = y as IGenericObject;
-                // Falls back to default object equality if either side is not an IGenericObject.
-                if (a == null || b == null)
-                    return object.Equals(x, y);
-                // Compared by value with object.Equals on the equality objects.
-                return object.Equals(a.GetEqualityObject1(m_EqualName, m_AddArgs), b.GetEqualityObject1(m_EqualName, m_AddArgs));
-            }
+		IType GetPropertyType1(string propName, System.Collections.IList addArgs);
+		IType GetPropertyType(string propName, params object[] addArgs);
+		IType GetPropertyType1Once(string propName, System.Collections.IList addArgs);
+		IType GetPropertyTypeOnce(string propName, params object[] addArgs);
+		bool SetPropertyType1(string propName, IType type, System.Collections.IList addArgs);
+		bool SetPropertyType(string propName, IType type, params object[] addArgs);
 
-            public override int GetHashCode(T obj)
-            {
-                // Every null maps to the constant 11.
-                if (obj == null)
-                    return 11;
+		Bool3 GetPropertyIsSettable1(string propName, System.Collections.IList addArgs);
+		Bool3 GetPropertyIsSettable(string propName, params object[] addArgs);
+		Bool3 GetPropertyIsSettable1Once(string propName, System.Collections.IList addArgs);
+		Bool3 GetPropertyIsSettableOnce(string propName, params object[] addArgs);
 
-                IGenericObject a = obj as IGenericObject;
-                // Objects that are not IGenericObject fall back to their own hash code.
-                if (a == null)
-                    return obj.GetHashCode();
-                else
-                    return a.GetEqualityObject1(m_EqualName, m_AddArgs).GetHashCode();
-            }
-        }
-    }
-
-    /// <summary>
-    /// Event to indicate changnes to a generic object
-    /// </summary>
-    [System.Runtime.InteropServices.ComVisible(false)]
-    public abstract class GenericObjectChangedEventArgs
-    {
-        /// <summary>
-        /// Properties that have changed
-        /// </summary>
-        public abstract IFunction<string, bool> PropertyChanged { get; }
-
-        /// <summary>
-        /// Hierarchical properties that have changed
-        /// </summary>
-        public abstract IFunction<string, bool> HierarchyChanged { get; }
-    }
+		IEnumerable<object> GetChildren1(string hierName, System.Collections.IList addArgs);
+		IEnumerable<object> GetChildren(string hierName, params object[] addArgs);
+		IEnumerable<object> GetChildren1Once(string hierName, System.Collections.IList addArgs);
+		IEnumerable<object> GetChildrenOnce(string hierName, params object[] addArgs);
+		bool SetChildren1(string hierName, IEnumerable<object> children, System.Collections.IList addArgs);
+		bool SetChildren(string hierName, IEnumerable<object> children, params object[] addArgs);
+		/// <summary>
+		/// Returns an object used to compare this object under the named notion of equality.
+		/// </summary>
+		object GetEqualityObject1(string equalName, System.Collections.IList addArgs);
+		object GetEqualityObject(string equalName, params object[] addArgs);
+		/// <summary>
+		/// The sender is passed as object, so handlers must cast it.
+		/// </summary>
+		event VoidFunctor<object, GenericObjectChangedEventArgs> Changed;
+	}
 }
