@@ -1,57 +1,62 @@
-using System;
-
+using System.Runtime.InteropServices;
+using System.Collections.Generic;
 using torneTec.Common.Foundation.FundamentalTypes;
 
 namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
 {
-    /// <summary>
-    /// Changes to a signal chain.
-    /// </summary>
-    /// <typeparam name="T">The type of the pins.</typeparam>
-    [Serializable]
-    [System.Runtime.InteropServices.ComVisible(false)]
-    public abstract class SignalChainChangedEventArgs<T> : EventArgs
-    {
-        /// <summary>
-        /// The signal chain has more or less columns.
-        /// </summary>
-        public abstract bool NumberOfColumnsChanged { get; }
-        
-        /// <summary>
-        /// The blocks of the IB level changed.
-        /// </summary>
-        public abstract IFunction<int, bool> BlocksOfColumnChanged { get; }
+	/// <summary>
+	/// A SignalChain is a structure containing 
+	/// </summary>
+	/// <typeparam name="T">Typically an IID</typeparam>
+	[ComVisible(false)]
+	public interface ISignalChain<T>
+	{
+		/// <summary>
+		/// The number of columns of a SignalChain
+		/// </summary>
+		int NumberOfColumns { get; }
 
-        /// <summary>
-        /// The pins of a block changed.
-        /// </summary>
-        public abstract IFunction<T, bool> PinsOfBlocksChanged { get; }
+		/// <param name="c">Number of the column counted from the left; 0 is the first</param>
+		/// <returns>All blocks of a column</returns>
+		IEnumerable<T> BlocksOfColumn(int c);
+		/// <param name="eN">Column numbers counted from the left</param>
+		IEnumerable<IEnumerable<T>> BlocksOfColumn(IEnumerable<int> eN);
 
-        /// <summary>
-        /// The children of pins has changed
-        /// </summary>
-        public abstract IFunction<T, bool> ChildrenOfPinsChanged { get; }
-        
-        /// <summary>
-        /// The connections of pins has changed
-        /// </summary>
-        public abstract IFunction<T, bool> ConnectionsOfPinsChanged { get; }
-
-        /// <summary>
-        /// The pins of a connection has changed. Including the case, that the connection has been created or made obsolete.
-        /// </summary>
-        public abstract IFunction<T, bool> PinsOfConnectionChanged { get; }
-    }
-
-    /// <summary>
-    /// Changes to a simple signal chain.
-    /// </summary>
-    /// <typeparam name="T">The type of the pins.</typeparam>
-    [Serializable]
-    [System.Runtime.InteropServices.ComVisible(false)]
-    public abstract class SimpleDirectedGraphChangedEventArgs<T> : EventArgs
-    {
-        /// <summary>Constructor</summary>
-        protected SimpleDirectedGraphChangedEventArgs(){}
-    }
+		/// <param name="b">A block</param>
+		/// <returns>All pins of the left side of a block forming a subtree of pins per level</returns>
+		IForest<T> LeftPinsOfBlock(T b);
+		/// <summary>
+		/// Batch form; one forest per block, in input order.
+		/// </summary>
+		IEnumerable<IForest<T>> LeftPinsOfBlock(IEnumerable<T> eN);
+		/// <param name="b">A block</param>
+		/// <returns>All pins of the right side of a block forming a subtree of pins per level</returns>
+		IForest<T> RightPinsOfBlock(T b);
+		/// <summary>
+		/// Batch form; one forest per block, in input order.
+		/// </summary>
+		IEnumerable<IForest<T>> RightPinsOfBlock(IEnumerable<T> eN);
+		/// <param name="p">A Pin</param>
+		/// <returns>All conncetions of a pin</returns>
+		IEnumerable<T> ConnectionsOfPin(T p);
+		/// <summary>
+		/// Batch form; one connection sequence per pin, in input order.
+		/// </summary>
+		IEnumerable<IEnumerable<T>> ConnectionsOfPin(IEnumerable<T> eN);
+		/// <param name="cnct">A Connection</param>
+		/// <returns>All pins of a connection</returns>
+		IEnumerable<T> PinsOfConnection(T cnct);
+		/// <summary>
+		/// Batch form; one pin sequence per connection, in input order.
+		/// </summary>
+		IEnumerable<IEnumerable<T>> PinsOfConnection(IEnumerable<T> eN);
+		/// <summary>
+		/// Maps any pin to its direction flags.
+		/// </summary>
+		IFunction<T, IPinDirection> PinDirectionFunction { get; }
+		/// <summary>
+		/// Raised when the signal chain changes.
+		/// </summary>
+		event VoidFunctor<ISignalChain<T>, SignalChainChangedEventArgs<T>> Changed;
+	}
 }
