@@ -165,35 +165,35 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 				}
 				// The hash is a plain sum over the distinct elements, so neither order nor repeats
 				// change it, as they do not change equality.
-				int num = 18;
+				int hash = 18;
 				foreach (T item in enumerable.Distinct(typeWrappedElemEc))
 				{
-					num += elemEC.GetHashCode(item);
+					hash += elemEC.GetHashCode(item);
 				}
-				return num;
+				return hash;
 			}));
 			simpleSetType.CreateFunctor = delegate(ref object obj, IList list)
 			{
-				List<T> list2 = list.OfType<T>().ToList();
-				obj = list2;
+				List<T> typedList = list.OfType<T>().ToList();
+				obj = typedList;
 				// Items of other types are dropped, and then creation reports false while obj
 				// still holds the filtered list.
-				return list2.Count == list.Count;
+				return typedList.Count == list.Count;
 			};
 			return simpleSetType;
 		}
 
 		private static uint GetUIntRepresentation(IEnumerable values, Functor<object, uint> repF)
 		{
-			uint num = 0u;
+			uint representation = 0u;
 			foreach (object value in values)
 			{
 				// Summing equals OR-ing only when each value appears once; a repeated element
 				// would carry into the next bit, so {a, a} with a = 1 gives 2, the bit of the
 				// second value.
-				num += repF(value);
+				representation += repF(value);
 			}
-			return num;
+			return representation;
 		}
 
 		/// <summary>
@@ -219,13 +219,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 			IEqualityComparer<object> equalityComparer = elementType.EqualityComparer;
 			ExtendedDictionary<object, uint> repDict = new ExtendedDictionary<object, uint>(equalityComparer);
 			// The first element gets bit 1, the next 2, then 4, so three values map to 1, 2 and 4,
-			// and the set {first, third} is 5. From the 33rd value on, num has overflowed to 0 and
+			// and the set {first, third} is 5. From the 33rd value on, bit has overflowed to 0 and
 			// those elements cannot be represented.
-			uint num = 1u;
+			uint bit = 1u;
 			foreach (object item in values)
 			{
-				repDict[item] = num;
-				num *= 2;
+				repDict[item] = bit;
+				bit *= 2;
 			}
 			SimpleSetType simpleSetType = new SimpleSetType(elementType, delegate(object set, object elem)
 			{
@@ -365,14 +365,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 				// Without an element type, null elements are shown as "NULL".
 				Functor<object, string> functor = ((type != null) ? new Functor<object, string>(type.ValueToString) : ((Functor<object, string>)((object v1) => (v1 == null) ? "NULL" : v1.ToString())));
 				StringBuilder stringBuilder = new StringBuilder();
-				bool flag = true;
+				bool isFirst = true;
 				if (v != null)
 				{
 					foreach (object item in SetTypeElements(v))
 					{
-						if (flag)
+						if (isFirst)
 						{
-							flag = false;
+							isFirst = false;
 						}
 						else
 						{

@@ -63,9 +63,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             {
                 // The IsValue check runs before the cast, so a parsed object of the wrong type
                 // yields false instead of an InvalidCastException.
-                if (baseType.TryStringToValue(s, out object obj2, staticEnv, dynEnv) && obj2.IsValue<TValue>())
+                if (baseType.TryStringToValue(s, out object parsed, staticEnv, dynEnv) && parsed.IsValue<TValue>())
                 {
-                    v = (TValue)obj2;
+                    v = (TValue)parsed;
                     return true;
                 }
             }

@@ -57,13 +57,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
         }
         public override bool FromArbitraryValue(T obj, ref object v, string staticEnv, string dynEnv) 
 		{
-            object obj2 = v;
+            object converted = v;
             // The value is accepted only when the range rates it above zero. A damped out-of-range
             // value therefore still counts as convertible if its damped rating is positive. The
             // caller's v is replaced only on success and stays untouched otherwise.
-            if (this.baseType.FromArbitraryValue(ref obj2, staticEnv, dynEnv) && 0d < this.RateIsValue(obj, (TValue)((object)obj2))) 
+            if (this.baseType.FromArbitraryValue(ref converted, staticEnv, dynEnv) && 0d < this.RateIsValue(obj, (TValue)((object)converted))) 
 			{
-                v = obj2;
+                v = converted;
                 return true;
             }
             return false;
@@ -131,18 +131,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
 		{
             // The unit suffix is cut by ordinal comparison with no trimming. For unit "mm", "5 mm"
             // reaches the base type as "5 ", so the base parser must tolerate the trailing space.
-            string text = this.Unit(obj);
-            if (!string.IsNullOrEmpty(text) && s.EndsWith(text, System.StringComparison.Ordinal)) 
+            string unit = this.Unit(obj);
+            if (!string.IsNullOrEmpty(unit) && s.EndsWith(unit, System.StringComparison.Ordinal)) 
 			{
-                s = s.Substring(0, s.Length - text.Length);
+                s = s.Substring(0, s.Length - unit.Length);
             }
-            object obj2;
-            if (!this.baseType.TryStringToValue(s, out obj2, staticEnv, dynEnv) || !torneTec.Common.Foundation.BasicDataStructures.Misc.ITypeHelper.IsValue<TValue>(obj2)) 
+            object parsed;
+            if (!this.baseType.TryStringToValue(s, out parsed, staticEnv, dynEnv) || !torneTec.Common.Foundation.BasicDataStructures.Misc.ITypeHelper.IsValue<TValue>(parsed)) 
 			{
                 v = default(TValue);
                 return false;
             }
-            v = (TValue)((object)obj2);
+            v = (TValue)((object)parsed);
             return true;
         }
         public override string ValueToString(T obj, TValue v, string staticEnv, string dynEnv) 
@@ -158,10 +158,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             // twice.
             if (string.IsNullOrEmpty(this.baseType.Unit)) 
 			{
-                string text2 = this.Unit(obj);
-                if (!string.IsNullOrEmpty(text2)) 
+                string unit = this.Unit(obj);
+                if (!string.IsNullOrEmpty(unit)) 
 				{
-                    text = text + " " + text2;
+                    text = text + " " + unit;
                 }
             }
             return text;

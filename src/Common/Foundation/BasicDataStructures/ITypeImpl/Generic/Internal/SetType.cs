@@ -20,14 +20,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             // not the caller's.
             if (!base.FromArbitraryValue(obj, ref o, staticEnv, dynEnv))
             {
-                object obj2 = o;
-                if (!this.ElementType.FromArbitraryValue(obj, ref obj2, string.Empty, null))
+                object element = o;
+                if (!this.ElementType.FromArbitraryValue(obj, ref element, string.Empty, null))
                 {
                     return false;
                 }
                 o = new System.Collections.Generic.HashSet<TValue>
                 {
-                    (TValue)((object)obj2)
+                    (TValue)((object)element)
                 };
             }
             return true;
@@ -52,22 +52,22 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             // dropped, and each piece is trimmed and converted in the "Edit" environment.
             System.Collections.Generic.IEnumerable<TValue> enumerable = System.Linq.Enumerable.ToList<TValue>(System.Linq.Enumerable.Select<string, TValue>(System.Linq.Enumerable.Where<string>(s.Split(torneTec.Common.Foundation.BasicDataStructureInterfaces.ITypeServicePoint.SetToStringSeparator.Trim().ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries), (string x) => !string.IsNullOrWhiteSpace(x)), delegate(string x)
             {
-                object obj2 = x.Trim();
-                if (!this.ElementType.FromArbitraryValue(obj, ref obj2, "Edit", null))
+                object element = x.Trim();
+                if (!this.ElementType.FromArbitraryValue(obj, ref element, "Edit", null))
                 {
                     // A failed element is marked as default(TValue).
                     return default(TValue);
                 }
-                return (TValue)((object)obj2);
+                return (TValue)((object)element);
             }));
             // Any element equal to default(TValue) makes the whole parse fail, whether it failed
             // to convert or was parsed to that value. v then stays empty.
-            bool flag = !System.Linq.Enumerable.Contains<TValue>(enumerable, default(TValue));
-            if (flag)
+            bool success = !System.Linq.Enumerable.Contains<TValue>(enumerable, default(TValue));
+            if (success)
             {
                 v = enumerable;
             }
-            return flag;
+            return success;
         }
 
         public override string ValueToString(T obj, System.Collections.Generic.IEnumerable<TValue> v, string staticEnv, string dynEnv)
@@ -90,13 +90,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             // The copy keeps the input untouched. Additions run before removals, so an element in
             // both lists ends up absent.
             System.Collections.Generic.HashSet<TValue> hashSet = new System.Collections.Generic.HashSet<TValue>(v);
-            foreach (TValue current in addElems)
+            foreach (TValue addElem in addElems)
             {
-                hashSet.Add(current);
+                hashSet.Add(addElem);
             }
-            foreach (TValue current2 in removeElems)
+            foreach (TValue removeElem in removeElems)
             {
-                hashSet.Remove(current2);
+                hashSet.Remove(removeElem);
             }
             return hashSet;
         }

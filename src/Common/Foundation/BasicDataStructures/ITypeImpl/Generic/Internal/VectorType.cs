@@ -26,25 +26,25 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
         /// </summary>
         public override double RateIsValue(T obj, System.Collections.Generic.IEnumerable<TValue> v)
         {
-            int num = this.countFunctor(obj);
-            double num2 = 1.0;
-            int num3 = 0;
+            int count = this.countFunctor(obj);
+            double lowestRating = 1.0;
+            int elementCount = 0;
             foreach (TValue current in v)
             {
-                num3++;
-                if (num3 > num)
+                elementCount++;
+                if (elementCount > count)
                 {
                     return 0.0;
                 }
-                double num4 = this.elementType.RateIsValue(obj, current);
-                if (num4 < num2)
+                double rating = this.elementType.RateIsValue(obj, current);
+                if (rating < lowestRating)
                 {
-                    num2 = num4;
+                    lowestRating = rating;
                 }
             }
-            if (num3 == num)
+            if (elementCount == count)
             {
-                return num2;
+                return lowestRating;
             }
             return 0.0;
         }
@@ -52,17 +52,17 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
         public override bool TryStringToValue(T obj, string s, out System.Collections.Generic.IEnumerable<TValue> v, string staticEnv, string dynEnv)
         {
             System.Collections.Generic.IEnumerable<string> enumerable = torneTec.Common.Foundation.BasicDataStructureInterfaces.ITypeServicePoint.SplitStringToVector(s);
-            int num;
-            int num2;
-            this.CountRange(obj, out num, out num2);
+            int minCount;
+            int maxCount;
+            this.CountRange(obj, out minCount, out maxCount);
             // The count is checked before any element is parsed, so a wrong-length input fails
             // without converting anything. On failure v is null, not empty.
-            if (!torneTec.Common.Foundation.BasicDataStructures.Enumerable.CompareEnumerables.HasInRangeCountValues<string>(enumerable, (long)num, (long)num2))
+            if (!torneTec.Common.Foundation.BasicDataStructures.Enumerable.CompareEnumerables.HasInRangeCountValues<string>(enumerable, (long)minCount, (long)maxCount))
             {
                 v = null;
                 return false;
             }
-            System.Collections.Generic.IList<TValue> list = new System.Collections.Generic.List<TValue>(num2);
+            System.Collections.Generic.IList<TValue> list = new System.Collections.Generic.List<TValue>(maxCount);
             foreach (string current in enumerable)
             {
                 TValue item;
@@ -88,15 +88,15 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
         {
             string vectorToStringSeparator = torneTec.Common.Foundation.BasicDataStructureInterfaces.ITypeServicePoint.VectorToStringSeparator;
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-            bool flag = true;
+            bool isFirst = true;
             // Every position uses the element type of index 0, which matches GetElementType
             // returning one type for all indexes.
             torneTec.Common.Foundation.BasicDataStructureInterfaces.GenericIType.IType<T, TValue> elementType = this.GetElementType(0);
             foreach (TValue current in o)
             {
-                if (flag)
+                if (isFirst)
                 {
-                    flag = false;
+                    isFirst = false;
                 }
                 else
                 {
@@ -117,9 +117,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
         public override void CountRange(T obj, out int minCount, out int maxCount)
         {
             // Minimum and maximum are the same, so a vector always has a fixed length.
-            int num = this.countFunctor(obj);
-            minCount = num;
-            maxCount = num;
+            int count = this.countFunctor(obj);
+            minCount = count;
+            maxCount = count;
         }
 
         public override torneTec.Common.Foundation.BasicDataStructureInterfaces.GenericIType.IType<T, TValue> GetElementType(int index)
