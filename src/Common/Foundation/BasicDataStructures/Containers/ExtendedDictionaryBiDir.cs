@@ -35,16 +35,16 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
                 // Every key stored in m_Map is also in the set for its value, so this lookup finds
                 // the entry while that invariant holds.
                 Set<T> set = m_Reverse[val];
-                long count = set.Count;
+                long countBefore = set.Count;
                 set.Remove(t);
-                long count1 = set.Count;
+                long countAfter = set.Count;
                 // The set must shrink by exactly one; anything else means the two directions have
                 // drifted apart.
-                if (count1 + 1 != count)
+                if (countAfter + 1 != countBefore)
                     throw new Exception("Reverse direction could not be found");
                 // An empty set is dropped so PostSet lists only values that still have at least
                 // one key.
-                if (count1 == 0)
+                if (countAfter == 0)
                     m_Reverse.Remove(val);                
             }
         }

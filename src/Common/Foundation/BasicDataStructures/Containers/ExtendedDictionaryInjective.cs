@@ -285,12 +285,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             // (t,r) leaves r in the reverse map only.
             this.m_Map[t] = r;
 			
-			T oldValue2;
+			T oldKey;
             // If r already belonged to another key, that key is dropped so r keeps a single
             // preimage. Set(a,1) followed by Set(b,1) leaves only (b,1).
-            if (this.m_ReverseMap.TryGetValue(r, out oldValue2))
+            if (this.m_ReverseMap.TryGetValue(r, out oldKey))
             {
-                this.m_Map.Remove(oldValue2);
+                this.m_Map.Remove(oldKey);
             }
             this.m_ReverseMap[r] = t;
 			

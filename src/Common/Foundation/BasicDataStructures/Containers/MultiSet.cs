@@ -41,13 +41,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
 
     public override void ForceAdd( T t )
     {
-      long num = m_Set[ t ];
+      long count = m_Set[ t ];
       // A present key is removed and then added again with the higher count.
-      if ( num > 0 )
+      if ( count > 0 )
       {
         m_Set.Remove( t );
       }
-      m_Set[ t ] = num + 1;
+      m_Set[ t ] = count + 1;
 
       // Changes might not be relevant outside an algorithm
       if ( RecordChanges != null )

@@ -547,7 +547,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// Counts the total number of iterations where the enumerator returned non-null values
         /// non-empty values.
         /// </summary>
-        private long getDynamicPropertiesFoundCount1 = 0;
+        private long getDynamicPropertiesNonEmptyCount = 0;
 
         private readonly Stopwatch getDynamicPropertiesStopwatch = new Stopwatch();
 
@@ -618,13 +618,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
                     currentWatch.Stop();
                 }
                 // A non-null but empty result still counts as non-empty for the forest. The empty
-                // case only affects getDynamicPropertiesFoundCount1.
+                // case only affects getDynamicPropertiesNonEmptyCount.
                 if (l != null)
                 {
                     ++getDynamicPropertiesFoundCount;
                     if (CompareEnumerables.HasAtLeastCountValues(l, 1))
                     {
-                        ++getDynamicPropertiesFoundCount1;
+                        ++getDynamicPropertiesNonEmptyCount;
                     }
                     nonEmpty.Add(property);
                 }
@@ -1458,13 +1458,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
                                 foreach (var type in m_RegisteredTypes.Where(
                                     type => m_ViewProperties[view][type].Contains(prop)))
                                 {
-                                    ICollection<object> types1;
-                                    if (!viewsToTypes.TryGetValue(view, out types1))
+                                    ICollection<object> viewTypes;
+                                    if (!viewsToTypes.TryGetValue(view, out viewTypes))
                                     {
-                                        types1 = new HashSet<object>();
-                                        viewsToTypes.Add(view, types1);
+                                        viewTypes = new HashSet<object>();
+                                        viewsToTypes.Add(view, viewTypes);
                                     }
-                                    types1.Add(type);
+                                    viewTypes.Add(type);
                                 }
                             }
                             // move prop to specific type
