@@ -73,12 +73,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerable
 
             public bool Equals(T x, T y) 
             {
-                IEnumerable<R> enX1 = x as IEnumerable<R>;
-                IEnumerable<R> enY2 = y as IEnumerable<R>;
+                IEnumerable<R> enX = x as IEnumerable<R>;
+                IEnumerable<R> enY = y as IEnumerable<R>;
 
                 // If either side is not an IEnumerable<R>, plain Equals is used: a non-null side
                 // decides, and two nulls count as equal.
-                if (enX1 == null || enY2 == null)
+                if (enX == null || enY == null)
                 {
                     if (x != null) return x.Equals(y);
 
@@ -88,7 +88,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerable
                 }
                 else
                 {
-                    return CompareEnumerables.AreEqual(enX1, enY2, comparer.Equals);
+                    return CompareEnumerables.AreEqual(enX, enY, comparer.Equals);
                 }
             }
 
@@ -309,16 +309,16 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerable
 
             if (lI != null)
             {
-                bool flag = (lI.Count > index);
-                if (flag)
+                bool inRange = (lI.Count > index);
+                if (inRange)
                 {
                     v = lI[index];
-                    return flag;
+                    return inRange;
                 }
                 else
                 {
                     v = default(T);
-                    return flag; 
+                    return inRange; 
                 }
             }
             else
@@ -385,16 +385,16 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerable
 
             if (lI != null)
             {
-                bool flag = (lI.Count > index);
-                if (flag)
+                bool inRange = (lI.Count > index);
+                if (inRange)
                 {
                     v = lI[index];
-                    return flag;
+                    return inRange;
                 }
                 else
                 {
                     v = default(object);
-                    return flag;
+                    return inRange;
                 }
             }
             else
@@ -584,15 +584,15 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerable
                 converter = delegate(object obj) { return obj; };
             }
 
-            long num = 0;
+            long count = 0;
             foreach (object o in eN)
             {
                 // The separator is written before every element except the first, so no trailing
                 // separator appears. Example with separator "," and maxNum 2 on a, b, c, d: a and b
                 // are written, then on c the separator and the ellipsis, giving "a,b,...".
-                // The ellipsis appears only if an element remains once num reaches maxNum.
-                if (num > 0) sB.Append(separator);
-                if (num >= maxNum)
+                // The ellipsis appears only if an element remains once count reaches maxNum.
+                if (count > 0) sB.Append(separator);
+                if (count >= maxNum)
                 {
                     sB.Append(elipse);
                     return;
@@ -601,7 +601,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerable
                 {
                     sB.Append(converter(o));
                 }
-                num++;
+                count++;
             }
         }
 

@@ -39,9 +39,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Functor
         {
             // The First component is mapped before Second, so side effects run in that order. If
             // m_F1 throws, m_F2 is never called.
-            R1 v2 = m_F1(p.First);
-            R2 v3 = m_F2(p.Second);
-            return new Pair<R1, R2>(v2, v3);
+            R1 first = m_F1(p.First);
+            R2 second = m_F2(p.Second);
+            return new Pair<R1, R2>(first, second);
         }
 
         public override void Dispose()
