@@ -31,10 +31,10 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
         public static ISteerer CombineSteerers1(ISteerer baseSteerer, IEnumerable<ISteerer> steerers)
         {
             // Returns null while no combining functor is set.
-            Functor<ISteerer, IEnumerable<ISteerer>, ISteerer> newCombineSteerersFunctor = s_CombineSteerersFunctor;
+            Functor<ISteerer, IEnumerable<ISteerer>, ISteerer> combineSteerersFunctor = s_CombineSteerersFunctor;
             if (s_CombineSteerersFunctor == null)
                 return null;
-            return newCombineSteerersFunctor(baseSteerer, steerers);
+            return combineSteerersFunctor(baseSteerer, steerers);
         }
 
         private static Functor<ISteerer, System.Collections.IEnumerable, ISteerer> s_CreateFromElementsFunctor = null;
@@ -73,11 +73,11 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
         
         public static ISteerer CreateFromNamedFunctors1(ISteerer baseSteerer, System.Collections.IEnumerable elems)
         {
-            Functor<ISteerer, System.Collections.IEnumerable, ISteerer> createFromFunctorsFunctor = s_CreateFromNamedFunctorsFunctor;
+            Functor<ISteerer, System.Collections.IEnumerable, ISteerer> createFromNamedFunctorsFunctor = s_CreateFromNamedFunctorsFunctor;
             // Returns null while no factory for named functors is set.
-            if (createFromFunctorsFunctor == null)
+            if (createFromNamedFunctorsFunctor == null)
                 return null;
-            return createFromFunctorsFunctor(baseSteerer, elems);
+            return createFromNamedFunctorsFunctor(baseSteerer, elems);
         }
 
         public static Functor<ISteerer, string, System.Collections.ICollection, object> FunctorForSteerer(ISteerer steerer)

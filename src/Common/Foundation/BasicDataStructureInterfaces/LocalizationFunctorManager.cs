@@ -9,10 +9,10 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
         public static void RegisterFunctor(string name, Functor<object, string, string, string, IList, object> f)
         {
             // A null f stays null, so RegisterFunctor1 removes the name instead of registering.
-            Functor<string, IDictionary<string, IList>, Functor<object, string, string, string, string, IList, object>> f1 = null;
+            Functor<string, IDictionary<string, IList>, Functor<object, string, string, string, string, IList, object>> wrapped = null;
             if (f != null)
             {
-                f1 = new Functor<string, IDictionary<string, IList>, Functor<object, string, string, string, string, IList, object>>(delegate(string myName, IDictionary<string,IList> arguments)
+                wrapped = new Functor<string, IDictionary<string, IList>, Functor<object, string, string, string, string, IList, object>>(delegate(string myName, IDictionary<string,IList> arguments)
                     {
                         return new torneTec.Common.Foundation.BasicDataStructureInterfaces.Functor<object,string,string,string,string,System.Collections.IList,object>(delegate(object v, string type, string staticEnv, string dynEnv, string prop, IList args){
                             // The wrapper drops the type argument because the simple functor has
@@ -23,7 +23,7 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
                     }
                     );
             }
-            RegisterFunctor1(name, f1);
+            RegisterFunctor1(name, wrapped);
         }
 
         public static void RegisterFunctor1(string name, Functor<string, IDictionary<string, IList>, Functor<object, string, string, string, string, IList, object>> f)

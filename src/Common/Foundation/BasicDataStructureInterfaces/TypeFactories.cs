@@ -84,11 +84,11 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
         {
             try
             {
-                var ass = Assembly.GetEntryAssembly();
-                if (ass != null)
+                var entryAssembly = Assembly.GetEntryAssembly();
+                if (entryAssembly != null)
                 {
                     // e.g. "Setup.exe" gives "Setup.exe.config".
-                    var cfgFile = ass.Location + ".config";
+                    var cfgFile = entryAssembly.Location + ".config";
                     if (File.Exists(cfgFile))
                     {
                         XmlDocument doc = new XmlDocument();
@@ -130,12 +130,12 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
                             var valAtt = attributes["value"];
                             if (keyAtt != null && valAtt != null && keyAtt.Value == name)
                             {
-                                string valAtt2 = valAtt.Value;
-                                if (!string.IsNullOrEmpty(valAtt2))
+                                string typeName = valAtt.Value;
+                                if (!string.IsNullOrEmpty(typeName))
                                 {
                                     // Created with throwOnError false, so a bad type name yields
                                     // null and the search continues.
-                                    T createdFac = tFac.CreateObjectQualified<T>(valAtt2, false);
+                                    T createdFac = tFac.CreateObjectQualified<T>(typeName, false);
                                     if (createdFac != null)
                                     {
                                         fac = createdFac;
