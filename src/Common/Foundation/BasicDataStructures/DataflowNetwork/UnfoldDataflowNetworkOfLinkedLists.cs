@@ -36,8 +36,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.DataflowNetwork
             IEqualityComparer<LinkedList<BF>> bEC2 = LinkedList<BF>.GetExtendedEqualityComparer(bEC);
             this.SetUnfoldedBlockEqualityComparer(bEC2);
 
-            IEqualityComparer<PF> pEC2 = pEC;
-            IEqualityComparer<Pair<LinkedList<BF>, PF>> puEC = Pair<LinkedList<BF>, PF>.GetExtendedEqualityComparer(bEC2, pEC2);
+            IEqualityComparer<Pair<LinkedList<BF>, PF>> puEC = Pair<LinkedList<BF>, PF>.GetExtendedEqualityComparer(bEC2, pEC);
             this.SetUnfoldedPortEqualityComparer(puEC);
         }
         /// <summary>

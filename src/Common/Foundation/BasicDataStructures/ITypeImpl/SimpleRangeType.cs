@@ -454,7 +454,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
             // The first two checks reject values strictly outside the bounds. After them, "not
             // smaller" than a bound can only mean equal to it, which the next two checks reject
             // for excluded bounds.
-            if (m_IsSmallerFunctor((object)m_UpperBound, v))
+            if (m_IsSmallerFunctor(m_UpperBound, v))
                 return false;
 
             if (m_IsSmallerFunctor(v, (object)m_LowerBound))

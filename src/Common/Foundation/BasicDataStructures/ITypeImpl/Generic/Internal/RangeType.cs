@@ -61,7 +61,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             // The value is accepted only when the range rates it above zero. A damped out-of-range
             // value therefore still counts as convertible if its damped rating is positive. The
             // caller's v is replaced only on success and stays untouched otherwise.
-            if (this.baseType.FromArbitraryValue(ref converted, staticEnv, dynEnv) && 0d < this.RateIsValue(obj, (TValue)((object)converted))) 
+            if (this.baseType.FromArbitraryValue(ref converted, staticEnv, dynEnv) && 0d < this.RateIsValue(obj, (TValue)converted)) 
 			{
                 v = converted;
                 return true;
@@ -142,7 +142,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
                 v = default(TValue);
                 return false;
             }
-            v = (TValue)((object)parsed);
+            v = (TValue)parsed;
             return true;
         }
         public override string ValueToString(T obj, TValue v, string staticEnv, string dynEnv) 

@@ -27,7 +27,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
                 }
                 o = new System.Collections.Generic.HashSet<TValue>
                 {
-                    (TValue)((object)element)
+                    (TValue)element
                 };
             }
             return true;
@@ -58,7 +58,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
                     // A failed element is marked as default(TValue).
                     return default(TValue);
                 }
-                return (TValue)((object)element);
+                return (TValue)element;
             }));
             // Any element equal to default(TValue) makes the whole parse fail, whether it failed
             // to convert or was parsed to that value. v then stays empty.
@@ -72,7 +72,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
 
         public override string ValueToString(T obj, System.Collections.Generic.IEnumerable<TValue> v, string staticEnv, string dynEnv)
         {
-            return torneTec.Common.Foundation.BasicDataStructures.Enumerable.CompareEnumerables.ToString(v, (object x) => this.ElementType.ValueToString(obj, (TValue)((object)x), staticEnv, dynEnv), torneTec.Common.Foundation.BasicDataStructureInterfaces.ITypeServicePoint.SetToStringSeparator);
+            return torneTec.Common.Foundation.BasicDataStructures.Enumerable.CompareEnumerables.ToString(v, (object x) => this.ElementType.ValueToString(obj, (TValue)x, staticEnv, dynEnv), torneTec.Common.Foundation.BasicDataStructureInterfaces.ITypeServicePoint.SetToStringSeparator);
         }
 
         public override System.Collections.Generic.IEnumerable<System.Type> Types(T obj)

@@ -57,7 +57,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             this.CountRange(obj, out minCount, out maxCount);
             // The count is checked before any element is parsed, so a wrong-length input fails
             // without converting anything. On failure v is null, not empty.
-            if (!torneTec.Common.Foundation.BasicDataStructures.Enumerable.CompareEnumerables.HasInRangeCountValues<string>(enumerable, (long)minCount, (long)maxCount))
+            if (!torneTec.Common.Foundation.BasicDataStructures.Enumerable.CompareEnumerables.HasInRangeCountValues<string>(enumerable, minCount, maxCount))
             {
                 v = null;
                 return false;
