@@ -36,7 +36,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             adaptee.Changed -= AdapteeOnChanged;
         }
 
-        void AdapteeOnChanged(object t1, ITypeChangedEventArgs t2)
+        void AdapteeOnChanged(object sender, ITypeChangedEventArgs e)
         {
             RaiseEvent(this, null);
         }

@@ -39,7 +39,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             adaptee.Changed -= AdapteeOnChanged;
         }
 
-        void AdapteeOnChanged(object t1, TypeChangedEventArgs<T> t2)
+        void AdapteeOnChanged(object sender, TypeChangedEventArgs<T> e)
         {
             RaiseEvent(null);
         }

@@ -45,7 +45,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
         /// A change of the property for any entity is passed on as one change of this type, with no
         /// details about which entity changed.
         /// </summary>
-        void TypeDispatcherOnChanged(object t1, PropertyChangedEventArgs<T, IType> t2)
+        void TypeDispatcherOnChanged(object sender, PropertyChangedEventArgs<T, IType> e)
         {
             RaiseEvent(this, null);
         } 

@@ -36,11 +36,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl.Generic.Inter
             this.target.Changed -= this.TargetOnChanged;
         }
 
-        private void TargetOnChanged(object t1, torneTec.Common.Foundation.BasicDataStructureInterfaces.GenericIType.TypeChangedEventArgs<TTarget> t2)
+        private void TargetOnChanged(object sender, torneTec.Common.Foundation.BasicDataStructureInterfaces.GenericIType.TypeChangedEventArgs<TTarget> e)
         {
             // The target's event arguments are typed on TTarget and cannot be passed on. Listeners
             // therefore receive null arguments and only learn that something changed.
-            this.RaiseEvent(t1, null);
+            this.RaiseEvent(sender, null);
         }
 
         public override System.Collections.Generic.IEnumerable<torneTec.Common.Foundation.BasicDataStructureInterfaces.IType> SuperTypes(T obj)
