@@ -481,8 +481,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Scheduler
                     // makes the cast in this foreach throw.
                     foreach (SimpleScheduledTask other in predecessors)
                     {
-                        // AddCallback returning false is taken to mean the predecessor has already
-                        // finished, so it is not counted.
+                        // AddCallback returns false when it stored the callback, so the predecessor
+                        // is still running and is counted; it returns true without storing the
+                        // callback when the predecessor has already finished, which is not counted.
                         if (!other.AddCallback((IScheduler a, IScheduledTask b) =>
                         {
                             lock (waitCounterLock)
