@@ -141,9 +141,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 else
                 {
                     this.EnsureEvents();
-                    CachedNodes cachedNodes2 = new CachedNodes(this, t, value, new Functor<TSource, IEnumerable<TSource>>(this.forest.Children));
-                    this.children[t] = cachedNodes2;
-                    result = cachedNodes2.Value;
+                    CachedNodes refetching = new CachedNodes(this, t, value, new Functor<TSource, IEnumerable<TSource>>(this.forest.Children));
+                    this.children[t] = refetching;
+                    result = refetching.Value;
                 }
             }
             return result;
@@ -183,7 +183,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                     {
                         ILookup<TSource, TSource> parentsWithDirtyChildren = (from a in self.children.Keys
                                                                               select a).ToLookup((TSource a) => a, self.equalityComparer);
-                        IList<TSource> list = new List<TSource>();
+                        IList<TSource> keysToRemove = new List<TSource>();
                         foreach (KeyValuePair<TSource, CachedNodes> keyValuePair in self.children)
                         {
                             // Entries already dirty have had no read since the last change.
@@ -195,10 +195,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                             }
                             else
                             {
-                                list.Add(keyValuePair.Key);
+                                keysToRemove.Add(keyValuePair.Key);
                             }
                         }
-                        foreach (TSource key in list)
+                        foreach (TSource key in keysToRemove)
                         {
                             self.children.Remove(key);
                         }
@@ -212,7 +212,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                         // Only parents for which ChildrenChanged applies are marked dirty, and the
                         // notice is rebuilt to name exactly that set.
                         ISet<TSource> changedSet = new HashSet<TSource>(self.equalityComparer);
-                        IList<TSource> list2 = new List<TSource>();
+                        IList<TSource> keysToRemove = new List<TSource>();
                         foreach (KeyValuePair<TSource, CachedNodes> keyValuePair in self.children)
                         {
                             if (childrenChanged.Apply(keyValuePair.Key))
@@ -222,12 +222,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                             }
                             else if (keyValuePair.Value.IsDirty)
                             {
-                                list2.Add(keyValuePair.Key);
+                                keysToRemove.Add(keyValuePair.Key);
                             }
                         }
-                        foreach (TSource key2 in list2)
+                        foreach (TSource key in keysToRemove)
                         {
-                            self.children.Remove(key2);
+                            self.children.Remove(key);
                         }
                         self.staleStateProperty.GetterFunction = new SimpleFunction<TSource, bool>(delegate (TSource source)
                         {
