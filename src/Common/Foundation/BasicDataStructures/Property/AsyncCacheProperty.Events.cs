@@ -5,7 +5,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
         /// <summary>
         /// Connect functor: listens to the cached property while this one has listeners.
         /// </summary>
-        private void avb(object o)
+        private void ConnectToEvents(object o)
         {
             cachedProperty.Changed += PropertyEventHandler;
         }
@@ -13,7 +13,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
         /// <summary>
         /// Unconnect functor: stops listening to the cached property.
         /// </summary>
-        private void avc(object o)
+        private void UnConnectFromEvents(object o)
         {
             cachedProperty.Changed -= PropertyEventHandler;
         }

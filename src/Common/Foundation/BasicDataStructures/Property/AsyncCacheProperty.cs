@@ -120,12 +120,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
         {
             // Each scheduled computation becomes one task on the given scheduler with the same
             // priority, so several caches set up this way share that scheduler.
-            VoidFunctor<VoidFunctor> SceduleFunctor = (VoidFunctor f) =>
+            VoidFunctor<VoidFunctor> schedule = (VoidFunctor f) =>
                {
                    VoidFunctor<IScheduler, IScheduledTask> task = (IScheduler a, IScheduledTask b) => { f(); };
                    scheduler.SubmitTask(task, priority);
                };
-            SetScheduleFunctor(SceduleFunctor);
+            SetScheduleFunctor(schedule);
         }
 
         /// <summary>
@@ -152,8 +152,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
             SettableFunction = cached.SettableFunction;
             ValueTypeFunction = cached.ValueTypeFunction;
 
-            ChangedWrapper.ConnectFunctor = avb;
-            ChangedWrapper.UnConnectFunctor = avc;
+            ChangedWrapper.ConnectFunctor = ConnectToEvents;
+            ChangedWrapper.UnConnectFunctor = UnConnectFromEvents;
         }
 
         /// <summary>
