@@ -32,16 +32,16 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Scheduler
     /// </summary>
     public void SetFinished(IScheduler scheduler)
     {
-      IList<VoidFunctor<IScheduler, IScheduledTask>> callbackLgcal = null;
+      IList<VoidFunctor<IScheduler, IScheduledTask>> callbacksToRun = null;
       lock (lockObject)
       {
         finished = true;
-        callbackLgcal = callbacks;
+        callbacksToRun = callbacks;
         callbacks = null;
       };
-      if (callbackLgcal != null)
+      if (callbacksToRun != null)
       {
-        foreach (VoidFunctor<IScheduler, IScheduledTask> vF in callbackLgcal)
+        foreach (VoidFunctor<IScheduler, IScheduledTask> vF in callbacksToRun)
         {
           try
           {
