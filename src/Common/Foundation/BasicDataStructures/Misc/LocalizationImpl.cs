@@ -710,7 +710,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
 					m.newProp = sI.GetStringAttribute(node, "ForwardToProperty", "Text");
 					m.prefix = sI.GetStringAttribute(node, "ForwardToPrefix", null);
 					m.suffix = sI.GetStringAttribute(node, "ForwardToSuffix", null);
-					return m.dcw;
+					return m.LocalizeOrForward;
 			}
 			return (obj, type, prop, sE, dE, args) => ConcatStrings(obj, args);
 		}
@@ -895,7 +895,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
 			internal string prefix;
 			internal string suffix;
 
-			internal object dcw(object obj, string type, string prop, string sE, string dE, IList args)
+			internal object LocalizeOrForward(object obj, string type, string prop, string sE, string dE, IList args)
 			{
 				ILocalizable iL = obj as ILocalizable;
 				object localizedV;
