@@ -64,14 +64,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest {
         public override IEnumerable<T> Children(T t)
         {
             // Nodes that are not generic objects have no children here.
-            var this2 = t as IGenericObject;
-            if (this2 == null)
+            var genericObject = t as IGenericObject;
+            if (genericObject == null)
             {
                 return new EmptyEnumerable<T>();
             }
             // Expanding a node subscribes to its changes so the forest can report them.
-            m_ExposedObjectsManager.Expose(this2);
-            return WrapTypelessEnumerable<T>.Create(this2.GetChildren1(m_HierarchyName, m_AddArgs));
+            m_ExposedObjectsManager.Expose(genericObject);
+            return WrapTypelessEnumerable<T>.Create(genericObject.GetChildren1(m_HierarchyName, m_AddArgs));
         }
         #endregion
 
