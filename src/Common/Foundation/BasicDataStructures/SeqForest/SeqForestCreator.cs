@@ -109,10 +109,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SeqForest
             LazyIEnumerableBasedReadSet<T> set = null;
             // A node counts as false only on an explicit false, so an undetermined value stays
             // visible.
-            Functor<T, bool> emC = delegate(T x) { return !filterFunc(x).IsFalse; };
+            Functor<T, bool> isNotFalse = delegate(T x) { return !filterFunc(x).IsFalse; };
             if (eN.HasAtMostCountValues(0))
             {
-              return forest.TopNodes.Filter(emC);
+              return forest.TopNodes.Filter(isNotFalse);
             }
             if (noRepititions)
             {
@@ -217,12 +217,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SeqForest
             // The path is copied once into a linked list, so each candidate path is built by
             // adding one node in front.
             BasicDataStructures.Containers.LinkedList<T> predecessors = BasicDataStructures.Containers.LinkedList<T>.Create(eN);
-            Functor<T, bool> chc = delegate(T t)
+            Functor<T, bool> passesFilter = delegate(T t)
               {
-                BasicDataStructures.Containers.LinkedList<T> fcg = new BasicDataStructures.Containers.LinkedList<T>(t, predecessors);
-                return filterFunctor(BasicDataStructures.Containers.LinkedListHelper.GetEnumerable(fcg));
+                BasicDataStructures.Containers.LinkedList<T> path = new BasicDataStructures.Containers.LinkedList<T>(t, predecessors);
+                return filterFunctor(BasicDataStructures.Containers.LinkedListHelper.GetEnumerable(path));
               };
-            return new FilterEnumerable<T>(children, chc);
+            return new FilterEnumerable<T>(children, passesFilter);
           }));
 
       VoidFunctor<ISeqForest<T>, SeqForestChangedEventArgs<T>, FunctorBasedSeqForest<T>> eH2 =
