@@ -142,8 +142,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
 
 		public FilteredForest()
 		{
-			var functor1 = new VoidFunctor<IForest<T>, ForestChangedEventArgs<T>>(ForestEventHandler);
-			var functor2 = new VoidFunctor<object, PropertyChangedEventArgs<T, bool>>(PropertyEventHandler);
+			var forestHandler = new VoidFunctor<IForest<T>, ForestChangedEventArgs<T>>(ForestEventHandler);
+			var filterHandler = new VoidFunctor<object, PropertyChangedEventArgs<T, bool>>(PropertyEventHandler);
 
 			// The connect functors read the fields at call time, so they always subscribe to
 			// whatever forest and filter are current.
@@ -152,22 +152,22 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
 				{
 					if (m_Forest != null)
 					{
-						m_Forest.Changed += functor1;
+						m_Forest.Changed += forestHandler;
 					}
 					if (m_Filter != null)
 					{
-						m_Filter.Changed += functor2;
+						m_Filter.Changed += filterHandler;
 					}
 				},
 				arg =>
 				{
 					if (m_Forest != null)
 					{
-						m_Forest.Changed -= functor1;
+						m_Forest.Changed -= forestHandler;
 					}
 					if (m_Filter != null)
 					{
-						m_Filter.Changed -= functor2;
+						m_Filter.Changed -= filterHandler;
 					}
 				});
 		}
