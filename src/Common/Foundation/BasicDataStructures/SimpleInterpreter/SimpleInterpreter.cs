@@ -1392,23 +1392,23 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
         [SICmdIndex("Comparison")]
         public static object InterpretEqual(SimpleInterpreter sI, System.Xml.XmlNode node)
         {
-            Functor<object, object, bool> eqFct = (o1, o2) => !Object.Equals(o1, o2);
+            Functor<object, object, bool> failsComparison = (o1, o2) => !Object.Equals(o1, o2);
             if (sI.GetBoolAttribute(node, "Unequal", false))
             {
-                eqFct = (o1, o2) => Object.Equals(o1, o2);
+                failsComparison = (o1, o2) => Object.Equals(o1, o2);
             }
-            bool took1 = true;
+            bool isFirst = true;
             object v1 = null;
             foreach (System.Xml.XmlNode child in node.ChildNodes)
             {
                 object v2 = sI.Interpret(child);
-                if (took1)
+                if (isFirst)
                 {
-                    took1 = false;
+                    isFirst = false;
                     v1 = v2;
                     continue;
                 }
-                if (eqFct(v1, v2))
+                if (failsComparison(v1, v2))
                 {
                     return false;
                 }
