@@ -32,15 +32,15 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                 ProductEnvironment.Setter.SetSolutionInformationFunctor(
                    (String name) =>
                    {
-                       bool bol = false;
+                       bool isRootedPath = false;
                        // Path.IsPathRooted can throw on a name with invalid path characters; the
-                       // catch leaves bol false, so such a name is looked up as a plain key
+                       // catch leaves isRootedPath false, so such a name is looked up as a plain key
                        // instead.
                        try
                        {
                            if (Path.IsPathRooted(name))
                            {
-                               bol = true;
+                               isRootedPath = true;
                                // A rooted path ending in a separator has no file name, so "." is
                                // appended to give it a final segment before it becomes a Uri.
                                if (String.IsNullOrEmpty(Path.GetFileName(name)))
@@ -54,7 +54,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                            // do nothing;
                        }
 
-                       if (bol)
+                       if (isRootedPath)
                        {
                            // A rooted name is matched against the solution folders set through
                            // SetSolutionInformation, not against the attribute dictionary.
