@@ -65,10 +65,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Setting
 				{
 					throw new System.Exception(title + " should start with - or \\");
 				}
-				string tit = title.Substring(1);
+				string optionName = title.Substring(1);
 				// Unknown names are expected to give null here so the unsupported-option error can
 				// be raised.
-				ArgumentDescription argDesc = m_ArgDescs[tit];
+				ArgumentDescription argDesc = m_ArgDescs[optionName];
 				if(argDesc==null)
 				{
 					throw new System.Exception(title + " is not supported");
@@ -77,7 +77,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Setting
 				// argument as its value, so "-out x" stores Creator("x") under "out".
 				if(argDesc.AutomaticValue!=null)
 				{
-					dict[tit] = argDesc.AutomaticValue;
+					dict[optionName] = argDesc.AutomaticValue;
 				}
 				else
 				{
@@ -85,7 +85,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Setting
 					{
 						throw new System.Exception("Option " + title + " requires a value");
 					}
-					dict[tit] = argDesc.Creator(enumer.Current);
+					dict[optionName] = argDesc.Creator(enumer.Current);
 				}
 		    }
 			SimpleSetting setting = new SimpleSetting();
