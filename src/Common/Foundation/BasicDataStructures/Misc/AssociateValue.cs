@@ -46,8 +46,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
         return object.Equals((object) this.m_Value, (object) associateValue.m_Value);
       if (obj.GetType() == typeof (T))
       {
-        T obj1 = (T) obj;
-        return object.Equals((object) this.m_Value, (object) obj1);
+        T value = (T) obj;
+        return object.Equals((object) this.m_Value, (object) value);
       }
       return false;
     }
