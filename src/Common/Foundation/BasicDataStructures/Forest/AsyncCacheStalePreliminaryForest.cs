@@ -246,8 +246,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                                 {
                                     return System.Linq.Enumerable.Empty<TSource>();
                                 }
-                                IEnumerable<TSource> changedSet2 = changedSet;
-                                return changedSet2;
+                                return changedSet;
                             }
                         });
                         changedArgs.SetTopNodesChanged(args.TopNodesChanged);
@@ -312,7 +311,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 // the code shown.
                 int count = (int)this.changedSet.Count;
                 this.timerCallbackCalls += 1L;
-                this.timerCallbackChangedSetSum += (long)count;
+                this.timerCallbackChangedSetSum += count;
                 this.timerCallbackChangedSetMin = Math.Min(this.timerCallbackChangedSetMin, count);
                 this.timerCallbackChangedSetMax = Math.Max(this.timerCallbackChangedSetMax, count);
                 simpleForestChangedEventArgs.SetChildrenChanged(this.changedSet);

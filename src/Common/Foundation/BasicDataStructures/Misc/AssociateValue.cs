@@ -43,11 +43,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
         return this.m_Value == null;
       AssociateValue<T, A> associateValue = obj as AssociateValue<T, A>;
       if (associateValue != null)
-        return object.Equals((object) this.m_Value, (object) associateValue.m_Value);
+        return object.Equals(this.m_Value, associateValue.m_Value);
       if (obj.GetType() == typeof (T))
       {
         T value = (T) obj;
-        return object.Equals((object) this.m_Value, (object) value);
+        return object.Equals(this.m_Value, value);
       }
       return false;
     }
@@ -55,7 +55,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Misc
     public override int GetHashCode()
     {
       // A null value hashes to 0, matching Equals, where a null value equals null.
-      if ((object) this.m_Value == null)
+      if (this.m_Value == null)
         return 0;
       return this.m_Value.GetHashCode();
     }

@@ -117,27 +117,27 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                 Type aT = a.GetType();
                 if (aT == typeof(SICmdShortDescriptionAttribute))
                 {
-                    sD = (SICmdShortDescriptionAttribute)(object)a;
+                    sD = (SICmdShortDescriptionAttribute)a;
                     continue;
                 }
                 if (aT == typeof(SICmdLongDescriptionAttribute))
                 {
-                    lD = (SICmdLongDescriptionAttribute)(object)a;
+                    lD = (SICmdLongDescriptionAttribute)a;
                     continue;
                 }
                 if (aT == typeof(SICmdIndexAttribute))
                 {
-                    index = (SICmdIndexAttribute)(object)a;
+                    index = (SICmdIndexAttribute)a;
                     continue;
                 }
                 if (aT == typeof(SICmdReturnAttribute))
                 {
-                    rA = (SICmdReturnAttribute)(object)a;
+                    rA = (SICmdReturnAttribute)a;
                     continue;
                 }
                 if (aT == typeof(SICmdArgumentAttribute) || aT.IsSubclassOf(typeof(SICmdArgumentAttribute)))
                 {
-                    args.Add((SICmdArgumentAttribute)(object)a);
+                    args.Add((SICmdArgumentAttribute)a);
                     continue;
                 }
             }
