@@ -279,7 +279,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
                 // results only add to the pending set until the timer fires.
                 if (this.eventTimer == null)
                 {
-                    this.eventTimer = new Timer(TimerCallback, null, this.EventWaitTime, -1L);
+                    this.eventTimer = new Timer(TimerCallback, null, this.EventWaitTime, Timeout.Infinite);
                     this.changedSet = new Set<TSource>(this.equalityComparer);
                 }
                 this.topNodesChanged = true;
@@ -292,7 +292,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
             {
                 if (this.eventTimer == null)
                 {
-                    this.eventTimer = new Timer(TimerCallback, null, this.EventWaitTime, -1L);
+                    this.eventTimer = new Timer(TimerCallback, null, this.EventWaitTime, Timeout.Infinite);
                     this.changedSet = new Set<TSource>(this.equalityComparer);
                 }
                 this.changedSet.Add(t);
