@@ -13,7 +13,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Transaction
     public class SimpleTransaction : ITransaction
     {
         /// <summary>
-        /// make the transactions wait infinite
+        /// The wait limit of the untimed begin methods: one day, not an infinite wait.
         /// </summary>
         public static readonly TimeSpan Infinity = new TimeSpan(1, 0, 0, 0, 0);
 
