@@ -212,7 +212,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
 
     private void TimerCallback(object state)
     {
-      var anySpecificTopLevelArgs = new SimpleForestChangedEventArgs<T>();
+      var batchArgs = new SimpleForestChangedEventArgs<T>();
       lock (this.objLock)
       {
         // The timer is cleared under the lock, so the next calculated result starts a new batch
@@ -229,8 +229,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
         this.timerCallbackChangedSetMin = Math.Min(this.timerCallbackChangedSetMin, changedNumber);
         this.timerCallbackChangedSetMax = Math.Max(this.timerCallbackChangedSetMax, changedNumber);
 
-        anySpecificTopLevelArgs.SetChildrenChanged(this.changedSet);
-        anySpecificTopLevelArgs.SetTopNodesChanged(this.topNodesChanged);
+        batchArgs.SetChildrenChanged(this.changedSet);
+        batchArgs.SetTopNodesChanged(this.topNodesChanged);
         this.changedSet = null;
         this.topNodesChanged = false;
       }
@@ -240,7 +240,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Forest
       // time.
       lock (this.eventSyncObj)
       {
-        this.RaiseEvent(anySpecificTopLevelArgs);
+        this.RaiseEvent(batchArgs);
       }
     }
 
