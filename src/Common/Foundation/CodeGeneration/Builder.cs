@@ -637,10 +637,10 @@ namespace torneTec.Common.Foundation.CodeGeneration
 
         // check if type contain simple properties that can be converted into attributes
         string propName = attrType.Name.Replace("Attribute", string.Empty);
-        PropertyInfo prop2 = attrType.GetProperty(propName);
-        if (prop2 != null)
+        PropertyInfo prop = attrType.GetProperty(propName);
+        if (prop != null)
         {
-          MethodInfo getter = prop2.GetGetMethod();
+          MethodInfo getter = prop.GetGetMethod();
           if (getter != null)
           {
             object o = getter.Invoke(attrObj, null);
