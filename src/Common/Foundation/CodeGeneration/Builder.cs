@@ -778,7 +778,7 @@ namespace torneTec.Common.Foundation.CodeGeneration
     /// </summary>
     private void EmitPrivateInterfacePropertyImpl(Type @interface, PropertyInfo pi, FieldBuilder @field)
     {
-      PropertyBuilder pb = pb = typeBuilder.DefineProperty(pi.Name, pi.Attributes, pi.PropertyType, null);
+      PropertyBuilder pb = typeBuilder.DefineProperty(pi.Name, pi.Attributes, pi.PropertyType, null);
       MethodBuilder mb = null;
 
       if (pi.CanRead)
@@ -965,8 +965,7 @@ namespace torneTec.Common.Foundation.CodeGeneration
         tmpName = name + "_" + suffix;
         ++suffix;
       }
-      name = tmpName;
-      return name;
+      return tmpName;
     }
 
     /// <summary>
