@@ -872,7 +872,7 @@ namespace torneTec.Common.Foundation.CodeGeneration
       il.Emit(OpCodes.Ret);
       eventBuilder.SetRemoveOnMethod(mb);
 
-      // emit OnNotifyPropertyChanged(string)
+      // emit OnPropertyChanged(string)
       mb = typeBuilder.DefineMethod("OnPropertyChanged",
         MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, null, new Type[] { typeof(string) });
       mbOnPropertyChanged = mb;
