@@ -264,8 +264,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column {
       if (dec == null) {
         return false;
       }
-      // Casts to IColumnBase so the generic typed lookup is dispatched through that interface.
-      return (dec as IColumnBase).AdditionaInformationTyped(name, ref v);
+      return dec.AdditionaInformationTyped(name, ref v);
     }
     public virtual string Caption {
       get { 
@@ -333,9 +332,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column {
       if (dec == null) {
         return null;
       }
-      // The explicit ITransaction cast picks that interface's overload of BeginReadTransaction on
-      // the inner column.
-      return ((ITransaction)dec).BeginReadTransaction();
+      return dec.BeginReadTransaction();
     }
     public virtual bool BeginReadTransaction(System.TimeSpan tS, out ITransactionInstance tI) {
       var dec = Decorated;
@@ -345,7 +342,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column {
         tI = null;
         return false;
       }
-      return ((ITransaction)dec).BeginReadTransaction(tS, out tI);
+      return dec.BeginReadTransaction(tS, out tI);
     }
     public virtual void EndReadTransaction(ITransactionInstance tI) {
       var dec = Decorated;
@@ -359,7 +356,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column {
       if (dec == null) {
         return null;
       }
-      return ((ITransaction)dec).BeginWriteTransaction();
+      return dec.BeginWriteTransaction();
     }
     public virtual bool BeginWriteTransaction(System.TimeSpan tS, out ITransactionInstance tI) {
       var dec = Decorated;
@@ -369,7 +366,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column {
         tI = null;
         return false;
       }
-      return ((ITransaction)dec).BeginWriteTransaction(tS, out tI);
+      return dec.BeginWriteTransaction(tS, out tI);
     }
     public virtual void EndWriteTransaction(ITransactionInstance tI) {
       var dec = Decorated;

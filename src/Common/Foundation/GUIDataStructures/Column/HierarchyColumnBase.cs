@@ -268,7 +268,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column
     public virtual object HierarchyValueBase(IEnumerable<T> seq)
     {
       // For a reference T this is null, and for a value T it is the boxed zero value.
-      return (object) default(T);
+      return default(T);
     }
 
     /// <summary>

@@ -304,7 +304,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
 
 				if (width != -1)
 				{
-					return new Pen(color, (float)width);
+					return new Pen(color, width);
 				}
 				else
 				{
@@ -436,7 +436,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
         // overrides the attribute because it is read later.
         if(sI.GetStringAttribute(node,"ToOjectFunctor", null)=="Identity")
         {
-          toObjectConverter = delegate(T t) {return (object)t;};
+          toObjectConverter = delegate(T t) {return t;};
         }
         foreach(XmlNode child in node.ChildNodes)
         {

@@ -810,7 +810,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Menus
                 {
                     // A placeholder entry is added so that the arrow shows and DropDownOpening
                     // fires; the opening handler clears it before building the real items.
-                    DropDown = (ToolStripDropDown)MenuHelper.CreateContextMenuStrip(false);
+                    DropDown = MenuHelper.CreateContextMenuStrip(false);
                     GeneralMenuItem dG = new GeneralMenuItem("DummyItem", "Foundation.GUIDataStructures.GeneralMenuItem", "");
                     MenuHelper.AddMenuItem(this, dG);
                 }

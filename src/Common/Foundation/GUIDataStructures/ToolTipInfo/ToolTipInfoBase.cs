@@ -13,7 +13,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ToolTipInfo
     {
       get
       {
-        return (string) null;
+        return null;
       }
     }
   }
