@@ -117,12 +117,12 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
         /// This maps each distinct item to all its zero-based positions in the list. The key is the
         /// first equal item encountered.
         /// </summary>
-        static Dictionary<T, IGrouping<T, int>> CreateDictionary<T>(IEqualityComparer<T> comparer, IEnumerable<T> eN1)
+        static Dictionary<T, IGrouping<T, int>> CreateDictionary<T>(IEqualityComparer<T> comparer, IEnumerable<T> eN)
         {
             var counter = CreateCounter();
             // The counter runs once per element, in enumeration order, while ToDictionary consumes
             // the sequence, so the indexes are list positions.
-            return eN1.Select(x => new { Item = x, Index = counter() })
+            return eN.Select(x => new { Item = x, Index = counter() })
             .GroupBy(x => x.Item, x => x.Index, comparer)
             .ToDictionary(x => x.Key, x => x, comparer);
         }
@@ -184,9 +184,9 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
                 );
         }
 
-        static IForest<T> EnsureNotNull<T>(IForest<T> forest1)
+        static IForest<T> EnsureNotNull<T>(IForest<T> forest)
         {
-            return forest1 ?? new FunctorBasedForest<T>(Enumerable.Empty<T>) { ChildNodesFunctor = x => Enumerable.Empty<T>() };
+            return forest ?? new FunctorBasedForest<T>(Enumerable.Empty<T>) { ChildNodesFunctor = x => Enumerable.Empty<T>() };
         }
 
 
@@ -217,12 +217,12 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
 	    /// </summary>
 	    static void Corresponding<T>(LinkedList<int> path1, int parentIndex1, T parentElement1, LinkedList<int> path2, int parentIndex2, T parentElement2, ForestCompareParameters<T> parameters)
 	    {
-		    var path = Cons(parentIndex1, path1);
-		    var path11 = Cons(parentIndex2, path2);
-		    parameters.Corresponding(path, parentElement1, path11, parentElement2);
+		    var childPath1 = Cons(parentIndex1, path1);
+		    var childPath2 = Cons(parentIndex2, path2);
+		    parameters.Corresponding(childPath1, parentElement1, childPath2, parentElement2);
 		    var children1 = parameters.Forest1.Children(parentElement1);
 		    var children2 = parameters.Forest2.Children(parentElement2);
-		    CompareEnumerables(children1, children2, path, path11, parameters);
+		    CompareEnumerables(children1, children2, childPath1, childPath2, parameters);
 	    }
 
 	    static void CompareEnumerables<T>(IEnumerable<T> children1, IEnumerable<T> children2, LinkedList<int> consPath1, LinkedList<int> consPath2, ForestCompareParameters<T> parameters)
@@ -230,7 +230,7 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
 		    Compare(children1, children2, parameters.Comparer,
 		        (index1, element1, index2, element2) => Corresponding(consPath1, index1, element1, consPath2, index2, element2, parameters),
                 (index, element) => Missing(consPath1, index, element, parameters),
-                (index, e11) => Added(consPath2, index, e11, parameters)                
+                (index, element) => Added(consPath2, index, element, parameters)                
 		        );
 	    }
 

@@ -295,10 +295,10 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
                 }
                 return;
             }
-            var predicate = PreVisit;
+            var preVisit = PreVisit;
             // A node rejected by PreVisit is still marked visited but gets no PostVisit and its
             // children are not walked.
-            if (predicate != null && !predicate(node, parent))
+            if (preVisit != null && !preVisit(node, parent))
             {
                 return;
             }
@@ -312,7 +312,7 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
             {
                 var previous = enumerator.Current;
                 Apply(f, enumerator.Current, node, queryVisited, setVisited, queryPath, setPath);
-                var predicate2 = IntermediateVisit;
+                var intermediateVisit = IntermediateVisit;
                 T current;
                 while (enumerator.MoveNext())
                 {
@@ -325,7 +325,7 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
                     current = enumerator.Current;
                     // IntermediateVisit sees the last child actually searched, not the preceding
                     // one in order, because previous only advances when a child is accepted.
-                    if (predicate2 == null || predicate2(node, previous, current))
+                    if (intermediateVisit == null || intermediateVisit(node, previous, current))
                     {
                         previous = current;
                         Apply(f, enumerator.Current, node, queryVisited, setVisited, queryPath, setPath);

@@ -52,10 +52,10 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
             CalculateDiffs();
         }
 
-        private static IEnumerable<T> CopyWithoutNulls(IEnumerable<T> startNodes1)
+        private static IEnumerable<T> CopyWithoutNulls(IEnumerable<T> startNodes)
         {
-            startNodes1 = startNodes1 ?? Enumerable.Empty<T>();
-            return startNodes1.Where(x => x != null).ToArray();
+            startNodes = startNodes ?? Enumerable.Empty<T>();
+            return startNodes.Where(x => x != null).ToArray();
         }
 
         #endregion Constructors
@@ -96,7 +96,7 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
             }
         }
 
-        private bool MissingOnly(Pair<Pair<LinkedList<int>, T>, Pair<LinkedList<int>, T>> element)
+        private bool AddedOnly(Pair<Pair<LinkedList<int>, T>, Pair<LinkedList<int>, T>> element)
         {
             return element.First == null;
         }

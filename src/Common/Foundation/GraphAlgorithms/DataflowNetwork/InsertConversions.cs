@@ -103,7 +103,7 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.DataflowNetwork
 
             // Every block the creator returns is recorded so that ports, containment and ownership
             // can tell conversion blocks apart from original ones.
-            Functor<T, T, P, B> conversionCreator2 = (type1, type2, sourcePort) =>
+            Functor<T, T, P, B> recordingConversionCreator = (type1, type2, sourcePort) =>
             {
                 B b = conversionCreator(type1, type2, sourcePort);
                 newBlocks.Add(b);
@@ -114,14 +114,14 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.DataflowNetwork
             // its children, so the new maps replace the original edges rather than add to them.
             foreach (P port in dF.GetPorts(topBlock))
             {
-                CalculateConversions(port, dF.GetInnerSuccessors(port), s => typeFunctor(s), isCompatibleFunctor, typeEC, conversionCreator2, conversionPortsFunctor, cnctSetter);
+                CalculateConversions(port, dF.GetInnerSuccessors(port), s => typeFunctor(s), isCompatibleFunctor, typeEC, recordingConversionCreator, conversionPortsFunctor, cnctSetter);
             }
 
             foreach (B childBlock in dF.GetContainedBlocks(topBlock))
             {
                 foreach (P port in dF.GetPorts(childBlock))
                 {
-                    CalculateConversions(port, dF.GetOuterSuccessors(port), s => typeFunctor(s), isCompatibleFunctor, typeEC, conversionCreator2, conversionPortsFunctor, cnctSetter);
+                    CalculateConversions(port, dF.GetOuterSuccessors(port), s => typeFunctor(s), isCompatibleFunctor, typeEC, recordingConversionCreator, conversionPortsFunctor, cnctSetter);
                 }
             }
 

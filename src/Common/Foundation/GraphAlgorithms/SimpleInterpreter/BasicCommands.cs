@@ -124,11 +124,11 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.SimpleInterpreter {
         /// Fills the first empty slot of the two; once both are set the getter is no longer called,
         /// so a third child is never evaluated.
         /// </summary>
-        static void InitCoalesce<R>(SimpleInterpreter sI, XmlNode child, ref R forest1, ref R forest2, Functor<SimpleInterpreter,XmlNode,R> getter) where R: class {
-            if (forest1 == null) {
-                forest1 = getter(sI, child);
-            } else if (forest1 != null && forest2 == null) {
-                forest2 = getter(sI, child);
+        static void InitCoalesce<R>(SimpleInterpreter sI, XmlNode child, ref R first, ref R second, Functor<SimpleInterpreter,XmlNode,R> getter) where R: class {
+            if (first == null) {
+                first = getter(sI, child);
+            } else if (first != null && second == null) {
+                second = getter(sI, child);
             }
         }
     }
