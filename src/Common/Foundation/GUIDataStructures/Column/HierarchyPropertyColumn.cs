@@ -270,9 +270,9 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column {
         AppearanceFunctorProperty=null;
       } else {
         // The functor ignores the cell path, so every cell gets the same adjustment.
-        Functor<IEnumerable<T>,VoidFunctor<IAppearance>> fff=
+        Functor<IEnumerable<T>,VoidFunctor<IAppearance>> pathToAdjuster=
           new Functor<IEnumerable<T>,VoidFunctor<IAppearance>>(a => f);
-        SetAppearanceFunctorProperty(fff);
+        SetAppearanceFunctorProperty(pathToAdjuster);
       }
     }
     /// <summary>
@@ -284,7 +284,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column {
       if (a==null) {
         AppearanceFunctorProperty=null;
       } else {
-        VoidFunctor<IAppearance> fff=app => {
+        VoidFunctor<IAppearance> copySetComponents=app => {
           // Only set components are copied. Empty colors, a null font and a non-positive font
           // height leave the target appearance as it was, so several adjusters can be layered.
           if (!a.BackColor.IsEmpty) { app.BackColor=a.BackColor; }
@@ -294,7 +294,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Column {
           if (a.FontHeight > 0) { app.FontHeight=a.FontHeight; }
           if (!a.ForeColor.IsEmpty) { app.ForeColor=a.ForeColor; }
         };
-        SetAppearanceFunctorProperty(fff);
+        SetAppearanceFunctorProperty(copySetComponents);
       }
     }
     /// <summary>

@@ -110,8 +110,8 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
             foreach (var item in values)
             {
                 var obj1 = item;
-                var item1 = new Menus.GeneralMenuItem(item.ToString(), null, _dynamicEnv);
-                item1.Click += new System.EventHandler((a, b) =>
+                var menuItem = new Menus.GeneralMenuItem(item.ToString(), null, _dynamicEnv);
+                menuItem.Click += new System.EventHandler((a, b) =>
                     {
                         visualizationModifierSettings.SetterFunction.Apply(new Pair<string, object>(visualizationModifierName, obj1));
                     });
@@ -119,9 +119,9 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
                 // checked.
                 if (comparer.Equals(actualValue, obj1))
                 {
-                    item1.Checked = true;
+                    menuItem.Checked = true;
                 }
-                Menus.MenuHelper.AddMenuItem(menu, item1);
+                Menus.MenuHelper.AddMenuItem(menu, menuItem);
             }
         }
     }

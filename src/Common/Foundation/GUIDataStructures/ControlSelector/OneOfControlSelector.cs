@@ -86,12 +86,12 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
         /// </summary>
         private bool AreWrappersEqual(object obj, ToStringWrapper<object> wrapper)
         {
-            ToStringWrapper<object> wrapper1 = obj as ToStringWrapper<object>;
-            if (wrapper1 == null)
+            ToStringWrapper<object> objWrapper = obj as ToStringWrapper<object>;
+            if (objWrapper == null)
             {
                 return false;
             }
-            return wrapper1.Equals(wrapper);
+            return objWrapper.Equals(wrapper);
         }
 
 
@@ -157,8 +157,8 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
                             {
                                 return true;
                             }
-                            var obj1 = items[i].Value;
-                            if (!comparer.Equals(val, obj1))
+                            var itemValue = items[i].Value;
+                            if (!comparer.Equals(val, itemValue))
                             {
                                 return true;
                             }
@@ -273,19 +273,19 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
                     var obj1 = curr;
                     // The menu shows ToString of the raw value, not the localized text used in the
                     // drop-down.
-                    var item1 = new Menus.GeneralMenuItem(curr.ToString(), null, m_DynamicEnv);
+                    var menuItem = new Menus.GeneralMenuItem(curr.ToString(), null, m_DynamicEnv);
 
                     // Each entry captures its own value in obj1, so a click sets exactly that
                     // value.
-                    item1.Click += ((a, b) =>
+                    menuItem.Click += ((a, b) =>
                         {
                             visualizationModifierSettings.SetterFunction.Apply(new Pair<string, object>(visualizationModifierName, obj1));
                         });
                     if (comparer.Equals(actualValue, obj1))
                     {
-                        item1.Checked = true;
+                        menuItem.Checked = true;
                     }
-                    Menus.MenuHelper.AddMenuItem(menu, item1);
+                    Menus.MenuHelper.AddMenuItem(menu, menuItem);
                 }
             }
         }

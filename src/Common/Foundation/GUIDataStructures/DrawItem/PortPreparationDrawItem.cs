@@ -48,10 +48,10 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
 
     private IDrawItem<T> PrepareGraphics(Graphics gr, T t)
     {
-      Pair<PointF, int> ptaps = portInfoFunctor(t);
+      Pair<PointF, int> portInfo = portInfoFunctor(t);
 
-      PointF pos = ptaps.First;
-      int side = ptaps.Second;
+      PointF pos = portInfo.First;
+      int side = portInfo.Second;
       // Compensate Offset
       gr.TranslateTransform(pos.X, pos.Y);
 
@@ -64,7 +64,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
       }
       else
       {
-        gr.RotateTransform(90.0f * ptaps.Second);
+        gr.RotateTransform(90.0f * portInfo.Second);
 
         dI = leftSideDrawItem;
       }

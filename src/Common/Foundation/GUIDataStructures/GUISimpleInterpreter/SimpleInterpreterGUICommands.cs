@@ -295,8 +295,8 @@ namespace torneTec.Common.Foundation.GUIDataStructures.GUISimpleInterpreter
         /// </summary>
         public void AddAddMenuCommand<R>(SimpleInterpreter sI, string name, string text, Functor<ISelectionProvider<T>, IProperty<T, R>> propFunctor, R v)
         {
-            Functor<SimpleInterpreter, XmlNode, object> interepretAMC = GetInterpretAddMenuItem(text, propFunctor, v);
-            sI.AddFullInterpreterFunctor(name, interepretAMC);
+            Functor<SimpleInterpreter, XmlNode, object> interpretAddMenuItem = GetInterpretAddMenuItem(text, propFunctor, v);
+            sI.AddFullInterpreterFunctor(name, interpretAddMenuItem);
         }
 
         /// <summary>
