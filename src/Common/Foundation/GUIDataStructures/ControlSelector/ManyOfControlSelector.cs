@@ -106,18 +106,17 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
             {
                 return;
             }
-            // Each menu entry captures its own value in obj1, so a click sets exactly that value.
+            // Each menu entry captures its own value in item, so a click sets exactly that value.
             foreach (var item in values)
             {
-                var obj1 = item;
                 var menuItem = new Menus.GeneralMenuItem(item.ToString(), null, _dynamicEnv);
                 menuItem.Click += new System.EventHandler((a, b) =>
                     {
-                        visualizationModifierSettings.SetterFunction.Apply(new Pair<string, object>(visualizationModifierName, obj1));
+                        visualizationModifierSettings.SetterFunction.Apply(new Pair<string, object>(visualizationModifierName, item));
                     });
                 // The entry equal to the current setting, by the type's comparer, is shown
                 // checked.
-                if (comparer.Equals(actualValue, obj1))
+                if (comparer.Equals(actualValue, item))
                 {
                     menuItem.Checked = true;
                 }

@@ -270,18 +270,17 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
                 while (enumerator.MoveNext())
                 {
                     var curr = enumerator.Current;
-                    var obj1 = curr;
                     // The menu shows ToString of the raw value, not the localized text used in the
                     // drop-down.
                     var menuItem = new Menus.GeneralMenuItem(curr.ToString(), null, m_DynamicEnv);
 
-                    // Each entry captures its own value in obj1, so a click sets exactly that
+                    // Each entry captures its own value in curr, so a click sets exactly that
                     // value.
                     menuItem.Click += ((a, b) =>
                         {
-                            visualizationModifierSettings.SetterFunction.Apply(new Pair<string, object>(visualizationModifierName, obj1));
+                            visualizationModifierSettings.SetterFunction.Apply(new Pair<string, object>(visualizationModifierName, curr));
                         });
-                    if (comparer.Equals(actualValue, obj1))
+                    if (comparer.Equals(actualValue, curr))
                     {
                         menuItem.Checked = true;
                     }

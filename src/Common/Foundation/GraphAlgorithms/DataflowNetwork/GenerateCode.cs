@@ -98,15 +98,13 @@ namespace torneTec.Common.Foundation.GraphAlgorithms.DataflowNetwork
 
             // The signature comes from the block argument's ports, and the body below is
             // generated from the contained blocks of the same block.
-            B b = block;
-
             List<P> inPorts = new List<P>();
             List<P> outPorts = new List<P>();
 
             // reading from input port will replaced with the ones passed in as arguments
             ExtendedDictionary<P, Functor<P, string, string>> getReadCodeFunctorFunctor = new ExtendedDictionary<P, Functor<P, string, string>>(dFN.PortEqualityComparer);
 
-            foreach (P port in dFN.GetPorts(b))
+            foreach (P port in dFN.GetPorts(block))
             {
                 if (isOutPortFunctor(port))
                 {
