@@ -77,9 +77,9 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Misc {
           try {
             // The AppSettings key can replace the default type name; a read failure keeps the
             // default.
-            var tmp = System.Configuration.ConfigurationManager.AppSettings["DSPerformanceTimerType"];
-            if(!string.IsNullOrEmpty(tmp)) {
-              tname = tmp;
+            var configuredTypeName = System.Configuration.ConfigurationManager.AppSettings["DSPerformanceTimerType"];
+            if(!string.IsNullOrEmpty(configuredTypeName)) {
+              tname = configuredTypeName;
             }
           } catch {
           }
@@ -95,17 +95,17 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Misc {
         if(exacticsType != null) {
           dsCExacticksInstance = Activator.CreateInstance(exacticsType);
           timersInstalled = true;
-          Type[] mis = { typeof(string) };
+          Type[] stringParam = { typeof(string) };
           miPauseAllTimers = GetMethod("pauseAllTimers");
           miResumeAllTimers = GetMethod("resumeAllTimers");
           miReReadFilter = GetMethod("rereadFilter");
-          miInit = GetMethod("init", mis);
+          miInit = GetMethod("init", stringParam);
           miStartTimer = GetMethod("startTimer", typeof(string), typeof(short));
-          miStopTimer = GetMethod("stopTimer", mis);
-          miPauseTimer = GetMethod("pauseTimer", mis);
-          miResumeTimer = GetMethod("resumeTimer", mis);
-          miResetTimer = GetMethod("resetTimer", mis);
-          miGenerateReport = GetMethod("generateReport", mis);
+          miStopTimer = GetMethod("stopTimer", stringParam);
+          miPauseTimer = GetMethod("pauseTimer", stringParam);
+          miResumeTimer = GetMethod("resumeTimer", stringParam);
+          miResetTimer = GetMethod("resetTimer", stringParam);
+          miGenerateReport = GetMethod("generateReport", stringParam);
         }
       } catch(Exception) {
       }
