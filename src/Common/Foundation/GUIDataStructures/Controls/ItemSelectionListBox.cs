@@ -189,15 +189,15 @@ namespace torneTec.Common.Foundation.GUIDataStructures.Controls
 
             if (lbo.Icon != null)
             {
-              Rectangle rect1 = bounds;
+              Rectangle iconBounds = bounds;
 
-              rect1.Width = 16;
-              rect1.Height = 16;
+              iconBounds.Width = 16;
+              iconBounds.Height = 16;
 
               // Text starts 17 pixels in: a 16-pixel icon plus a 1-pixel gap.
               bounds.Offset(16 + 1, 0);
 
-              e.Graphics.DrawImage(lbo.Icon, rect1);
+              e.Graphics.DrawImage(lbo.Icon, iconBounds);
             }
 
             if ((e.State & DrawItemState.Focus) == DrawItemState.Focus)
