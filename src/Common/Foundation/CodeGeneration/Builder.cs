@@ -637,10 +637,10 @@ namespace torneTec.Common.Foundation.CodeGeneration
 
         // check if type contain simple properties that can be converted into attributes
         string propName = attrType.Name.Replace("Attribute", string.Empty);
-        PropertyInfo prop2 = attrType.GetProperty(propName);
-        if (prop2 != null)
+        PropertyInfo prop = attrType.GetProperty(propName);
+        if (prop != null)
         {
-          MethodInfo getter = prop2.GetGetMethod();
+          MethodInfo getter = prop.GetGetMethod();
           if (getter != null)
           {
             object o = getter.Invoke(attrObj, null);
@@ -778,7 +778,7 @@ namespace torneTec.Common.Foundation.CodeGeneration
     /// </summary>
     private void EmitPrivateInterfacePropertyImpl(Type @interface, PropertyInfo pi, FieldBuilder @field)
     {
-      PropertyBuilder pb = pb = typeBuilder.DefineProperty(pi.Name, pi.Attributes, pi.PropertyType, null);
+      PropertyBuilder pb = typeBuilder.DefineProperty(pi.Name, pi.Attributes, pi.PropertyType, null);
       MethodBuilder mb = null;
 
       if (pi.CanRead)
@@ -872,7 +872,7 @@ namespace torneTec.Common.Foundation.CodeGeneration
       il.Emit(OpCodes.Ret);
       eventBuilder.SetRemoveOnMethod(mb);
 
-      // emit OnNotifyPropertyChanged(string)
+      // emit OnPropertyChanged(string)
       mb = typeBuilder.DefineMethod("OnPropertyChanged",
         MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, null, new Type[] { typeof(string) });
       mbOnPropertyChanged = mb;
@@ -965,8 +965,7 @@ namespace torneTec.Common.Foundation.CodeGeneration
         tmpName = name + "_" + suffix;
         ++suffix;
       }
-      name = tmpName;
-      return name;
+      return tmpName;
     }
 
     /// <summary>
