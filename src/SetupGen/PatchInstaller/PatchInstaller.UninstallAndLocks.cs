@@ -211,14 +211,14 @@ public static partial class PatchInstaller
 
                         // The registry install location is shown when available. Otherwise the
                         // text "Unknown" is used.
-                        string productName = "Unknown";
-                        string regPathOld = mainEntry.InstallLocation;
-                        if (!string.IsNullOrEmpty(regPathOld))
+                        string installSetLocation = "Unknown";
+                        string registryInstallLocation = mainEntry.InstallLocation;
+                        if (!string.IsNullOrEmpty(registryInstallLocation))
                         {
-                            productName = regPathOld;
+                            installSetLocation = registryInstallLocation;
                         }
 
-                        string msg = string.Format(UserInterface.Forms.Properties.Resources.Msg_Patch_Set_Not_Active, productName, mainProduct.RegistryKeyName);
+                        string msg = string.Format(UserInterface.Forms.Properties.Resources.Msg_Patch_Set_Not_Active, installSetLocation, mainProduct.RegistryKeyName);
                         Logger.Instance.LogErrorMessage(msg);
                         if (!MsCmdLineStates.NoGui)
                         {
@@ -241,9 +241,9 @@ public static partial class PatchInstaller
                 // Yes.
                 if (!MsCmdLineStates.NoGui)
                 {
-                    DialogResult photoResult = ShowPatchInstallerWelcomeDialog();
+                    DialogResult welcomeResult = ShowPatchInstallerWelcomeDialog();
 
-                    if (DialogResult.Cancel == photoResult)
+                    if (DialogResult.Cancel == welcomeResult)
                     {
                         Logger.Instance.LogTraceMessage("User cancelled torneTec Setup.");
                         UserCancelledSetup = true;
@@ -282,24 +282,24 @@ public static partial class PatchInstaller
                 // delete residues during uninstall, if there is any
                 DeleteFileFromTemp("CustomActionInfo.xml");
 
-                bool removePatchConfirmed = false;
+                bool patchRemoved = false;
 
                 // execute uninstall
 
-                Task lastMinuteInfoDlg = Task.Run(() =>
+                Task uninstallTask = Task.Run(() =>
                 {
                     // Runs with and without --nogui, as the command line offers both.
-                    removePatchConfirmed = UninstallPatchFromProduct(patchToDelete, mainProduct);
+                    patchRemoved = UninstallPatchFromProduct(patchToDelete, mainProduct);
                 });
 
-                // The dialog work runs on a pool thread. Pumping messages here keeps the
+                // The uninstall runs on a pool thread. Pumping messages here keeps the
                 // background window responsive until that task completes.
-                while (!lastMinuteInfoDlg.IsCompleted)
+                while (!uninstallTask.IsCompleted)
                 {
                     Application.DoEvents();
                 }
 
-                if (removePatchConfirmed)
+                if (patchRemoved)
                 {
                     Logger.Instance.LogTraceMessage(string.Format("Patch successfully uninstalled: {0}", patchToDelete.Version));
                     DeleteFileFromTemp("CustomActionInfo.xml");
