@@ -388,21 +388,21 @@ namespace torneTec.SetupGen.PatchInstaller
                 try
                 {
                     XmlReaderSettings xmlSetting = new XmlReaderSettings();
-                    XmlReader reader = XmlReader.Create(new StringReader(shemaResource));
-                    xmlSetting.Schemas.Add(null, reader);
+                    XmlReader schemaReader = XmlReader.Create(new StringReader(shemaResource));
+                    xmlSetting.Schemas.Add(null, schemaReader);
                     xmlSetting.ValidationType = ValidationType.Schema;
                     // With ValidationType.Schema and no handler on the settings, a schema error
                     // makes Load throw. That is the only way this method returns false for an
                     // invalid document.
-                    XmlReader reader1 = XmlReader.Create(xmlFileToValidate, xmlSetting);
+                    XmlReader documentReader = XmlReader.Create(xmlFileToValidate, xmlSetting);
                     XmlDocument document = new XmlDocument();
-                    document.Load(reader1);
+                    document.Load(documentReader);
                     System.Xml.Schema.ValidationEventHandler eventHandler = new System.Xml.Schema.ValidationEventHandler(ValidationEventHandler);
                     // The second validation pass reports through ValidationEventHandler. It only
                     // logs and does not change success.
                     document.Validate(eventHandler);
-                    reader.Close();
-                    reader1.Close();
+                    schemaReader.Close();
+                    documentReader.Close();
                 }
                 catch (Exception e)
                 {
@@ -615,8 +615,8 @@ namespace torneTec.SetupGen.PatchInstaller
                             // taken from the uninstall string. If that name is missing, IndexOf
                             // gives -1 and Substring throws. The outer catch then skips the
                             // product.
-                            int bSptPos = uninstallString.IndexOf("BootStrapper.exe", StringComparison.OrdinalIgnoreCase);
-                            setupXmlPath = Path.Combine(uninstallString.Substring(0, bSptPos), "SetupInfo.xml");
+                            int bootStrapperPos = uninstallString.IndexOf("BootStrapper.exe", StringComparison.OrdinalIgnoreCase);
+                            setupXmlPath = Path.Combine(uninstallString.Substring(0, bootStrapperPos), "SetupInfo.xml");
 
                             Logger.Instance.LogTraceMessage("SetupInfo.xml: " + setupXmlPath);
 
@@ -687,13 +687,13 @@ namespace torneTec.SetupGen.PatchInstaller
                             {
                                 Logger.Instance.LogTraceMessage("Product \"" + arpMainEntry.RegistryKeyName + "\" can be updated with: \"" + patchDescription.PatchVersion.MainPatchGuid + "\".");
 
-                                TargetInstallation tI = new TargetInstallation();
-                                tI.TargetArpEntry = arpMainEntry;
-                                tI.TargetPatchDescription = patch;
-                                tI.SelectedToUpdate = true;
+                                TargetInstallation targetInstallation = new TargetInstallation();
+                                targetInstallation.TargetArpEntry = arpMainEntry;
+                                targetInstallation.TargetPatchDescription = patch;
+                                targetInstallation.SelectedToUpdate = true;
                                 if (TargetInstallationsSets.AllowedTargetInstallationSets != null)
                                 {
-                                    TargetInstallationsSets.AllowedTargetInstallationSets.Add(tI);
+                                    TargetInstallationsSets.AllowedTargetInstallationSets.Add(targetInstallation);
                                 }
                                 else
                                 {
@@ -706,11 +706,11 @@ namespace torneTec.SetupGen.PatchInstaller
                                 // Inactive sets, or sets whose state could not be read, are kept
                                 // apart with SelectedToUpdate false. They are listed but not
                                 // selected for the update.
-                                TargetInstallation tI = new TargetInstallation();
-                                tI.TargetArpEntry = arpMainEntry;
-                                tI.TargetPatchDescription = patch;
-                                tI.SelectedToUpdate = false;
-                                TargetInstallationsSets.InActiveSetsList.Add(tI);
+                                TargetInstallation targetInstallation = new TargetInstallation();
+                                targetInstallation.TargetArpEntry = arpMainEntry;
+                                targetInstallation.TargetPatchDescription = patch;
+                                targetInstallation.SelectedToUpdate = false;
+                                TargetInstallationsSets.InActiveSetsList.Add(targetInstallation);
                                 // A non-empty message means the active state could not be
                                 // determined, as opposed to a set that is really inactive.
                                 if (!string.IsNullOrEmpty(message))

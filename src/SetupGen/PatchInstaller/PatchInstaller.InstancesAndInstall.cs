@@ -855,9 +855,9 @@ namespace torneTec.SetupGen.PatchInstaller
 
 
 
-            string sourceLegalDir = Path.Combine(targetDirectory, "Legal");
+            string targetLegalDirPath = Path.Combine(targetDirectory, "Legal");
 
-            sourceLegalDir = Filesystem.EndWithPathSeperator(sourceLegalDir);
+            targetLegalDirPath = Filesystem.EndWithPathSeperator(targetLegalDirPath);
 
 
 
@@ -1022,9 +1022,9 @@ namespace torneTec.SetupGen.PatchInstaller
 
                         {
 
-                            Logger.Instance.LogTraceMessage("Copy: \"" + fileInfoSource.FullName + "\" to \"" + sourceLegalDir + "\".");
+                            Logger.Instance.LogTraceMessage("Copy: \"" + fileInfoSource.FullName + "\" to \"" + targetLegalDirPath + "\".");
 
-                            fileInfoSource.CopyTo(sourceLegalDir + fileInfoSource.Name, true);
+                            fileInfoSource.CopyTo(targetLegalDirPath + fileInfoSource.Name, true);
 
                         }
 
@@ -1278,11 +1278,11 @@ namespace torneTec.SetupGen.PatchInstaller
 
             // try to find the location of the tool
 
-            string ToolsDirectory = Parser.GetPropertyFromString("DSTOOLSDIR", PropertiesFromRegistry);
+            string toolsDirectory = Parser.GetPropertyFromString("DSTOOLSDIR", PropertiesFromRegistry);
 
             // Without DSTOOLSDIR the tools folder cannot be located. Unlike a missing collector or
             // a missing config file, this counts as a failure.
-            if (string.IsNullOrEmpty(ToolsDirectory))
+            if (string.IsNullOrEmpty(toolsDirectory))
 
             {
 
@@ -1298,13 +1298,13 @@ namespace torneTec.SetupGen.PatchInstaller
 
             installPath = installPath.Trim(charsToTrim);
 
-            ToolsDirectory = ToolsDirectory.Trim(charsToTrim);
+            toolsDirectory = toolsDirectory.Trim(charsToTrim);
 
             try
 
             {
 
-                string regfreeApplicationManifestCollectorExePath = System.IO.Path.Combine(ToolsDirectory, "RegFreeApplicationManifestCollector.exe");
+                string regfreeApplicationManifestCollectorExePath = System.IO.Path.Combine(toolsDirectory, "RegFreeApplicationManifestCollector.exe");
 
                 // A missing collector or a missing RFAMCCFG.dat means the step does not apply and
                 // returns true. A missing DSPInstExec while both are present means the step cannot
@@ -1313,7 +1313,7 @@ namespace torneTec.SetupGen.PatchInstaller
 
                 {
 
-                    Logger.Instance.LogTraceMessage("No RegFreeApplicationManifestCollector.exe installed in " + ToolsDirectory + ". Will not be executed.");
+                    Logger.Instance.LogTraceMessage("No RegFreeApplicationManifestCollector.exe installed in " + toolsDirectory + ". Will not be executed.");
 
                     return true;
 
@@ -1331,13 +1331,13 @@ namespace torneTec.SetupGen.PatchInstaller
 
                 }
 
-                string dSPInstExecPath = System.IO.Path.Combine(ToolsDirectory, "DSPInstExec.exe");
+                string dSPInstExecPath = System.IO.Path.Combine(toolsDirectory, "DSPInstExec.exe");
 
                 if (!File.Exists(dSPInstExecPath))
 
                 {
 
-                    Logger.Instance.LogErrorMessage("No dSPInstExec installed in " + ToolsDirectory + ". Will not be executed.");
+                    Logger.Instance.LogErrorMessage("No dSPInstExec installed in " + toolsDirectory + ". Will not be executed.");
 
                     return false;
 

@@ -298,14 +298,14 @@ namespace torneTec.SetupGen.PatchInstaller
                         break;
                     }
 
-                    String sCachedMsiFilePath = string.Empty;
-                    sCachedMsiFilePath = SetupGenMsiHelper.GetLocalPackagePath(productCodeToPatch);
-                    Logger.Instance.LogInfoMessage(@"Local package: of " + productCodeToPatch + @" is <" + sCachedMsiFilePath + ">");
+                    String cachedMsiFilePath = string.Empty;
+                    cachedMsiFilePath = SetupGenMsiHelper.GetLocalPackagePath(productCodeToPatch);
+                    Logger.Instance.LogInfoMessage(@"Local package: of " + productCodeToPatch + @" is <" + cachedMsiFilePath + ">");
                     byte[] msiBin = null;
 
-                    if (!string.IsNullOrEmpty(sCachedMsiFilePath))
+                    if (!string.IsNullOrEmpty(cachedMsiFilePath))
                     {
-                        msiBin = GetMsiBin(sCachedMsiFilePath);
+                        msiBin = GetMsiBin(cachedMsiFilePath);
                         // SetIsActionRequiredEx is switched on with the cached package bytes only
                         // for the duration of the single InstallPatch call. It is switched off
                         // again right after the call and in the catch, so the state does not leak
@@ -729,14 +729,14 @@ namespace torneTec.SetupGen.PatchInstaller
                 // as well as the patch GUID.
                 foreach (var msiPatchCode in System.Linq.Enumerable.Reverse(msiPatchCodes))
                 {
-                    String sCachedMsiFilePath = string.Empty;
-                    sCachedMsiFilePath = SetupGenMsiHelper.GetLocalPackagePath(msiPatchCode.ProductCode);
-                    Logger.Instance.LogInfoMessage(@"Local package: of " + msiPatchCode.ProductCode + @" is <" + sCachedMsiFilePath + ">");
+                    String cachedMsiFilePath = string.Empty;
+                    cachedMsiFilePath = SetupGenMsiHelper.GetLocalPackagePath(msiPatchCode.ProductCode);
+                    Logger.Instance.LogInfoMessage(@"Local package: of " + msiPatchCode.ProductCode + @" is <" + cachedMsiFilePath + ">");
                     byte[] msiBin = null;
 
-                    if (!string.IsNullOrEmpty(sCachedMsiFilePath))
+                    if (!string.IsNullOrEmpty(cachedMsiFilePath))
                     {
-                        msiBin = GetMsiBin(sCachedMsiFilePath);
+                        msiBin = GetMsiBin(cachedMsiFilePath);
                         // As in InstallPatch, the action-required state is set only around the
                         // single UninstallPatch call and cleared again afterwards.
                         if (SetIsActionRequiredEx(true, msiBin) != 0)
