@@ -169,6 +169,9 @@ namespace FoundationInterpreter.Tests
             builder.AddGetterSetterProperty("Name", typeof(string));
             string stored = "a";
             builder.Properties["Name"] = new PropertyValue(o => stored, (o, v) => stored = (string)v);
+            builder.AddGetterSetterProperty("When", typeof(DateTime));
+            DateTime when = DateTime.MinValue;
+            builder.Properties["When"] = new PropertyValue(o => when, (o, v) => when = (DateTime)v);
             IPropertyObject obj = builder.CreateInstance();
 
             var changed = new List<string>();
@@ -177,27 +180,12 @@ namespace FoundationInterpreter.Tests
             Assert.Equal("a", pi.GetValue(obj, null));
             pi.SetValue(obj, "b", null);
             Assert.Equal("b", stored);
-            Assert.Equal(new[] { "Name" }, changed);
+            var whenProperty = obj.GetType().GetProperty("When");
+            whenProperty.SetValue(obj, new DateTime(2020, 1, 2), null);
+            whenProperty.SetValue(obj, new DateTime(2020, 1, 2), null);
+            Assert.Equal(new DateTime(2020, 1, 2), when);
+            Assert.Equal(new[] { "Name", "When" }, changed);
             Assert.Same(builder.Properties, obj.Properties);
-        }
-
-        [Fact]
-        public void PropertyObjectFactoryNotifiesOnStructProperty()
-        {
-            IPropertyObjectFactory factory = PropertyObjectFactory.Create();
-            factory.SupportPropertyNotifyChanged = true;
-            IPropertyBuilder builder = factory.CreateBuilder("H2Date" + Guid.NewGuid().ToString("N"));
-            builder.AddGetterSetterProperty("When", typeof(DateTime));
-            DateTime stored = DateTime.MinValue;
-            builder.Properties["When"] = new PropertyValue(o => stored, (o, v) => stored = (DateTime)v);
-            IPropertyObject obj = builder.CreateInstance();
-            var changed = new List<string>();
-            ((INotifyPropertyChanged)obj).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            var pi = obj.GetType().GetProperty("When");
-            pi.SetValue(obj, new DateTime(2020, 1, 2), null);
-            pi.SetValue(obj, new DateTime(2020, 1, 2), null);
-            Assert.Equal(new DateTime(2020, 1, 2), stored);
-            Assert.Equal(new[] { "When" }, changed);
         }
 
         [Fact]
