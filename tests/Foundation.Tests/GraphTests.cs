@@ -120,6 +120,7 @@ namespace Foundation.Tests
             Finder().Apply1((n, start, edges, length) => { reported[n] = string.Join(",", edges.OrderBy(e => e)); return true; }, Graph(), new[] { "a" }, n => false, true);
             Assert.Equal("ab1", reported["b"]);
             Assert.Equal("ab1,bc1,cd1", reported["d"]);
+            Assert.True(Finder().Apply1(null, Graph(), new[] { "a" }, n => false, true));
 
             // The index relates a value to the items mapping to it; "p" moves from null to "x".
             var values = new Dictionary<string, string> { { "p", null } };

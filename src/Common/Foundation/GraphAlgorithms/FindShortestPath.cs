@@ -182,8 +182,8 @@ namespace torneTec.Common.Foundation.GraphAlgorithms
         }
 
         // The first report for a node carries its shortest length; returning false from the report
-        // aborts the whole search.
-        if (!reportShortestPathInfo(curDest, curPath.Item2, curPath.Item4.GetEnumerable(), curPath.Item3))
+        // aborts the whole search. A null report functor is skipped.
+        if (reportShortestPathInfo != null && !reportShortestPathInfo(curDest, curPath.Item2, curPath.Item4.GetEnumerable(), curPath.Item3))
         {
           return false;
         }
