@@ -28,6 +28,9 @@ namespace Foundation.Tests
             Assert.Equal("abdc", string.Concat(ForestDepthFirstEnumerable.Create<string>(f, f.TopNodes)));
             Assert.Equal("abcd", string.Concat(ForestBreadthFirstEnumerable.Create<string>(f, f.TopNodes)));
             Assert.True(f.IsLeaf("c"));
+            // A leaf's children may be null.
+            f.ChildNodesFunctor = n => n == "a" ? new[] { "b", "c" } : n == "b" ? new[] { "d" } : null;
+            Assert.Equal("abcd", string.Concat(ForestBreadthFirstEnumerable.Create<string>(f, f.TopNodes)));
         }
 
         [Fact]

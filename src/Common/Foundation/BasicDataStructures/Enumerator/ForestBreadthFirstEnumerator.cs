@@ -100,8 +100,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerator
                     if (children != null)
                     {
                         this.queue.Enqueue(children.GetEnumerator());
-                        return true;
                     }
+
+                    return true;
                 }
 
                 // An exhausted head is disposed and removed; the loop continues with the next
