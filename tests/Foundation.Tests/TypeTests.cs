@@ -84,6 +84,7 @@ namespace Foundation.Tests
             set.Add(1); set.Add(2);
             string text = ints.ValueToString(set);
             Assert.Equal(text, ints.ValueToString(ints.StringToValue(text)));
+            Assert.Equal("", ints.ValueToString(ints.StringToValue(ints.ValueToString(new Set<object>()))));
             IType words = SimpleTranslationType.Create(ITypeServicePoint.intType, new Dictionary<object, string[]> { { 1, new[] { "one", "eins" } }, { 2, new[] { "two" } } });
             Assert.Equal(1, words.StringToValue("eins"));
             object v;

@@ -342,7 +342,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 			{
 				IType type = SetTypeElementType;
 				object obj = creator();
-				foreach (string item in splitter(s))
+				// An empty set is written as empty text, which holds no element to parse.
+				foreach (string item in (s.Trim().Length == 0) ? new string[0] : splitter(s))
 				{
 					object value = type.StringToValue(item);
 					adder(obj, value);
