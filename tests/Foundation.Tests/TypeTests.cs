@@ -93,6 +93,11 @@ namespace Foundation.Tests
             Assert.False(Choices().TryStringToValue("x", "a; zzz", out choices, null, null));
             IType flags = ITypeServicePoint.TypeForType(typeof(F));
             Assert.Equal("A", flags.ValueToString(F.A));
+            object created = null;
+            Assert.True(flags.SetTypeCreate(ref created, new List<object> { F.A, F.C }));
+            Assert.Equal(F.A | F.C, created);
+            Assert.True(flags.IsValue(created));
+            Assert.Equal(F.A, flags.SetTypeRemoveElements(created, new List<object> { F.C }));
         }
 
         [Fact]

@@ -1434,8 +1434,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                   // Folds the element list into the current set value with bitwise OR, working in
                   // long so that every integral underlying type fits. For example, a set of 0b0100
                   // plus elements { 1, 2 } gives 0b0111, which is then converted back to the
-                  // enum's underlying type.
-                  return Convert.ChangeType(elem.Cast<object>().Select<object, long>(delegate(object x) { return (long)Convert.ChangeType(x, typeof(long)); }).Aggregate<long, long>((long)Convert.ChangeType(v, typeof(long)), delegate(long s, long a) { return s | a; }), enumUnderlyingType);
+                  // enum.
+                  return Enum.ToObject(t, elem.Cast<object>().Select<object, long>(delegate(object x) { return (long)Convert.ChangeType(x, typeof(long)); }).Aggregate<long, long>((long)Convert.ChangeType(v, typeof(long)), delegate(long s, long a) { return s | a; }));
               }
             ,
               // setDel
@@ -1444,7 +1444,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                   // Clears each element's bits from the current value with AND NOT. For example,
                   // 0b0111 minus { 2 } gives 0b0101. Removing an element that is not present
                   // leaves the value unchanged.
-                  return Convert.ChangeType(elem.Cast<object>().Select<object, long>(delegate(object x) { return (long)Convert.ChangeType(x, typeof(long)); }).Aggregate<long, long>((long)Convert.ChangeType(v, typeof(long)), delegate(long s, long a) { return s & ~a; }), enumUnderlyingType);
+                  return Enum.ToObject(t, elem.Cast<object>().Select<object, long>(delegate(object x) { return (long)Convert.ChangeType(x, typeof(long)); }).Aggregate<long, long>((long)Convert.ChangeType(v, typeof(long)), delegate(long s, long a) { return s & ~a; }));
               }
             ,
               // setElementsFunctor
