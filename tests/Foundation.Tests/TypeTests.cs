@@ -101,6 +101,23 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void FloatRegexTakesOptionalUnit()
+        {
+            SimpleType floatType = (SimpleType)ITypeServicePoint.floatType;
+            floatType.Unit = "kg";
+            try
+            {
+                System.Text.RegularExpressions.Regex re = floatType.GetStringRepresentationRegex("Automation", null);
+                Assert.Equal("1.5 kg", re.Match("1.5 kg").Value);
+                Assert.Equal("2", re.Match("2").Value);
+            }
+            finally
+            {
+                floatType.Unit = null;
+            }
+        }
+
+        [Fact]
         public void VectorTypeOfInts()
         {
             IType<object, int> element = ITypeServicePoint.intType.ToGeneric<object, int>();

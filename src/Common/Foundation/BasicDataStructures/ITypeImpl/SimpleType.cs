@@ -90,11 +90,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                 string u = type.Unit;
                 if (! string.IsNullOrEmpty(u))
                 {
-                    // The unit is placed inside a character class, so this matches one
-                    // optional-free character from the set of space, '*' and the unit's letters,
-                    // not the literal unit. This regex is rebuilt on every call, so culture
-                    // changes are picked up.
-                    s = s + "[ *" + u + "]";
+                    // The unit may follow, as its literal text after any spaces. This regex is
+                    // rebuilt on every call, so culture changes are picked up.
+                    s = s + "( *" + Regex.Escape(u) + ")?";
                 }
                 return new Regex(s);
             };
