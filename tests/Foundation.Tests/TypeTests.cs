@@ -16,6 +16,9 @@ namespace Foundation.Tests
         [Flags]
         public enum F { A = 1, B = 2, AB = 3, C = 4 }
 
+        [Flags]
+        public enum G : byte { X = 1, Y = 2 }
+
         static ISetType<string, string> Choices()
         {
             return ValueTypeHelperFoundation.Set.Create<string>(o => new[] { "a", "b", "c" }, s => s, null, 0, false);
@@ -98,6 +101,7 @@ namespace Foundation.Tests
             Assert.Equal(F.A | F.C, created);
             Assert.True(flags.IsValue(created));
             Assert.Equal(F.A, flags.SetTypeRemoveElements(created, new List<object> { F.C }));
+            Assert.Equal("X,Y", ITypeServicePoint.TypeForType(typeof(G)).ValueToString(G.X | G.Y));
         }
 
         [Fact]

@@ -1500,11 +1500,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                   Where(
                       delegate(object v)
                       {
-                          // This casts both operands to int, so flag enums whose underlying type
-                          // is not int fail the unbox here. Defined non-zero members whose bits
-                          // are all contained in the value are listed, as in the element list.
+                          // Both operands are read as long, whatever the enum's underlying type.
+                          // Defined non-zero members whose bits are all contained in the value
+                          // are listed, as in the element list.
                           return
-                                    ((int)v) != 0 && (((int)o) & ((int)v)) == ((int)v);
+                                    Convert.ToInt64(v) != 0 && (Convert.ToInt64(o) & Convert.ToInt64(v)) == Convert.ToInt64(v);
                       }
                   ).Aggregate((string)null,
                       delegate(string s, object v)
