@@ -16,6 +16,9 @@ namespace Foundation.Tests
         [Flags]
         public enum F { A = 1, B = 2, AB = 3, C = 4 }
 
+        [Flags]
+        public enum G : byte { X = 1, Y = 2 }
+
         static ISetType<string, string> Choices()
         {
             return ValueTypeHelperFoundation.Set.Create<string>(o => new[] { "a", "b", "c" }, s => s, null, 0, false);
@@ -84,6 +87,7 @@ namespace Foundation.Tests
             set.Add(1); set.Add(2);
             string text = ints.ValueToString(set);
             Assert.Equal(text, ints.ValueToString(ints.StringToValue(text)));
+            Assert.Equal("", ints.ValueToString(ints.StringToValue(ints.ValueToString(new Set<object>()))));
             IType words = SimpleTranslationType.Create(ITypeServicePoint.intType, new Dictionary<object, string[]> { { 1, new[] { "one", "eins" } }, { 2, new[] { "two" } } });
             Assert.Equal(1, words.StringToValue("eins"));
             object v;
@@ -92,6 +96,29 @@ namespace Foundation.Tests
             Assert.False(Choices().TryStringToValue("x", "a; zzz", out choices, null, null));
             IType flags = ITypeServicePoint.TypeForType(typeof(F));
             Assert.Equal("A", flags.ValueToString(F.A));
+            object created = null;
+            Assert.True(flags.SetTypeCreate(ref created, new List<object> { F.A, F.C }));
+            Assert.Equal(F.A | F.C, created);
+            Assert.True(flags.IsValue(created));
+            Assert.Equal(F.A, flags.SetTypeRemoveElements(created, new List<object> { F.C }));
+            Assert.Equal("X,Y", ITypeServicePoint.TypeForType(typeof(G)).ValueToString(G.X | G.Y));
+        }
+
+        [Fact]
+        public void FloatRegexTakesOptionalUnit()
+        {
+            SimpleType floatType = (SimpleType)ITypeServicePoint.floatType;
+            floatType.Unit = "kg";
+            try
+            {
+                System.Text.RegularExpressions.Regex re = floatType.GetStringRepresentationRegex("Automation", null);
+                Assert.Equal("1.5 kg", re.Match("1.5 kg").Value);
+                Assert.Equal("2", re.Match("2").Value);
+            }
+            finally
+            {
+                floatType.Unit = null;
+            }
         }
 
         [Fact]

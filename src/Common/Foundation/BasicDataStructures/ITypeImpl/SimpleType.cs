@@ -90,11 +90,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                 string u = type.Unit;
                 if (! string.IsNullOrEmpty(u))
                 {
-                    // The unit is placed inside a character class, so this matches one
-                    // optional-free character from the set of space, '*' and the unit's letters,
-                    // not the literal unit. This regex is rebuilt on every call, so culture
-                    // changes are picked up.
-                    s = s + "[ *" + u + "]";
+                    // The unit may follow, as its literal text after any spaces. This regex is
+                    // rebuilt on every call, so culture changes are picked up.
+                    s = s + "( *" + Regex.Escape(u) + ")?";
                 }
                 return new Regex(s);
             };
@@ -1434,8 +1432,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                   // Folds the element list into the current set value with bitwise OR, working in
                   // long so that every integral underlying type fits. For example, a set of 0b0100
                   // plus elements { 1, 2 } gives 0b0111, which is then converted back to the
-                  // enum's underlying type.
-                  return Convert.ChangeType(elem.Cast<object>().Select<object, long>(delegate(object x) { return (long)Convert.ChangeType(x, typeof(long)); }).Aggregate<long, long>((long)Convert.ChangeType(v, typeof(long)), delegate(long s, long a) { return s | a; }), enumUnderlyingType);
+                  // enum.
+                  return Enum.ToObject(t, elem.Cast<object>().Select<object, long>(delegate(object x) { return (long)Convert.ChangeType(x, typeof(long)); }).Aggregate<long, long>((long)Convert.ChangeType(v, typeof(long)), delegate(long s, long a) { return s | a; }));
               }
             ,
               // setDel
@@ -1444,7 +1442,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                   // Clears each element's bits from the current value with AND NOT. For example,
                   // 0b0111 minus { 2 } gives 0b0101. Removing an element that is not present
                   // leaves the value unchanged.
-                  return Convert.ChangeType(elem.Cast<object>().Select<object, long>(delegate(object x) { return (long)Convert.ChangeType(x, typeof(long)); }).Aggregate<long, long>((long)Convert.ChangeType(v, typeof(long)), delegate(long s, long a) { return s & ~a; }), enumUnderlyingType);
+                  return Enum.ToObject(t, elem.Cast<object>().Select<object, long>(delegate(object x) { return (long)Convert.ChangeType(x, typeof(long)); }).Aggregate<long, long>((long)Convert.ChangeType(v, typeof(long)), delegate(long s, long a) { return s & ~a; }));
               }
             ,
               // setElementsFunctor
@@ -1502,11 +1500,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
                   Where(
                       delegate(object v)
                       {
-                          // This casts both operands to int, so flag enums whose underlying type
-                          // is not int fail the unbox here. Defined non-zero members whose bits
-                          // are all contained in the value are listed, as in the element list.
+                          // Both operands are read as long, whatever the enum's underlying type.
+                          // Defined non-zero members whose bits are all contained in the value
+                          // are listed, as in the element list.
                           return
-                                    ((int)v) != 0 && (((int)o) & ((int)v)) == ((int)v);
+                                    Convert.ToInt64(v) != 0 && (Convert.ToInt64(o) & Convert.ToInt64(v)) == Convert.ToInt64(v);
                       }
                   ).Aggregate((string)null,
                       delegate(string s, object v)
