@@ -175,8 +175,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Diagnostics
             lock (lockObject)
             {
                 triggers.Add(eventTracingElement);
-                eventTracingElement.AddTriggeredBy(this);
             }
+            eventTracingElement.AddTriggeredBy(this);
         }
 
         /// <summary>
@@ -189,11 +189,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Diagnostics
             {
                 triggers.RemoveAt(triggers.Count - 1);
                 triggers.Add(eventTracingElement);
-                // The back link takes the other element's lock while this one is held. Two
-                // elements doing this to each other at once on different threads can deadlock.
-                eventTracingElement.AddTriggeredBy(this);
             }
-
+            // The back link takes the other element's lock only after this one is released, so two
+            // elements linking to each other at once on different threads cannot deadlock.
+            eventTracingElement.AddTriggeredBy(this);
         }
 
         private void AddTriggeredBy(EventTracingElement eventTracingElement)
