@@ -274,20 +274,23 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Relation
                 }
             }
             // Without a usable list of changed items, the whole index is dropped and rebuilt
-            // lazily on the next query.
-            if (clearIt)
+            // lazily on the next query. The cache is changed under the same lock as the queries.
+            lock (lockObject)
             {
-                upToDate = false;
-                cache.Clear();
-                nullCache.Clear();
-                reversedProperty.Changed -= EventHandler;
-            }
-            else
-            {
-                // Only the reported items are recomputed; items not in the changed PreSet keep
-                // their cached target.
-                foreach (T2 nT2 in eN)
-                    SetCache(nT2);
+                if (clearIt)
+                {
+                    upToDate = false;
+                    cache.Clear();
+                    nullCache.Clear();
+                    reversedProperty.Changed -= EventHandler;
+                }
+                else
+                {
+                    // Only the reported items are recomputed; items not in the changed PreSet keep
+                    // their cached target.
+                    foreach (T2 nT2 in eN)
+                        SetCache(nT2);
+                }
             }
         }
 
