@@ -77,6 +77,26 @@ namespace FoundationInterpreter.Tests
         }
 
         [Fact]
+        public void PropertiesPropertyWithoutCacheSubscribesItsForestAndPropertyOnce()
+        {
+            var forest = new FunctorBasedForest<int>(() => new[] { 1 }) { ChildNodesFunctor = t => t == 1 ? new[] { 2 } : new int[0] };
+            var src = Source(new Dictionary<int, int> { { 2, 20 } });
+            var prop = PropertyCreator.GetPropertiesProperty2<int, int, int>(null, t => t, null, null, t => forest, t => src, null, null, null);
+            int raised = 0;
+            prop.Changed += (s, e) => raised++;
+            Assert.Single(prop.GetterFunction.Apply(1));
+            forest.ChangedWrapper.RaiseEvent(forest, null);
+            Changed(src);
+            int once = raised;
+            prop.GetterFunction.Apply(1);
+            prop.GetterFunction.Apply(1);
+            raised = 0;
+            forest.ChangedWrapper.RaiseEvent(forest, null);
+            Changed(src);
+            Assert.Equal(once, raised);
+        }
+
+        [Fact]
         public void AsyncCacheGivesPreliminaryThenComputedValue()
         {
             var d = new Dictionary<int, int> { { 1, 10 } };

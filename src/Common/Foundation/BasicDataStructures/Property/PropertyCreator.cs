@@ -408,12 +408,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
 
       ExtendedDictionary<T, IForest<U>> forestCache =
                               new ExtendedDictionary<T, IForest<U>>(eCT, null, false, false);
-      // A forest created while connected is subscribed at once. Forests created while disconnected
-      // are never subscribed afterwards, and cached ones are not unsubscribed on disconnect.
+      // A forest created while connected is subscribed at once, once only even when caching is off
+      // and every read looks it up anew. Forests created while disconnected are never subscribed
+      // afterwards, and cached ones are not unsubscribed on disconnect.
       forestCache.SetDefaultFunction(delegate(T t)
                                      {
                                        IForest<U> forest = forestFunctor(t);
                                        if ((forest != null) && isConnected) {
+                                         forest.Changed -= fEH;
                                          forest.Changed += fEH;
                                        }
                                        return forest;
@@ -425,8 +427,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
                                      {
                                        // The result of propertyFunctor is subscribed without a
                                        // null check. propertyFunctor must therefore never return
-                                       // null, even though the getter below tests for it.
+                                       // null, even though the getter below tests for it. It is
+                                       // subscribed once only, however often it is read.
                                        IProperty<U, V> p = propertyFunctor(t);
+                                       p.Changed -= pEH;
                                        p.Changed += pEH;
                                        return p;
                                      });
