@@ -148,6 +148,8 @@ namespace FoundationInterpreter.Tests
             string libraryDir = Path.GetDirectoryName(new Uri(typeof(SimpleInterpreter).Assembly.CodeBase).LocalPath);
             Assert.Equal(libraryDir, ((string)sI.InterpretXMLString("<ExecutingAssemblyDirectory/>")).TrimEnd('/'));
             Assert.Equal(Environment.GetEnvironmentVariable("HOME"), sI.InterpretXMLString("<EnvironmentVariable><String Role='Name'>HOME</String></EnvironmentVariable>"));
+            sI.InterpretXMLString("<SetProductEnvironmentGenericInformation UseAppDomain='true'><String>InAppDomain</String><Int>5</Int></SetProductEnvironmentGenericInformation>");
+            Assert.Equal(5, AppDomain.CurrentDomain.GetData("InAppDomain"));
             Assert.Empty(errors);
         }
 

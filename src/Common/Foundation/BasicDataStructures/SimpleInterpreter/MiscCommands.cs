@@ -466,6 +466,14 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                                                                         return sI.Interpret(pNode);
                                                                     }));
                                                         };
+                // The UseAppDomain attribute sets the starting target.
+                if (useAppDomainArg)
+                {
+                    argumentFunc = (pName, pNode) =>
+                        {
+                            AppDomain.CurrentDomain.SetData(pName, sI.Interpret(pNode));
+                        };
+                }
                 // A child whose role is "UseAppDomain" can switch the storage target midway. It
                 // only affects the pairs that follow it, so pairs placed before it keep the
                 // earlier target. It is not counted as a key or value, so the key/value
