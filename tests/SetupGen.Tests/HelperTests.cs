@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Win32;
 using torneTec.SetupGen.Helpers;
+using torneTec.SetupGen.Helpers.Arp;
 using torneTec.SetupGen.Helpers.Communication;
 using torneTec.SetupGen.Helpers.IniFile;
 using torneTec.SetupGen.Helpers.InstallationSetInstanceHelpers;
@@ -80,6 +82,19 @@ namespace SetupGen.Tests
             {
                 Assert.Equal("setup.exe /repair", key.GetValue("torneTecInstallAfterReboot1"));
             }
+        }
+
+        [Fact]
+        public void ArpPatchEntry_QuotesTheInstallerPathInTheUninstallString()
+        {
+            string installer = Path.Combine(TestEnv.NewDir(), "Setup Files", "MergedPatchInstaller.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(installer));
+            File.WriteAllText(installer, "");
+            Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall").Close();
+            var values = new Dictionary<string, string> { { "DisplayName", "Update 1" } };
+            var entry = new ArpPatchEntry("MAIN", "1.0.0.0", values, new[] { new MsiProductCodePatchGuidPair("{12345678-ABCD-EF01-2345-6789ABCDEF01}", "{87654321-ABCD-EF01-2345-6789ABCDEF01}") });
+            entry.WriteArpEntryToRegistry(installer);
+            Assert.Equal("\"" + installer + "\" --uninstall \"MAIN\" --version \"1.0.0.0\"", new ArpPatchEntry("MAIN", "1.0.0.0").UninstallString);
         }
 
         [Fact]

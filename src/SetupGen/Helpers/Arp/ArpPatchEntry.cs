@@ -295,9 +295,9 @@ namespace torneTec.SetupGen.Helpers.Arp
         Logger.Instance.LogTraceMessage("New value: \"{0}\" = \"{1}\".", "torneTecCreated", torneTecCreated);
         Values["torneTecCreated"] = new RegistryData(RegistryValueKind.String, torneTecCreated.ToString());
 
-        // The installer path is not quoted, so a path containing spaces is split by whatever
-        // parses this command line.
-        string uninstallCommand = string.Format("{0} --uninstall \"{1}\" --version \"{2}\"", patchInstaller.FullName, MainKeyName, Version.ToString());
+        // The installer path is quoted, so a path containing spaces stays one program name for
+        // whatever parses this command line.
+        string uninstallCommand = string.Format("\"{0}\" --uninstall \"{1}\" --version \"{2}\"", patchInstaller.FullName, MainKeyName, Version.ToString());
         Logger.Instance.LogTraceMessage("Write new UninstallString value: \"UninstallString\": \"{0}\".", uninstallCommand);
         Values["UninstallString"] = new RegistryData(RegistryValueKind.String, uninstallCommand);
         // Rewritten from Version so the stored value matches the version used in the uninstall
