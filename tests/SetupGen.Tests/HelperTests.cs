@@ -36,6 +36,8 @@ namespace SetupGen.Tests
             var again = new IniFileHandler();
             Assert.True(again.ReadFile(file));
             Assert.Equal(ini.ToString(), again.ToString());
+            Assert.True(again.ReadFile(file)); // a second read replaces the content
+            Assert.Equal(ini.ToString(), again.ToString());
         }
 
         [Fact]

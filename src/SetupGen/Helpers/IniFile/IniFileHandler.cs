@@ -19,7 +19,7 @@ namespace torneTec.SetupGen.Helpers.IniFile
         /// <summary>
         /// The sections
         /// </summary>
-        private readonly Sections sections = new Sections();
+        private Sections sections = new Sections();
 
         /// <summary>
         /// The line endings
@@ -44,7 +44,7 @@ namespace torneTec.SetupGen.Helpers.IniFile
             get
             {
                 // Returns the live collection, so changes made through it show up in ToString and
-                // WriteFile.
+                // WriteFile. ReadFile replaces it with a new collection.
                 return this.sections;
             }
         }
@@ -167,6 +167,8 @@ namespace torneTec.SetupGen.Helpers.IniFile
                 string iniFileString = fileStreamReader.ReadToEnd();
                 fileStreamReader.Close();
                 fileStreamReader.Dispose();
+                // The previous content is dropped before the new content is decoded.
+                this.sections = new Sections();
                 // FromString rethrows its exceptions after logging, and the catch below turns them
                 // into a false return.
                 _return = this.FromString(iniFileString);
