@@ -67,6 +67,7 @@ namespace torneTec.SetupGen.Helpers.SystemInfo
         /// </summary>
         private struct SYSTEM_INFO
         {
+            internal _PROCESSOR_INFO_UNION uProcessorInfo;
             public uint dwPageSize;
             public IntPtr lpMinimumApplicationAddress;
             public IntPtr lpMaximumApplicationAddress;
@@ -76,7 +77,6 @@ namespace torneTec.SetupGen.Helpers.SystemInfo
             public uint dwAllocationGranularity;
             public ushort dwProcessorLevel;
             public ushort dwProcessorRevision;
-            internal _PROCESSOR_INFO_UNION uProcessorInfo;
         }
         /// <summary>
         /// Union: dwOemId shares its first two bytes with wProcessorArchitecture and its last two
