@@ -101,6 +101,23 @@ namespace SetupGen.Tests
         }
 
         [Fact]
+        public void LoggerNonSingleton_TwoInstancesKeepTheirOwnFiles()
+        {
+            string dir = TestEnv.NewDir();
+            string a = Path.Combine(dir, "a.log"), b = Path.Combine(dir, "b.log");
+            using (var first = new LoggerNonSingleton())
+            using (var second = new LoggerNonSingleton())
+            {
+                first.Init(LoggerNonSingleton.Modes.File, a, "First", null);
+                second.Init(LoggerNonSingleton.Modes.File, b, "Second", null);
+                first.LogInfoMessage("from first");
+                second.LogInfoMessage("from second");
+            }
+            Assert.Contains("from first", File.ReadAllText(a));
+            Assert.DoesNotContain("from first", File.ReadAllText(b));
+        }
+
+        [Fact]
         public void LoggerNonSingleton_FileModeNeedsAFileName()
         {
             var logger = new LoggerNonSingleton();

@@ -82,9 +82,15 @@ namespace torneTec
 
                 /// <summary>
                 /// The one configuration that every Enable* method adds targets and rules to. It
-                /// only takes effect once an Init method assigns it to LogManager.Configuration.
+                /// only takes effect once an Init method assigns it to this instance's logFactory.
                 /// </summary>
                 private readonly NLog.Config.LoggingConfiguration logConfig;
+
+                /// <summary>
+                /// The log factory of this instance, so its configuration leaves the process-wide
+                /// LogManager configuration and other instances alone.
+                /// </summary>
+                private readonly LogFactory logFactory = new LogFactory();
 
                 private ConsoleTarget targetConsole;
 
@@ -156,14 +162,14 @@ namespace torneTec
                 /// </summary>
                 public void Dispose()
                 {
-                    // Only the console target is released here. The other targets stay in
-                    // logConfig and in the global LogManager configuration.
+                    // The console target is released here, and the other targets with this
+                    // instance's log factory.
                     if (null != this.targetConsole)
                     {
                         this.targetConsole.Dispose();
                         this.targetConsole = null;
                     }
-            
+                    this.logFactory.Dispose();
                 }              
 
                 #endregion
@@ -220,7 +226,7 @@ namespace torneTec
                         EnableConsoleLogging();
 
                         // Console logging is already enabled before these checks. If a check
-                        // throws, logConfig keeps the console rules, but LogManager.Configuration
+                        // throws, logConfig keeps the console rules, but logFactory.Configuration
                         // is not assigned.
                         if (fileName == null)
                         {
@@ -292,13 +298,13 @@ namespace torneTec
                         }
                     }
 
-                    // This assignment replaces the process-wide NLog configuration. Any other
-                    // LoggerNonSingleton, or other code that configured NLog, loses its targets.
-                    LogManager.Configuration = this.logConfig;
+                    // This assignment configures only this instance's log factory. Any other
+                    // LoggerNonSingleton, or other code that configured NLog, keeps its targets.
+                    this.logFactory.Configuration = this.logConfig;
 
                     // The logger name shown in the ${logger} console column comes from className.
                     // A null className is passed straight to NLog.
-                    this.logger = LogManager.GetLogger(className);
+                    this.logger = this.logFactory.GetLogger(className);
                 }
 
                 /// <summary>
@@ -383,9 +389,9 @@ namespace torneTec
                         }
                     }
 
-                    LogManager.Configuration = this.logConfig;
+                    this.logFactory.Configuration = this.logConfig;
 
-                    this.logger = LogManager.GetLogger(className);
+                    this.logger = this.logFactory.GetLogger(className);
                 }                
 
                 /// <summary>
@@ -401,9 +407,9 @@ namespace torneTec
                     EnableConsoleLogging();
                     EnableXmlLogging(filename);
                     
-                    LogManager.Configuration = this.logConfig;
+                    this.logFactory.Configuration = this.logConfig;
 
-                    this.logger = LogManager.GetLogger(className);
+                    this.logger = this.logFactory.GetLogger(className);
                 }
         
                 /// <summary>
@@ -1922,7 +1928,7 @@ namespace torneTec
                     this.logConfig.AddTarget("xml", this.targetXmlFile);
 
                     // The custom layout is assigned after AddTarget, but before the configuration
-                    // is handed to LogManager, so it is in place when the target initializes.
+                    // is handed to logFactory, so it is in place when the target initializes.
                     this.targetXmlFile.Layout = new SetupGenLog4JXmlEventLayout();
 
                     // The XML rule is always Final. It is added last by every Init path, so this
