@@ -60,6 +60,31 @@ namespace SetupGen.Tests
         }
 
         [Fact]
+        public void Logger_SetLogLevelKeepsConsoleAndFileLoggingBeforeTheXmlRule()
+        {
+            string dir = TestEnv.NewDir();
+            string file = Path.Combine(dir, "a.log"), xml = Path.Combine(dir, "a.xml");
+            TextWriter stdout = Console.Out;
+            var console = new StringWriter();
+            Console.SetOut(console);
+            try
+            {
+                Logger.Instance.Init(Logger.Modes.All, file, "T", xml, LoggingLevel.Info);
+                Logger.Instance.SetLogLevel(Logger.Modes.Console | Logger.Modes.File, LoggingLevel.Debug);
+                Logger.Instance.LogInfoMessage("after the change");
+                LogManager.Flush();
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+                TestEnv.ResetLogger();
+            }
+
+            Assert.Contains("after the change", console.ToString());
+            Assert.Contains("after the change", File.ReadAllText(file));
+        }
+
+        [Fact]
         public void Logger_SecondRedirectReportsTheFileOfTheFirst()
         {
             string dir = TestEnv.NewDir();

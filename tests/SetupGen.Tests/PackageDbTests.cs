@@ -143,9 +143,9 @@ namespace SetupGen.Tests
             b.NewSetupRelation("RedistB");
 
             List<string> order = tree.GetTopologicalSort(tree).OrderBy(e => e.Key).Select(e => e.Value?.Name).ToList();
-            Assert.Equal(5, order.Count);
+            Assert.Equal(4, order.Count);
             Assert.Equal("A", order[0]);
-            Assert.Contains(null, order);
+            Assert.DoesNotContain(null, order);
             Assert.True(order.IndexOf("B") < order.IndexOf("D") && order.IndexOf("C") < order.IndexOf("D"));
             Assert.Null(tree.GetPackageByName("Missing"));
             Assert.False(tree.TryGetPackage("Missing", out Package _));

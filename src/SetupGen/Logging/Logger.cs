@@ -439,23 +439,25 @@ namespace torneTec.SetupGen.Logging
 
             if ((logMode & Modes.Console) == Modes.Console)
             {
-                // NLog rules cannot change their level in place here, so the old rule is removed
-                // and a new one is added with the same target. The new rule is not marked Final,
-                // even if the old one was.
+                // NLog rules cannot change their level in place here, so a new rule with the same
+                // target replaces the old one at its position, ahead of the final XML rule. The new
+                // rule is not marked Final, even if the old one was.
+                int index = this.logConfig.LoggingRules.IndexOf(this.logRuleConsole);
                 this.logConfig.LoggingRules.Remove(this.logRuleConsole);
                 this.logRuleConsole = new LoggingRule("*", newNLogLevel, this.targetConsole);
-                this.logConfig.LoggingRules.Add(this.logRuleConsole);
+                this.logConfig.LoggingRules.Insert(index < 0 ? this.logConfig.LoggingRules.Count : index, this.logRuleConsole);
                 LogManager.Configuration = this.logConfig;
                 LogManager.Configuration.Reload();
             }
 
             if ((logMode & Modes.File) == Modes.File)
             {
+                int index = this.logConfig.LoggingRules.IndexOf(this.logRuleFile);
                 this.logConfig.LoggingRules.Remove(this.logRuleFile);
-                // This rebuilds the file rule without Final and appends it after the XML rule, so
-                // the order in which events reach the rules changes.
+                // This rebuilds the file rule without Final at its old position, ahead of the XML
+                // rule.
                 this.logRuleFile = new LoggingRule("*", newNLogLevel, this.targetFile);
-                this.logConfig.LoggingRules.Add(this.logRuleFile);
+                this.logConfig.LoggingRules.Insert(index < 0 ? this.logConfig.LoggingRules.Count : index, this.logRuleFile);
                 LogManager.Configuration = this.logConfig;
                 LogManager.Configuration.Reload();
             }

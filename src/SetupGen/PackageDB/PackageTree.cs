@@ -659,9 +659,9 @@ namespace torneTec.SetupGen.PackageDB
                 if (packageItem != null)
                 {
                     Package currentPackage = tree.GetPackageByName(packageItem.PackageName);
-                    // Each package is listed once; an item whose name is not in the tree yields
-                    // null, and only the first null is listed.
-                    if (!topologicalSort.ContainsValue(currentPackage))
+                    // Each package is listed once; an item whose name is not in the tree (a setup
+                    // naming no package) is skipped, as in AddChildrenTopologicalSorting.
+                    if (currentPackage != null && !topologicalSort.ContainsValue(currentPackage))
                     {
                         topologicalSort.Add(i, currentPackage);
                         i = i + 1;
