@@ -102,6 +102,11 @@ namespace Foundation.Tests
             Assert.True(flags.IsValue(created));
             Assert.Equal(F.A, flags.SetTypeRemoveElements(created, new List<object> { F.C }));
             Assert.Equal("X,Y", ITypeServicePoint.TypeForType(typeof(G)).ValueToString(G.X | G.Y));
+            IType bits = SimpleSetType.CreateUIntBasedSetType(ITypeServicePoint.RestrictType(ITypeServicePoint.intType, new object[] { 1, 2 }));
+            Assert.True(bits.SetTypeCreate(ref created, new List<object> { 1, 1 }));
+            Assert.Equal("1", bits.ValueToString(created));
+            Assert.Equal("1", bits.ValueToString(bits.SetTypeAddElements(0u, new List<object> { 1, 1 })));
+            Assert.Empty((IEnumerable<int>)SimpleSetType.CreateIEnumerableBasedSetType<int>(ITypeServicePoint.intType).SetTypeRemoveElements(null, new List<object> { 1 }));
         }
 
         [Fact]

@@ -150,6 +150,10 @@ namespace FoundationInterpreter.Tests
             Assert.Equal(Environment.GetEnvironmentVariable("HOME"), sI.InterpretXMLString("<EnvironmentVariable><String Role='Name'>HOME</String></EnvironmentVariable>"));
             sI.InterpretXMLString("<SetProductEnvironmentGenericInformation UseAppDomain='true'><String>InAppDomain</String><Int>5</Int></SetProductEnvironmentGenericInformation>");
             Assert.Equal(5, AppDomain.CurrentDomain.GetData("InAppDomain"));
+            SimpleSteerer.FillISteererServicePoint();
+            string tmp = Path.GetTempPath().TrimEnd('/');
+            Assert.Equal(tmp, ((Triple<int, string, string>)sI.InterpretXMLString("<Execute Command='/bin/pwd' WorkingDirectory='" + tmp + "'/>")).Second.Trim());
+            Assert.Equal("a b", ((Triple<int, string, string>)sI.InterpretXMLString("<Execute Command='/bin/echo' Arguments='a'><String Role='Argument'>b</String></Execute>")).Second.Trim());
             Assert.Empty(errors);
         }
 

@@ -133,9 +133,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 		public static SimpleSetType CreateIEnumerableBasedSetType<T>(IType elementType)
 		{
 			// Add yields a new List with duplicates dropped by Distinct using default equality,
-			// not the element type's comparer. Remove casts without a null check, unlike the other
-			// three functors.
-			SimpleSetType simpleSetType = new SimpleSetType(elementType, (object set, object elem) => ((IEnumerable<T>)set ?? System.Linq.Enumerable.Empty<T>()).Contains((T)elem), (object set, IList elems) => new List<T>(((IEnumerable<T>)set ?? new List<T>()).Concat(elems.OfType<T>()).Distinct()), (object set, IList elems) => new List<T>(((IEnumerable<T>)set).Except(elems.OfType<T>())), (object set) => (set != null) ? ((IEnumerable<T>)set).Cast<object>() : System.Linq.Enumerable.Empty<object>())
+			// not the element type's comparer. As in the other three functors, a null set counts as
+			// empty.
+			SimpleSetType simpleSetType = new SimpleSetType(elementType, (object set, object elem) => ((IEnumerable<T>)set ?? System.Linq.Enumerable.Empty<T>()).Contains((T)elem), (object set, IList elems) => new List<T>(((IEnumerable<T>)set ?? new List<T>()).Concat(elems.OfType<T>()).Distinct()), (object set, IList elems) => new List<T>(((IEnumerable<T>)set ?? new List<T>()).Except(elems.OfType<T>())), (object set) => (set != null) ? ((IEnumerable<T>)set).Cast<object>() : System.Linq.Enumerable.Empty<object>())
 			{
 				IsValueFunctor = (object o) => o == null || o is IEnumerable<T>
 			};
@@ -188,10 +188,8 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ITypeImpl
 			uint representation = 0u;
 			foreach (object value in values)
 			{
-				// Summing equals OR-ing only when each value appears once; a repeated element
-				// would carry into the next bit, so {a, a} with a = 1 gives 2, the bit of the
-				// second value.
-				representation += repF(value);
+				// OR-ing, so a repeated element sets its bit only once.
+				representation |= repF(value);
 			}
 			return representation;
 		}

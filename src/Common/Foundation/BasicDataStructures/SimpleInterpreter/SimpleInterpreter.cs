@@ -2088,7 +2088,7 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
                         effCommand = sI.ConvertToString(childC);
                         break;
                     case "Argument":
-                        effArguments = effArguments + sI.ConvertToString(childC);
+                        effArguments = (effArguments == "" ? "" : effArguments + " ") + sI.ConvertToString(childC);
                         break;
                     case "WorkingDirectory":
                         effWorkingDir = sI.ConvertToString(childC);
@@ -2120,6 +2120,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
             if (waitForProcessMilliseconds >= 0)
             {
                 effSt = ISteererServicePoint.CreateFromElements(effSt, new object[]{"waitForProcessMilliseconds", waitForProcessMilliseconds});
+            }
+            if (effWorkingDir != null)
+            {
+                effSt = ISteererServicePoint.CreateFromElements(effSt, new object[]{"WorkingDirectory", new DirectoryInfo(effWorkingDir)});
             }
             return ProcessHelper.ExecuteCommand(effSt, effCommand, effArguments, allowedExitCodeChecker);
         }
