@@ -161,6 +161,20 @@ namespace FoundationInterpreter.Tests
             Assert.True(p.SetterFunction.Apply(new Pair<DataRow, int>(row, 6)));
             Assert.Equal(6, (int)row["N"]);
             Assert.True(changes > 0);
+
+            new DataSet().Tables.Add(table);
+            var adapter = new CountingAdapter();
+            p.SetCommitDataSetImmediately(adapter);
+            p.SetterFunction.Apply(new Pair<DataRow, int>(row, 7));
+            p.EndWriteTransaction(p.BeginWriteTransaction());
+            Assert.Equal(1, adapter.Modified);
+            Assert.Equal(DataRowState.Unchanged, row.RowState);
+        }
+
+        private class CountingAdapter : System.Data.Common.DataAdapter
+        {
+            public int Modified;
+            public override int Update(DataSet ds) => Modified = ds.GetChanges()?.Tables[0].Rows.Count ?? 0;
         }
 
         [Fact]
@@ -178,6 +192,38 @@ namespace FoundationInterpreter.Tests
             Assert.Equal(new[] { length }, forest.Children(category));
             Assert.Equal(new[] { length }, pm.GetRelevantProperties("Main", "abc"));
             Assert.Empty(pm.GetRelevantProperties("Main", 1));
+        }
+
+        [Fact]
+        public void PropertyManagerFollowsSuperTypesAndClears()
+        {
+            var pm = new PropertyManager<object>(o => o, null);
+            var length = new SimpleProperty<object, object>();
+            var other = new SimpleProperty<object, object>();
+            pm.AddCategory("General");
+            pm.AddCategory("Moved");
+            pm.SetPropertyCategory(length, "General");
+            pm.SetPropertyCategory(other, "General");
+            pm.SetTypeProperty(length, "Base", "Main");
+            pm.SetTypeProperty(other, "Other", "Main");
+            pm.AddSuperType("Sub", "Base");
+            pm.AddSuperType("Base", "Sub");
+            var proxy = pm.SetPropertyCategoryForType(length, "Moved", "Base");
+            pm.SetTypeProperty(proxy, "Base", "Main");
+
+            IForest<IProperty<object, object>> forest = pm.Apply("Main", "Sub");
+            var category = Assert.Single(forest.TopNodes);
+            Assert.Equal("Moved", category.AdditionalInformation("Caption"));
+            Assert.Equal(new[] { proxy }, forest.Children(category));
+
+            int dynamicReads = 0;
+            var dynamic = new SimpleProperty<object, IEnumerable<Pair<string, IProperty<object, object>>>>();
+            dynamic.SetGetterFunction(o => { dynamicReads++; return null; });
+            pm.AddDynamicPropertiesProperty("Main", null, dynamic);
+            pm.GetDefaultInterpreter().InterpretXMLString("<ClearPropertyManager/>");
+            pm.Apply("Main", "Sub");
+            Assert.Equal(0, dynamicReads);
+            Assert.False(pm.IsRegisteredType("Base"));
         }
 
         [Fact]

@@ -447,16 +447,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// </summary>
         public void Clear()
         {
-            // m_DynamicPropertiesProperty, m_MovedPropertyOriginal, m_RegisteredTypes and the
-            // interpreter initializers are left unchanged.
+            // The interpreter initializers are left unchanged.
             m_CategoryRepresentation.Clear();
             m_CompoundProperty.Clear();
             m_ParentCategory.Clear();
             m_PropertyCategory.Clear();
             m_MovedPropertySourceTypes.Clear();
             m_MovedPropertyDestinationType.Clear();
+            m_MovedPropertyOriginal.Clear();
             m_SuperTypes.Clear();
             m_ViewProperties.Clear();
+            m_RegisteredTypes.Clear();
+            m_DynamicPropertiesProperty.Clear();
 
             ClearSubstructures();
         }
@@ -1049,8 +1051,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         /// <param name="view">View.</param>
         /// <param name="type">Single instance type</param>
         /// <param name="prop">Property or category.</param>
+        /// <param name="visitedTypes">Types already walked, each type is walked once only.</param>
         /// <returns>True iff type or the super type of type recursively has prop as a property inside view.</returns>
-        private bool IsPropertyOfTypeAndViewRecursive(string view, object type, IProperty<T, object> prop)
+        private bool IsPropertyOfTypeAndViewRecursive(string view, object type, IProperty<T, object> prop, ICollection<object> visitedTypes)
         {
             // Indexing a missing view or type caches empty entries, so queries also grow
             // m_ViewProperties.
@@ -1058,11 +1061,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             {
                 return true;
             }
-            // The recursion has no visited set, so a cycle in the super-type graph would not
-            // terminate here.
-            foreach (object superType in m_SuperTypes[type])
+            // exclude visited types, so a cycle in the super-type graph terminates
+            foreach (object superType in m_SuperTypes[type].Where(t => !visitedTypes.Contains(t)))
             {
-                if (IsPropertyOfTypeAndViewRecursive(view, superType, prop))
+                visitedTypes.Add(superType);
+                if (IsPropertyOfTypeAndViewRecursive(view, superType, prop, visitedTypes))
                 {
                     return true;
                 }
@@ -1080,12 +1083,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
         private bool IsPropertyOfTypeAndViewRecursive(string view, IEnumerable<object> types, IProperty<T, object> prop)
         {
             // prop is replaced by the out value, which equals the input, and the recursive check
-            // then runs on it.
-            if (!IsMovedPropertyAcceptedForType(types, prop, out prop))
+            // then runs on it. A move made for a super type applies to its subtypes as well.
+            if (!IsMovedPropertyAcceptedForType(GetTypesAndSuperTypes(types), prop, out prop))
             {
                 return false;
             }
-            return types.Any(type => IsPropertyOfTypeAndViewRecursive(view, type, prop));
+            ICollection<object> visitedTypes = new HashSet<object>(types);
+            return types.Any(type => IsPropertyOfTypeAndViewRecursive(view, type, prop, visitedTypes));
         }
 
         /// <summary>

@@ -45,10 +45,10 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Property
             SetTransaction(delegate(ITransaction a, ITransactionInstance b)
                 {
                     DataSet ds = m_DataColumn.Table.DataSet;
-                    // Changes are accepted before Update, so the rows are no longer marked as
-                    // modified when the adapter runs.
-                    ds.AcceptChanges();
+                    // Changes are accepted after Update, so the adapter still sees the rows as
+                    // modified.
                     dA.Update(ds);
+                    ds.AcceptChanges();
                 });
         }
 
