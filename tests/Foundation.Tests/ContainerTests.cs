@@ -49,6 +49,10 @@ namespace Foundation.Tests
                 Assert.Equal("z", os.GetAt(2));
                 Assert.Throws<ArgumentOutOfRangeException>(() => os.GetAt(3));
             }
+            var listBased = new OrderedSetListBased<string>(new[] { "x" });
+            Assert.ThrowsAny<ArgumentException>(() => listBased.InsertAfter("w", "v"));
+            Assert.ThrowsAny<ArgumentException>(() => listBased.InsertRangeAfter("w", new[] { "v" }));
+            Assert.Equal(new[] { "x" }, listBased.ToArray());
         }
 
         [Fact]
@@ -89,6 +93,13 @@ namespace Foundation.Tests
             s2.Add(1);
             s2.EndTransaction();
             Assert.Equal(1, heard);
+            Assert.True(new ConversionReadSet<string, int>(s2, (out string t, int r) => { t = r.ToString(); return r > 1; }, null).IsEmpty);
+            var outer = new torneTec.Common.Foundation.BasicDataStructures.Enumerator.EnumeratorOne<IEnumerable<int>>(new[] { 1, 1 });
+            int disposed = 0;
+            outer.DisposeEvent += (s, e) => disposed++;
+            using (var merged = new torneTec.Common.Foundation.BasicDataStructures.Enumerator.MergeEnumerables<int>(EqualityComparer<int>.Default, outer))
+                Assert.True(merged.MoveNext() && !merged.MoveNext());
+            Assert.Equal(1, disposed);
             Assert.Equal("a,b,...", new[] { "a", "b", "c", "d" }.ToStringMax(",", 2, "..."));
             var watch = new StopwatchExtended("w");
             watch.Start();

@@ -333,6 +333,10 @@ namespace FoundationGUI.Tests
                 tiles.Find(graphics, found, new RectangleF(0, 0, 30, 30), null);
                 Assert.Equal(new[] { -15f, 5, 25, 45 }, drawn.Distinct());
                 Assert.Equal(new object[] { -15f, 5f, 25f, 45f }, found.Elements.Distinct());
+                g.ResetClip();
+                var first = new torneTec.Common.Foundation.BasicDataStructures.Visitor.CollectAllVisitor<object> { MaxElements = 1 };
+                tiles.Find(graphics, first, new RectangleF(0, 0, 2, 2), null);
+                Assert.Equal(-15f, first.Elements.Single());
 
                 var picked = new torneTec.Common.Foundation.BasicDataStructures.Visitor.CollectAllVisitor<object>();
                 foreach (var corner in corners) handles.Find(graphics, picked, new RectangleF(corner.X - 1, corner.Y - 1, 2, 2), null);

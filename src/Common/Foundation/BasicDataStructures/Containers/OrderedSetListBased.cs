@@ -280,8 +280,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             T item,
             T newValue)
         {
-            // An absent item gives -1 + 1 = 0, so newValue goes to the front.
+            // An absent item gives -1 + 1 = 0 and is rejected, as in the other ordered sets.
             int index = this.IndexOf(item) + 1;
+            if (index == 0)
+            {
+                throw new ArgumentException("Item is not a collection member.");
+            }
+
             return this.Insert(index, newValue);
         }
 
@@ -290,6 +295,11 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             IEnumerable<T> items)
         {
             int index = this.IndexOf(item) + 1;
+            if (index == 0)
+            {
+                throw new ArgumentException("Item is not a collection member.");
+            }
+
             this.InsertRange(index, items);
         }
 

@@ -104,6 +104,16 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Enumerator
             this.m_JoinEnumerables.Reset();    
         }
 
+        /// <summary>
+        /// Disposes this instance.
+        /// </summary>
+        public override void Dispose()
+        {
+            // Disposes the joiner, which disposes the source enumerators.
+            this.m_JoinEnumerables.Dispose();
+            base.Dispose();
+        }
+
         #endregion
     }
 

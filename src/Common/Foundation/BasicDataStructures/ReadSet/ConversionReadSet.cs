@@ -83,9 +83,9 @@ namespace torneTec.Common.Foundation.BasicDataStructures.ReadSet
         {
             get
             {
-                // Counts base elements, including those that toConverter rejects, so it can exceed
-                // the number enumerated.
-                return BaseSet.Count;
+                // Counts the converted elements, so base elements that toConverter rejects are left
+                // out, as in the enumeration.
+                return CompareEnumerables.Count<T>(this);
             }
         }
 

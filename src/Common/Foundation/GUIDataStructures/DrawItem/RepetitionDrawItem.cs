@@ -84,13 +84,14 @@ namespace torneTec.Common.Foundation.GUIDataStructures.DrawItem
 
     public override bool Find(IGraphics graphics, IVisitor<object> visitor, RectangleF rect, T t)
     {
-      // Uses ClipBounds rather than VisibleClipBounds, which Draw uses, so the tiles searched can
-      // differ from the tiles drawn.
+      // With an empty clip nothing is drawn, so nothing can be hit.
       RectangleF clipBounds=graphics.Graphics.ClipBounds;
       if( clipBounds.IsEmpty ) return true;
 
-      Pair<int,int> xRange=GetRange(clipBounds.Left, clipBounds.Right, m_XOrigin, m_XStep);
-      Pair<int,int> yRange=GetRange(clipBounds.Top, clipBounds.Bottom, m_YOrigin, m_YStep);
+      // Only tiles at the searched rectangle can be hit; the clip may be unbounded, so it does not
+      // bound the loops.
+      Pair<int,int> xRange=GetRange(rect.Left, rect.Right, m_XOrigin, m_XStep);
+      Pair<int,int> yRange=GetRange(rect.Top, rect.Bottom, m_YOrigin, m_YStep);
 
       Graphics g=graphics.Graphics;
         
