@@ -48,11 +48,10 @@ namespace Foundation.Tests
                 os.Add("x"); os.Add("y"); os.Add("z");
                 Assert.Equal("z", os.GetAt(2));
                 Assert.Throws<ArgumentOutOfRangeException>(() => os.GetAt(3));
+                Assert.ThrowsAny<ArgumentException>(() => os.InsertAfter("w", "v"));
+                Assert.ThrowsAny<ArgumentException>(() => os.InsertRangeAfter("w", new[] { "v" }));
+                Assert.Equal(new[] { "x", "y", "z" }, os.ToArray());
             }
-            var listBased = new OrderedSetListBased<string>(new[] { "x" });
-            Assert.ThrowsAny<ArgumentException>(() => listBased.InsertAfter("w", "v"));
-            Assert.ThrowsAny<ArgumentException>(() => listBased.InsertRangeAfter("w", new[] { "v" }));
-            Assert.Equal(new[] { "x" }, listBased.ToArray());
         }
 
         [Fact]

@@ -292,9 +292,13 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             T item,
             T newValue)
         {
-            // If item is absent, IndexOf gives -1, so the index becomes 0 and newValue is inserted
-            // at the front.
+            // An absent item gives -1 + 1 = 0 and is rejected, as in the other ordered sets.
             int index = this.IndexOf(item) + 1;
+            if (index == 0)
+            {
+                throw new ArgumentException("Item is not a collection member.");
+            }
+
             return this.Insert(index, newValue);
         }
 
@@ -302,8 +306,12 @@ namespace torneTec.Common.Foundation.BasicDataStructures.Containers
             T item,
             IEnumerable<T> items)
         {
-            // An absent item gives index 0, so the items go to the front.
             int index = this.IndexOf(item) + 1;
+            if (index == 0)
+            {
+                throw new ArgumentException("Item is not a collection member.");
+            }
+
             this.InsertRange(index, items);
         }
 
