@@ -123,12 +123,19 @@ namespace torneTec.SetupGen.PatchInstaller.Tests.EndToEnd
         /// <summary>Notes the windows of the process and clicks its Next, Install or OK button, until it ends.</summary>
         private void Answer(Process process)
         {
+            string last = null;
             while (!process.WaitForExit(700))
             {
                 string[] names = Output($"search --onlyvisible --pid {process.Id} --name . getwindowname %@").Split('\n');
                 lock (Dialogs)
                 {
                     Dialogs.AddRange(names.Where(n => n.Length > 0 && !Dialogs.Contains(n)));
+                }
+                // Clicks only once the windows read the same in two polls, so a dialog's texts are noted before it goes.
+                if (string.Join("\n", names) != last)
+                {
+                    last = string.Join("\n", names);
+                    continue;
                 }
                 string button = Output($"search --onlyvisible --pid {process.Id} --name \"^(&Next >|&Install|OK)$\"").Split('\n')[0];
                 if (button.Length > 0)
